@@ -1,0 +1,78 @@
+using ManagedBass;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using Screamer.Core.Services.Audio.Filters;
+using System;
+
+internal sealed partial class AudioStreamProcessor
+{
+  private readonly StreamProcedure _streamProcedure;
+  private readonly ILogger _logger;
+  private float[]? _samples;
+
+  public AudioStreamProcessor(
+    IServiceProvider serviceProvider,
+    PlaybackSession managedStream
+  )
+  {
+    _logger = serviceProvider.GetRequiredService<ILogger<AudioStreamProcessor>>();
+
+    var audioSampleProcessor =
+      serviceProvider.GetRequiredService<IAudioSampleProcessor>();
+    // The buffer is reused between callbacks and grows only when a larger block arrives; e.g. 4096
+    // bytes give 1024 float samples.
+    _streamProcedure = (handle, buffer, length, user) => {
+      var sampleCount = length / sizeof(float);
+      if (_samples is null || _samples.Length < sampleCount)
+      {
+        _samples = new float[sampleCount];
+      }
+
+      var result = Bass.ChannelGetData(handle, _samples, length);
+      // On failure the error is logged and the buffer still goes to processing, possibly holding
+      // earlier samples.
+      if (result == -1)
+      {
+        LogStreamWarning(
+          _logger,
+          $"{nameof(Bass.ChannelGetData)}: {Bass.LastError}"
+        );
+      }
+
+      var samples = _samples.AsSpan(0, sampleCount);
+      audioSampleProcessor.ProcessSamples(
+        samples,
+        PlaybackSession.BASS_SettingChannels
+      );
+
+      // A copy is published because the shared buffer is overwritten on the next callback.
+      managedStream.Samples.OnNext(samples.ToArray());
+
+      // Reports the full requested length back to the native library even when reading failed.
+      return length;
+    };
+  }
+
+  [LoggerMessage(0, LogLevel.Trace, "[{Context}] {Status}")]
+  private static partial void LogEventReceived(
+    ILogger logger,
+    string context,
+    int status
+  );
+
+  [LoggerMessage(1, LogLevel.Warning, "{Message}")]
+  private static partial void LogStreamWarning(
+    ILogger logger,
+    string message
+  );
+
+  /// <summary>
+  /// Returns the stored delegate, so the native library always receives the same instance.
+  /// </summary>
+  public static implicit operator StreamProcedure(
+    AudioStreamProcessor bassWrapper
+  )
+  {
+    return bassWrapper._streamProcedure;
+  }
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// Start and end hooks for a playback session's lifecycle.
+/// </summary>
+internal interface IPlaybackLifecycle
+{
+  void BeginPlayback();
+
+  void EndPlayback();
+}

@@ -1,0 +1,39 @@
+using System;
+using System.Linq;
+using Screamer.Windows.Configuration;
+
+namespace Microsoft.Extensions.DependencyInjection
+{
+    public static class UserInterfaceConfiguration
+    {
+        /// <summary>
+        /// Registers every view type found by the resolver as transient, so each resolution creates
+        /// a new view.
+        /// </summary>
+        public static IServiceCollection AddViews(this IServiceCollection services)
+        {
+            Type[] viewMetadata = new ViewResolver().ResolveStatically().ToArray();
+            foreach (Type type in viewMetadata)
+            {
+                services.AddTransient(type);
+            }
+
+            return services;
+        }
+
+        public static IServiceCollection AddViewModels(this IServiceCollection services)
+        {
+            Type[] viewModelMetadata = new ViewModelResolver().ResolveStatically().ToArray();
+            foreach (Type type in viewModelMetadata)
+            {
+                services.AddTransient(type);
+            }
+
+            // Scoped, so each scope gets its own factory; App creates one scope for the main
+            // window.
+            services.AddScoped<IViewModelFactory, ViewModelFactory>();
+
+            return services;
+        }
+    }
+}

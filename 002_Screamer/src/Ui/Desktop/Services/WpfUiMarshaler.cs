@@ -1,0 +1,17 @@
+using System;
+using System.Threading.Tasks;
+using Screamer.Core.Services.Dispatcher;
+
+namespace Screamer.Ui.Desktop.Services;
+
+public class WpfUiMarshaler : IUiMarshaler
+{
+    /// <summary>
+    /// When there is no application or dispatcher, the delegate is skipped. The returned task
+    /// completes once the delegate returns, not when its inner task finishes.
+    /// </summary>
+    public Task Invoke(Func<Task> task)
+    {
+        return System.Windows.Application.Current?.Dispatcher?.InvokeAsync(task)?.Task ?? Task.CompletedTask;
+    }
+}

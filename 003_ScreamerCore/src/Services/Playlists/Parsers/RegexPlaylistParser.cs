@@ -1,0 +1,45 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Immutable;
+using System.Linq;
+using System.Text.RegularExpressions;
+using CommunityToolkit.Diagnostics;
+using Screamer.Core.Models;
+
+namespace Screamer.Core.Services.Playlists.Parsers;
+
+public class RegexPlaylistParser : IPlaylistParser
+{
+	private static readonly Regex _regex = new("");
+
+	private readonly List<Regex> _regexList;
+
+	public RegexPlaylistParser()
+	{
+		_regexList = [ScreegRegex()];
+	}
+
+	/// <summary>
+	/// Every match of every regex in the list is tried as an absolute URI. IsMatch is true only if
+	/// at least one of them parses.
+	/// </summary>
+	public (bool IsMatch, IReadOnlyList<Uri> Playlist) Parse(string playlist)
+	{
+		Guard.IsNotNull(playlist, nameof(playlist));
+
+		var matches = _regexList
+			.SelectMany(regex => regex.Matches(playlist).Cast<Match>(), (_, match) => match.Value);
+
+		var uris = matches
+			.Select(uri => UriHelper.CreateOrDefault(uri, UriKind.Absolute))
+			.Where(static uri => uri is not null)
+			.ToImmutableArray();
+
+		return (!uris.IsEmpty, uris!);
+	}
+
+	private static Regex ScreegRegex()
+	{
+		return _regex;
+	}
+}

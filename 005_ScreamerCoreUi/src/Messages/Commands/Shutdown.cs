@@ -1,0 +1,20 @@
+using Screamer.Core.Services.Dispatcher.MessageTypes;
+
+
+namespace Screamer.Core.Ui.Messages.Commands
+{
+    /// <summary>
+    /// Carries no data; only the command's type matters to whoever handles it.
+    /// </summary>
+    public class Shutdown : ICommand
+    {
+        #region Constructors
+
+        public Shutdown()
+        {
+            // Intentionally left empty.
+        }
+
+        #endregion
+    }
+}

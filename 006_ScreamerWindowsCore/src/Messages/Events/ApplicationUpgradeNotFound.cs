@@ -1,0 +1,11 @@
+using Screamer.Core.Services.Dispatcher.MessageTypes;
+
+namespace Screamer.Windows.Core.Messages.Events;
+
+/// <summary>
+/// Event with no payload, raised as a signal only.
+/// </summary>
+public class ApplicationUpgradeNotFound : IEvent
+{
+	public ApplicationUpgradeNotFound() { }
+}

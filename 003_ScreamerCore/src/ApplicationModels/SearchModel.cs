@@ -6,7 +6,7 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
-using Microsoft.Toolkit.Diagnostics;
+using CommunityToolkit.Diagnostics;
 using Screamer.Core.Configuration.Settings;
 using Screamer.Core.Messages.Commands;
 using Screamer.Core.Messages.Events;

@@ -1,6 +1,7 @@
 using CommunityToolkit.Diagnostics;
 using Microsoft.IO;
 using Screamer.Core.Configuration;
+using Screamer.Core.Configuration.Constants;
 using Screamer.Core.Configuration.Settings.Device;
 using Screamer.Core.Services.Api.Models;
 using Screamer.Core.Services.Stations.Providers.Presets.Models;
@@ -58,7 +59,7 @@ namespace Screamer.Core.Models
             Title = station.Title;
             WebsiteUrl = station.Links.Website;
             Tags = station.Tags ?? Array.Empty<string>();
-            Sources = station.Endpoints.Select(x => x.Url).ToImmutableArray();
+            Sources = station.Endpoints.Select(x => x.Href).ToImmutableArray();
             RemoteId = station.Id;
             SearchHash = FormatSearchHash(Title, WebsiteUrl, Tags);
         }

@@ -128,5 +128,5 @@ public static class StreamContextExtensions
     /// <param name="contexts">The list of stream contexts to stop.</param>
     /// <returns>A task that completes when all streams have stopped.</returns>
     public static Task StopAllAsync(this IReadOnlyList<StreamContext> contexts)
-        => Task.WhenAll(contexts.Select(context => context.StopAsync()));
+        => Task.WhenAll(contexts.Select(context => context.PlaybackControl.StopAsync(CancellationToken.None)));
 }

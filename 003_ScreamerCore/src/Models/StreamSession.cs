@@ -61,7 +61,7 @@ namespace Screamer.Core.Models
         public IReadOnlyList<Uri> Sources { get; } = Array.Empty<Uri>();
         public SourceStack SourceStack { get; }
 
-        public StreamSessionState State { get; private set; } = StreamSessionState.Stopped;
+        public StreamSessionState State { get; private set; } = StreamSessionState.Inactive;
 
         private void SetSessionState(StreamSessionState value)
         {
@@ -127,7 +127,7 @@ namespace Screamer.Core.Models
         {
             get
             {
-                if (State == StreamSessionState.Stopped)
+                if (State == StreamSessionState.Inactive)
                     return "Idle";
 
                 if (State == StreamSessionState.Connecting)
@@ -136,7 +136,7 @@ namespace Screamer.Core.Models
                 if (State == StreamSessionState.Aborting)
                     return "Aborting";
 
-                // Used only in states other than Stopped, Connecting and Aborting.
+                // Used only in states other than Inactive, Connecting and Aborting.
                 var description = GetStreamDescription();
                 if (string.IsNullOrWhiteSpace(description))
                     return "Stream";
@@ -343,7 +343,7 @@ namespace Screamer.Core.Models
                 _startTimeTrack = DateTime.UtcNow;
             }
 
-            if (state == StreamSessionState.Stopped || state == StreamSessionState.Stalled)
+            if (state == StreamSessionState.Inactive || state == StreamSessionState.Stalled)
             {
                 // Order matters here: the running spans are added to the totals before the start
                 // times are cleared, because both properties read those start times.

@@ -12,7 +12,7 @@ namespace Screamer.Core.Messages.Commands;
 /// </summary>
 public record HandleResourceUri() : SystemMessage, ICommand
 {
-    private Uri _uri = new Uri("");
+    private Uri _uri = new Uri("about:blank");
 
     /// <summary>The Uri to be handled.</summary>
     public Uri Uri {
@@ -63,6 +63,6 @@ public record HandleResourceUri() : SystemMessage, ICommand
     /// <inheritdoc />
     public virtual bool Equals(HandleResourceUri? other)
     {
-        return this == other || base.Equals(other) && EqualityComparer<Uri>.Default.Equals(_uri, other._uri);
+        return (object)this == other || base.Equals(other) && EqualityComparer<Uri>.Default.Equals(_uri, other._uri);
     }
 }

@@ -56,6 +56,6 @@ public record RestoreRunningInstance : SystemMessage, ICommand
     /// <inheritdoc />
     public virtual bool Equals(RestoreRunningInstance? other)
     {
-        return this == other || base.Equals(other);
+        return (object)this == other || base.Equals(other);
     }
 }

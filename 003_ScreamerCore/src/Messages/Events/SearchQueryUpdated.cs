@@ -1,4 +1,4 @@
-using Microsoft.Toolkit.Diagnostics;
+using CommunityToolkit.Diagnostics;
 using Screamer.Core.Services.Dispatcher.MessageTypes;
 
 namespace Screamer.Core.Messages.Events

@@ -15,7 +15,7 @@ public partial class AlbumArtFeature : IAlbumArtFeature
     /// Record keys compare by artist and title, so equal tracks share one entry. At most 10 tracks
     /// are kept.
     /// </summary>
-    private readonly LimitedSizeCache<Track, TrackAlbumArt> _albumArtCache = new(maximumSize: 10);
+    private readonly LimitedSizeCache<Track, TrackAlbumArt> _albumArtCache = new(maxItems: 10);
 
     public AlbumArtFeature(StreamContext streamContext, IAlbumArtProvider albumArtProvider, IDispatcher dispatcher)
     {

@@ -1,9 +1,12 @@
 using System;
+using System.Globalization;
 using System.Net.Http;
 using System.Text.Json;
 using System.Threading.Tasks;
 using CommunityToolkit.Diagnostics;
 using Microsoft.IO;
+using Screamer.Core.Services.Api.Models;
+using Screamer.Core.Services.IO;
 
 namespace Screamer.Core.Services.Api
 {
@@ -14,6 +17,28 @@ namespace Screamer.Core.Services.Api
 		public StationApi(HttpClient httpClient)
 		{
 			_httpClient = httpClient;
+		}
+
+		public async Task<StationsResponse> GetAllStationsAsync()
+		{
+			return await GetAsync<StationsResponse>(new Uri("api/stations", UriKind.Relative)).ConfigureAwait(true) ?? new StationsResponse();
+		}
+
+		public async Task<StationsResponse> GetLatestStationsAsync()
+		{
+			return await GetAsync<StationsResponse>(new Uri("api/stations/latest", UriKind.Relative)).ConfigureAwait(true) ?? new StationsResponse();
+		}
+
+		public async Task<StationsResponse> GetUpdatedStationsAsync(DateTime? since)
+		{
+			var query = since is { } time ? "?updatedSince=" + Uri.EscapeDataString(time.ToUniversalTime().ToString("o", CultureInfo.InvariantCulture)) : string.Empty;
+			return await GetAsync<StationsResponse>(new Uri("api/stations" + query, UriKind.Relative)).ConfigureAwait(true) ?? new StationsResponse();
+		}
+
+		public async Task<StationHealthResponse> PostStationHealthAsync(string stationId, StationHealth stationHealth)
+		{
+			var url = new Uri("api/stations/" + Uri.EscapeDataString(stationId) + "/health", UriKind.Relative);
+			return await PostAsync<StationHealth, StationHealthResponse>(url, stationHealth).ConfigureAwait(true) ?? new StationHealthResponse();
 		}
 
 		private async Task<TResponse?> GetAsync<TResponse>(Uri url)
@@ -27,7 +52,7 @@ namespace Screamer.Core.Services.Api
 			where TResponse : class
 		{
 			// The pooled stream is cleared before use.
-			using var stream = Temp.GetStream();
+			using var stream = MemoryStreamPool.Manager.GetStream();
 			stream.SetLength(0);
 
 			// request! means a null request throws here; serialization uses the runtime type, so

@@ -76,7 +76,7 @@ namespace Screamer.Core.Services.Data
                     // AssertBufferSize has already made room for sourceLength bytes.
                     fixed (byte* target = &t[o + l])
                     {
-                        System.Buffer.MemoryCopy(source.ToPointer(), target, sourceLength, sourceLength);
+                        global::System.Buffer.MemoryCopy(source.ToPointer(), target, sourceLength, sourceLength);
                     }
                 }
             });

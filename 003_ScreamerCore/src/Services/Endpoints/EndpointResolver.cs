@@ -54,7 +54,7 @@ namespace Screamer.Core.Services.Endpoints
             this.WhenResolvingEndpoint = whenResolvingEndpoint.AsObservable();
         }
 
-        public IObservable<(StreamContext context, Uri url)> WhenResolvingEndpoint { get; }
+        public IObservable<(StreamContext Context, Uri OriginalUrl)> WhenResolvingEndpoint { get; }
 
         /// <summary>
         /// Repeated calls are no-ops; after disposal, ResolveAsync would push into a disposed

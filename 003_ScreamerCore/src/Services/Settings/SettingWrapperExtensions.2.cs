@@ -5,6 +5,6 @@ namespace Screamer.Core.Services.Settings;
 /// <summary>
 /// Container for extension methods on settings wrappers.
 /// </summary>
-public static class SettingWrapperExtensions
+public static partial class SettingWrapperExtensions
 {
 }

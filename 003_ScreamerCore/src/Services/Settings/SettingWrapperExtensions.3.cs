@@ -3,7 +3,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace Screamer.Core.Services.Settings;
 
-public static class SettingWrapperExtensions
+public static partial class SettingWrapperExtensions
 {
     /// <summary>
     ///     Creates a <see cref="SettingsWrapper{TInterface,TImplementation}"/> from a service provider.

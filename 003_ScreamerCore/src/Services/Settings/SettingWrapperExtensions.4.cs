@@ -5,7 +5,7 @@ namespace Screamer.Core.Services.Settings
     /// <summary>
     /// Registers ISettings of a base type on top of the settings of a derived type.
     /// </summary>
-    public static class SettingWrapperExtensions
+    public static partial class SettingWrapperExtensions
     {
         public static IServiceCollection AddSettingsProxy<T0, T1>(this IServiceCollection services)
             where T0 : class, new()

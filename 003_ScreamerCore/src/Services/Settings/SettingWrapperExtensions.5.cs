@@ -3,7 +3,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace Screamer.Core.Services.Settings;
 
-public static class SettingWrapperExtensions
+public static partial class SettingWrapperExtensions
 {
     public static void AddSettingWrapper<TInterface, TImplementation>(this IServiceCollection services)
         where TInterface : class, new()

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using Screamer.Core.Configuration;
 
 namespace Screamer.Core.Infrastructure.Logging.Fenvania
@@ -10,7 +11,7 @@ namespace Screamer.Core.Infrastructure.Logging.Fenvania
 		{
 			// Fields are replaced on every call, so calling this twice overwrites the earlier
 			// build values.
-			entry.Set(LogFields.BuildCommit, LogFields.BuildId);
+			entry.Set(LogFields.BuildCommit, typeof(ScreamerVersion).Assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion);
 			entry.Set(LogFields.BuildDate, ScreamerVersion.BuildDate);
 			entry.Set(LogFields.BuildVersion, ScreamerVersion.Version.ToString());
 			return entry;
@@ -42,11 +43,11 @@ namespace Screamer.Core.Infrastructure.Logging.Fenvania
 
 		public static LogEntry AppendProcess(this LogEntry entry)
 		{
-			var process = System.Diagnostics.Process.GetCurrentProcess();
+			var process = global::System.Diagnostics.Process.GetCurrentProcess();
 			return entry.AppendProcess(process);
 		}
 
-		public static LogEntry AppendProcess(this LogEntry entry, System.Diagnostics.Process process)
+		public static LogEntry AppendProcess(this LogEntry entry, global::System.Diagnostics.Process process)
 		{
 			// StartTime is local time, so it is converted to UTC before subtracting from UtcNow. A
 			// start at 10:00 UTC read at 10:05 UTC gives 00:05:00.

@@ -5,6 +5,8 @@ using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 
+using Microsoft.Extensions.Configuration;
+using Screamer.Core.Configuration;
 using Screamer.Core.Services.Cache;
 using Screamer.Core.Models;
 
@@ -16,7 +18,15 @@ namespace Screamer.Core.Services.AlbumArt.Providers
     /// </summary>
     public sealed class GoogleAlbumArtProvider : IAlbumArtProvider
     {
-        public GoogleAlbumArtProvider(GetDefaultHttpClient getHttpClient) => _getHttpClient = getHttpClient;
+        private const string SearchAddress = "https://www.google.com/search?tbm=isch&q=";
+
+        private readonly string _searchAddress;
+
+        public GoogleAlbumArtProvider(GetDefaultHttpClient getHttpClient, IConfiguration configuration)
+        {
+            _getHttpClient = getHttpClient;
+            _searchAddress = configuration.GetValue(ScreamerVersionConfiguration.AlbumArtSearchAddressKey, SearchAddress)!;
+        }
 
         static readonly Regex imageTagRegex
             = new Regex("<img.+?class=\"(?<class>.*?)\".+?src=\"(?<src>.*?)\".*?alt=\"(?<alt>.*?)\".*?>");
@@ -35,7 +45,7 @@ namespace Screamer.Core.Services.AlbumArt.Providers
             // the q parameter.
             var query = "\"" + track.Artist + "\"" + " " + "\"" + track.Title;
 
-            var uri = new Uri("https://www.google.com/search?tbm=isch&q=" + Uri.EscapeDataString(query) + "&start=2");
+            var uri = new Uri(_searchAddress + Uri.EscapeDataString(query) + "&start=2");
 
             try
             {

@@ -13,7 +13,7 @@ public record Endpoint
     /// </summary>
     public Endpoint()
     {
-        Href = new Uri(string.Empty);
+        Href = new Uri("about:blank");
     }
 
     /// <summary>

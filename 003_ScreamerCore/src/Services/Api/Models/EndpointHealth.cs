@@ -10,7 +10,7 @@ public record EndpointHealth
 {
     public EndpointHealth()
     {
-        Href = new Uri(string.Empty);
+        Href = new Uri("about:blank");
     }
 
     /// <summary>

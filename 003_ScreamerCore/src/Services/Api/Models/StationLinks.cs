@@ -8,7 +8,7 @@ public record StationLinks
     {
         Application = string.Empty;
         Page = string.Empty;
-        Website = new Uri(string.Empty);
+        Website = new Uri("about:blank");
     }
 
     /// <summary>

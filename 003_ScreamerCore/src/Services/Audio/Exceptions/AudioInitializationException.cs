@@ -21,7 +21,7 @@ namespace Screamer.Core.Services.Audio.Exceptions
 
         /// <summary>
         /// Critical is derived from Error on every read, so setting the error later changes the
-        /// result; an unset error reads as None, which counts as critical.
+        /// result; an unset error reads as Unknown, which counts as critical.
         /// </summary>
         public bool Critical => IsCritical(Error);
 
@@ -43,12 +43,12 @@ namespace Screamer.Core.Services.Audio.Exceptions
         }
 
         /// <summary>
-        /// Only None and NativeLibrary are critical; every other error value is treated as
+        /// Only Unknown and NativeLibrary are critical; every other error value is treated as
         /// recoverable.
         /// </summary>
         private static bool IsCritical(AudioInitializationError error)
         {
-            if (error == AudioInitializationError.None || error == AudioInitializationError.NativeLibrary)
+            if (error == AudioInitializationError.Unknown || error == AudioInitializationError.NativeLibrary)
             {
                 return true;
             }

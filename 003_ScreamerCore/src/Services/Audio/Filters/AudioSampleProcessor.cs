@@ -1,5 +1,6 @@
 using System;
 using System.Reactive.Disposables;
+using Screamer.Core.Configuration.Settings;
 using Screamer.Core.Configuration.Settings.User;
 using Screamer.Core.Services.Settings;
 
@@ -14,6 +15,13 @@ namespace Screamer.Core.Services.Audio.Filters
         private readonly IAudioFilter[] _sampleProcessors;
 
         private bool _isDisposed;
+
+        public AudioSampleProcessor(ISettings<UserSettings> userSettings)
+        {
+            _sampleProcessors = new IAudioFilter[] { new Compressor(), new StereoSeparation() };
+            SetAudioSettings(userSettings.Value.Audio);
+            _disposables.Add(userSettings.WhenUpdated.Subscribe(update => SetAudioSettings(update.Value.Audio)));
+        }
 
         public void Dispose()
         {

@@ -26,7 +26,7 @@ public class AsxPlaylistParser : IPlaylistParser
 	private static readonly char[] _tagAttrDelimiter = [' ', '='];
 	private static readonly char[] _tagAttrValueDelimiter = [' ', '>'];
 
-	public (bool IsMatch, IReadOnlyList<Uri> Playlist) Parse(string playlist)
+	public (bool Success, IReadOnlyList<Uri> Urls) Parse(string playlist)
 	{
 		Guard.IsNotNull(playlist, nameof(playlist));
 
@@ -36,10 +36,10 @@ public class AsxPlaylistParser : IPlaylistParser
 			return (false, Array.Empty<Uri>());
 		}
 
-		// Only entry tags with an href that parses as an absolute URI are kept. Attribute names
-		// are matched case-sensitively.
+		// Only the ref tags of the entries, with an href that parses as an absolute URI, are kept.
+		// Attribute names are matched case-sensitively.
 		var entries = GetTags(playlist)
-			.Where(tag => tag.Name.Equals("entry", StringComparison.InvariantCultureIgnoreCase))
+			.Where(tag => tag.Name.Equals("ref", StringComparison.InvariantCultureIgnoreCase))
 			.Select(tag => new { Tag = tag, Href = tag.Attributes.TryGetValue("href", out var href) ? href : null })
 			.Select(entry => Uri.TryCreate(entry.Href, UriKind.Absolute, out var uri) ? uri : null)
 			.Where(uri => uri is not null)

@@ -11,7 +11,7 @@ public class ExtM3UPlaylistParser : IPlaylistParser
 {
 	private static readonly char[] _delimiter = ['\n', '\r'];
 
-	public (bool IsMatch, IReadOnlyList<Uri> Playlist) Parse(string playlist)
+	public (bool Success, IReadOnlyList<Uri> Urls) Parse(string playlist)
 	{
 		Guard.IsNotNull(playlist, nameof(playlist));
 

@@ -11,7 +11,7 @@ public class PlsPlaylistParser : IPlaylistParser
 {
 	private static readonly char[] _delimiter = ['\n', '\r'];
 
-	public (bool IsMatch, IReadOnlyList<Uri> Playlist) Parse(string playlist)
+	public (bool Success, IReadOnlyList<Uri> Urls) Parse(string playlist)
 	{
 		Guard.IsNotNull(playlist, nameof(playlist));
 
@@ -20,11 +20,11 @@ public class PlsPlaylistParser : IPlaylistParser
 			return (false, Array.Empty<Uri>());
 		}
 
-		// Each trimmed non-blank line is tried whole as an absolute URI. No key=value splitting is
-		// done, and lines that fail are dropped.
+		// The value of each non-blank line, after its first '=', is tried as an absolute URI, so
+		// File1=... entries count, and lines that fail are dropped.
 		var uris = playlist
 			.Split(_delimiter)
-			.Select(line => (Val: line.Trim(), Next: (string?)null))
+			.Select(line => (Val: line.Substring(line.IndexOf('=') + 1).Trim(), Next: (string?)null))
 			.Where(line => !string.IsNullOrWhiteSpace(line.Val))
 			.Select(line => UriHelper.CreateOrDefault(line.Val, UriKind.Absolute))
 			.Where(static uri => uri is not null)

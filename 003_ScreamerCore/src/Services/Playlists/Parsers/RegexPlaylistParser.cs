@@ -10,9 +10,14 @@ namespace Screamer.Core.Services.Playlists.Parsers;
 
 public class RegexPlaylistParser : IPlaylistParser
 {
-	private static readonly Regex _regex = new("");
+	private static readonly Regex _regex = RegexWithURL.InnerRegexRx;
 
 	private readonly List<Regex> _regexList;
+
+	/// <summary>
+	/// Finds a content type named in a playlist, such as type="audio/aacp"; group 1 is the type.
+	/// </summary>
+	public static readonly Regex ExtractTrackRegexRx = new(@"type\s*[=:]\s*[""']?(audio/[a-z0-9.+-]+)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
 	public RegexPlaylistParser()
 	{
@@ -20,10 +25,10 @@ public class RegexPlaylistParser : IPlaylistParser
 	}
 
 	/// <summary>
-	/// Every match of every regex in the list is tried as an absolute URI. IsMatch is true only if
+	/// Every match of every regex in the list is tried as an absolute URI. Success is true only if
 	/// at least one of them parses.
 	/// </summary>
-	public (bool IsMatch, IReadOnlyList<Uri> Playlist) Parse(string playlist)
+	public (bool Success, IReadOnlyList<Uri> Urls) Parse(string playlist)
 	{
 		Guard.IsNotNull(playlist, nameof(playlist));
 

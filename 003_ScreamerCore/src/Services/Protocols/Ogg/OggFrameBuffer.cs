@@ -1,4 +1,4 @@
-using Screamer.Core.Model;
+using Screamer.Core.Models;
 using System;
 using System.Buffers;
 using System.Collections.Generic;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Reactive.Disposables;
+using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using Screamer.Core.Models;
 using Screamer.Core.Services.Dispatcher;
@@ -18,6 +19,24 @@ public class AggregateStationProvider : IStationProvider, IDisposable
 
 	private readonly Subject<StationsUpdated> _stationsUpdatedSubject;
 	private bool _disposed;
+
+	/// <summary>
+	/// A change of any provider's list is announced as a change of this one, to subscribers and
+	/// through the dispatcher.
+	/// </summary>
+	public AggregateStationProvider(IDispatcher dispatcher, params IStationProvider[] stationProviders)
+	{
+		_stationProviders = stationProviders;
+		_stationsUpdatedSubject = new Subject<StationsUpdated>();
+		_whenStationsUpdated = _stationsUpdatedSubject.AsObservable();
+		_disposable = new CompositeDisposable(
+			stationProviders.Select(provider => provider.WhenStationsUpdated).Merge().Subscribe(_ =>
+			{
+				var stationsUpdated = new StationsUpdated(this);
+				_stationsUpdatedSubject.OnNext(stationsUpdated);
+				dispatcher.Publish(stationsUpdated);
+			}));
+	}
 
 	public IObservable<StationsUpdated> WhenStationsUpdated => _whenStationsUpdated;
 

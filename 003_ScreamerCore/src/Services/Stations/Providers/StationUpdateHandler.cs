@@ -52,7 +52,7 @@ public partial class StationUpdateHandler(
         // Every provider's update is started before any is awaited, so they run concurrently;
         // ToList forces this, since a lazy Select would start each one only when the loop reached
         // it.
-        var tasks = _stationProviders.Select(updater => updater.Update(requestedByUser)).ToList();
+        var tasks = _stationProviders.Select(updater => updater.UpdateStationsAsync(requestedByUser)).ToList();
 
         foreach (var task in tasks)
         {

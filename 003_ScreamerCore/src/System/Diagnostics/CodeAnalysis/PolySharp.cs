@@ -31,8 +31,6 @@ namespace System.Diagnostics.CodeAnalysis
 	/// This attribute is valid on members whose type is <see cref="global::System.Type"/> or <see cref="string"/>.
 	/// </remarks>
 	[global::System.CodeDom.Compiler.GeneratedCode("Polyfill", "2.1.0+6fc39143da76cad1f7a225df5a0ae32034bb6d11")]
-	[global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
-	[global::System.Diagnostics.DebuggerNonUserCode]
 	[global::System.Runtime.CompilerServices.CompilerGenerated]
 	[global::System.Flags]
 	public enum DynamicallyAccessedMemberTypes
@@ -100,8 +98,6 @@ namespace System.Runtime.CompilerServices
 {
 	/// <summary>The kind of accessor an UnsafeAccessorAttribute is targeting.</summary>
 	[global::System.CodeDom.Compiler.GeneratedCode("Polyfill", "2.1.0+6fc39143da76cad1f7a225df5a0ae32034bb6d11")]
-	[global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
-	[global::System.Diagnostics.DebuggerNonUserCode]
 	[global::System.Runtime.CompilerServices.CompilerGenerated]
 	public enum UnsafeAccessorKind
 	{

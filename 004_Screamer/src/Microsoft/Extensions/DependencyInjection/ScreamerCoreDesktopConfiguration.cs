@@ -14,6 +14,7 @@ namespace Microsoft.Extensions.DependencyInjection
         public static IServiceCollection AddScreamerCoreDesktop(this IServiceCollection services)
         {
             services.AddSingleton<PhysicalFileProvider>(ConfigureRegistration);
+            services.AddSingleton<IFileProvider>(provider => provider.GetRequiredService<PhysicalFileProvider>());
             return services;
         }
     }

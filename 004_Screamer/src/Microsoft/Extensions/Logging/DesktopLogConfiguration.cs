@@ -55,7 +55,7 @@ namespace Microsoft.Extensions.Logging
 		private static LogLevel ToLogLevel(IReadOnlyList<string> args)
 		{
 			// Checked before the debug flag, so Trace wins when both flags are given.
-			if (args.Contains("--trace-logginng"))
+			if (args.Contains("--trace-logging"))
 				return LogLevel.Trace;
 			if (args.Contains("--debug-logging"))
 				return LogLevel.Debug;

@@ -76,7 +76,7 @@ public class ApiStationProvider : IUpdateableStationProvider
         _localStationList ??= await LoadStations();
 
         // Don't update if not needed.
-        if (!requestedByUser && _localStationList.LastUpdate >= DateTime.Today)
+        if (!requestedByUser && _localStationList.LastUpdate >= DateTime.UtcNow.Date)
         {
             return StationUpdateResult.AlreadyUpToDate;
         }
@@ -109,7 +109,7 @@ public class ApiStationProvider : IUpdateableStationProvider
         try
         {
             var stationList = await _fileReference
-                .ReadJsonAsync(ApiStationProviderContext.Default);
+                .ReadJsonAsync<LocalStationList>(ApiStationProviderContext.Default);
 
             // A file that cannot be read or fails the version check is treated like a missing
             // file. That empty list forces a full update on the next refresh.
@@ -131,7 +131,7 @@ public class ApiStationProvider : IUpdateableStationProvider
     
     private void LoadWhenStationProviderStarts(IReadOnlyList<ApiStation> stations)
     {
-        _stations = stations.Select(Station.FromStationListV5).ToImmutableArray();
+        _stations = stations.Select(station => new Station(station)).ToImmutableArray();
         _whenStationsUpdated.OnNext(new StationsUpdated(this));
     }
     
@@ -166,10 +166,10 @@ public class ApiStationProvider : IUpdateableStationProvider
 
         // Does it have any changes?
         var currentMaxLastModified = _localStationList.Stations.Count > 0
-            ? (DateTime?)_localStationList.Stations.Max(s => s.LastModified)
+            ? (DateTime?)_localStationList.Stations.Max(s => s.Updated)
             : null;
         var insertedMaxLastModified = foundStations.Stations.Count > 0
-            ? (DateTime?)foundStations.Stations.Max(s => s.LastModified)
+            ? (DateTime?)foundStations.Stations.Max(s => s.Updated)
             : null;
         // Merges when the local list is empty or the newest fetched change is later than anything
         // held. If nothing was fetched, insertedMaxLastModified is null and the comparison is

@@ -12,9 +12,10 @@ using Screamer.Core.Configuration.Settings;
 using Screamer.Core.Models;
 using Screamer.Core.Services.Settings;
 using Screamer.Core.Services.Stations.Events;
-using Screamer.Core.Services.Stations.Extensions;
 using Screamer.Core.Services.Stations.Models;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
+using Screamer.Core.Configuration;
 using Screamer.Core.Services.Stations.Providers.Presets.Models;
 using Screamer.Core.Services.Storage;
 using Screamer.Core.Services.Tasks;
@@ -36,6 +37,10 @@ namespace Screamer.Core.Services.Stations.Providers.Presets
             "https://raw.githubusercontent.com/cydera/FmPlayer-presets/main/presets-v2.json");
 
         private static readonly Uri PresetsUri = new Uri("https://raw.githubusercontent.com/cydera/FmPlayer-presets/main/presets-v2.json");
+
+        private readonly Uri versionUri;
+
+        private readonly Uri presetsUri;
 
         private readonly Subject<StationsUpdated> stationsSubject = new Subject<StationsUpdated>();
 
@@ -62,8 +67,11 @@ namespace Screamer.Core.Services.Stations.Providers.Presets
             GetDefaultHttpClient getHttpClient,
             IFileProvider fileProvider,
             ISettings<DeviceSettings> deviceSettings,
-            ILogger<PresetsProvider> logger)
+            ILogger<PresetsProvider> logger,
+            IConfiguration configuration)
         {
+            versionUri = configuration.GetValue(ScreamerVersionConfiguration.PresetsVersionUriKey, VersionUri)!;
+            presetsUri = configuration.GetValue(ScreamerVersionConfiguration.PresetsUriKey, PresetsUri)!;
             this.deviceSettings = deviceSettings;
             this.getHttpClient = getHttpClient;
             file = fileProvider.GetFileReference("Presets._json");
@@ -166,7 +174,7 @@ namespace Screamer.Core.Services.Stations.Providers.Presets
 
         private async Task<int> GetRemoteVersionAsync()
         {
-            var json = await getHttpClient().GetStringAsync(VersionUri).ConfigureAwait(false);
+            var json = await getHttpClient().GetStringAsync(versionUri).ConfigureAwait(false);
             // A response that is not a plain integer counts as version 0. That is never higher
             // than the 0 used for a missing or unversioned file.
             if (int.TryParse(json, out int version))
@@ -181,14 +189,14 @@ namespace Screamer.Core.Services.Stations.Providers.Presets
         {
             var httpClient = getHttpClient();
 
-            var json = await httpClient.GetStringAsync(PresetsUri).ConfigureAwait(false);
-            // The version is written into the stored JSON so the next GetLocalVersionAsync can
-            // compare against it.
-            var jsonWithTimestamp = PresetsParser.AppendTimestamp(json, version);
+            using var json = await httpClient.GetStreamAsync(presetsUri).ConfigureAwait(false);
             // Parsing happens before the write, so if parsing throws, the previously stored file
             // is kept.
-            Models.Presets presets = PresetsParser.ParsePresets(jsonWithTimestamp);
-            await file.WriteTextAsync(jsonWithTimestamp).ConfigureAwait(false);
+            Models.Presets presets = await json.DeserializeFromJsonAsync(PresetsContext.CustomV2.PresetsV2).ConfigureAwait(false);
+            // The version is written into the stored JSON so the next GetLocalVersionAsync can
+            // compare against it.
+            presets.Version = version;
+            await file.WriteJsonAsync(PresetsContext.CustomV2, presets).ConfigureAwait(false);
             return presets;
         }
 

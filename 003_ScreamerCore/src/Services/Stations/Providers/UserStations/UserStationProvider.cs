@@ -57,7 +57,7 @@ public partial class UserStationProvider : IStationProvider, IDisposable
             // Loading runs in the background and failures are only logged, so a bad file leaves
             // the list empty instead of failing construction.
             _loadTask = SafeTask.Run(
-                LoadStationsAsync,
+                LoadAsync,
                 logger,
                 LogLevel.Warning,
                 "Failed to load user stations."

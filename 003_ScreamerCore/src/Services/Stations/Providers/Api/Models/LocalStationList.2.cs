@@ -17,8 +17,8 @@ public record LocalStationList
 		LastUpdate = DateTime.UtcNow.Date;
 		LastFullUpdate = DateTime.UtcNow.Date;
 
-		// Nulls are dropped and the list is sorted by Name, so merged lists come out sorted too.
-		Stations = stations.Where((e) => e != null).OrderBy((e) => e!.Name).ToImmutableArray();
+		// Nulls are dropped and the list is sorted by Title, so merged lists come out sorted too.
+		Stations = stations.Where((e) => e != null).OrderBy((e) => e!.Title).ToImmutableArray();
 	}
 
 	/// <summary>

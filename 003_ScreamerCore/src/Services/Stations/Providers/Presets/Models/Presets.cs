@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Text.Json.Serialization;
 
 namespace Screamer.Core.Services.Stations.Providers.Presets.Models;
 
@@ -41,10 +42,17 @@ public class Presets
 
     #region Properties
 
+    /// <summary>
+    /// Version of the list; a stored list without one counts as version 0.
+    /// </summary>
+    public int? Version { get; set; }
+
+    [JsonIgnore]
     public Category Tree => _presetsTreeHead;
 
     public IDictionary<string, PresetsStation> Stations => _presetsStations;
 
+    [JsonIgnore]
     public IDictionary<string, Category> Categories => _presetsCategories;
 
     #endregion

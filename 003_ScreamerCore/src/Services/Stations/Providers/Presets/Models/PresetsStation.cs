@@ -6,7 +6,7 @@ public record PresetsStation
 {
 	private IReadOnlyList<string> _tags = ImmutableArray.Create("v2.0.0");
 
-	public PresetsStation(string? id, string title, Uri websiteUrl, IEnumerable<Uri> sources)
+	public PresetsStation(string? id, string title, Uri websiteUrl, IReadOnlyList<Uri> sources)
 	{
 		Id = CalculateId(id, title, websiteUrl);
 		Title = title;

@@ -1,4 +1,4 @@
-using Microsoft.Toolkit.Diagnostics;
+using CommunityToolkit.Diagnostics;
 using Screamer.Core.Services.Dispatcher.MessageTypes;
 using Screamer.Core.Services.Stations.Providers.UserStations.Models;
 using System;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 
 namespace Screamer.Core.Desktop.Services.Logging.Extenders {
     public class ExceptionExtender: TinyLogger.ILogExtender {

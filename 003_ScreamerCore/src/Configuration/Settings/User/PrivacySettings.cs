@@ -1,0 +1,6 @@
+namespace Screamer.Core.Configuration.Settings.User;
+
+public class PrivacySettings
+{
+	public bool AllowAutomaticErrorReports { get; set; }
+}

@@ -1,0 +1,27 @@
+namespace Screamer.Core.Configuration.Settings.User;
+
+public class UserInterfaceSettings
+{
+	public bool AlwaysOnTop { get; set; }
+
+	public bool DisableAddFavoriteNotification { get; set; }
+
+	public bool HideWhenClosed { get; set; }
+
+	public bool HideWhenMinimized { get; set; }
+
+	public bool ReverseLogList { get; set; }
+
+	public bool ShowAlbumArt { get; set; } = true;
+
+	public bool ShowFavoritesOnly { get; set; }
+
+	public bool ShowLogOnConnect { get; set; }
+
+	public bool ShowStationsOnStartup { get; set; } = true;
+
+	public bool SystemNotificationOnTrackChange { get; set; }
+
+	/// <summary>Refresh rate of the level meter in Hz; 0 turns it off.</summary>
+	public int VisualizationFrequency { get; set; } = 60;
+}

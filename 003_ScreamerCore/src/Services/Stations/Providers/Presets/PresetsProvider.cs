@@ -78,8 +78,8 @@ namespace Screamer.Core.Services.Stations.Providers.Presets
             if (file.Exists())
             {
                 // Stored presets are read in the background; a failure is only logged as a
-                // warning, and Stations stays empty until the read finishes.
-                SafeTask.Run(
+                // warning, and the first read of Stations waits until the read finishes.
+                taskToLoadStations = SafeTask.Run(
                     async () =>
                     {
                         await ReadStationsAsync()

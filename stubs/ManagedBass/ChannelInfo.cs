@@ -1,0 +1,24 @@
+// Stand-in for the BASS audio library's .NET wrapper (ManagedBass), written from the callers in 001_Microsoft.
+namespace ManagedBass;
+
+/// <summary>Format of a channel as reported by <see cref="Bass.ChannelGetInfo(int)"/>.</summary>
+public readonly struct ChannelInfo
+{
+	internal ChannelInfo(int frequency, int channels, BassFlags flags, ChannelType channelType)
+	{
+		Frequency = frequency;
+		Channels = channels;
+		Flags = flags;
+		ChannelType = channelType;
+	}
+
+	/// <summary>Sample rate in Hz.</summary>
+	public int Frequency { get; }
+
+	/// <summary>Number of channels (1 mono, 2 stereo).</summary>
+	public int Channels { get; }
+
+	public BassFlags Flags { get; }
+
+	public ChannelType ChannelType { get; }
+}

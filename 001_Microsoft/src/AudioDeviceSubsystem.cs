@@ -45,8 +45,8 @@ internal sealed partial class AudioDeviceSubsystem : IDisposable, IAudioSubsyste
         // update.
         _subscriptions = new CompositeDisposable(
             settings.WhenUpdated.Where(evt =>
-                    !EqualityComparer<string?>.Default.Equals(evt.PreviousValue.OutputDeviceId,
-                        evt.NewValue.OutputDeviceId))
+                    !EqualityComparer<string?>.Default.Equals(_requestedDeviceId,
+                        evt.Value.OutputDeviceId))
                 .SubscribeAsync(async _ => await Initialize())
         );
     }

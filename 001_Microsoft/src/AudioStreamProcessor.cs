@@ -3,6 +3,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Screamer.Core.Services.Audio.Filters;
 using System;
+using System.Runtime.InteropServices;
 
 internal sealed partial class AudioStreamProcessor
 {
@@ -28,7 +29,7 @@ internal sealed partial class AudioStreamProcessor
         _samples = new float[sampleCount];
       }
 
-      var result = Bass.ChannelGetData(handle, _samples, length);
+      var result = Bass.ChannelGetData(managedStream.GetDecodingStreamHandle(), _samples, length);
       // On failure the error is logged and the buffer still goes to processing, possibly holding
       // earlier samples.
       if (result == -1)
@@ -40,10 +41,8 @@ internal sealed partial class AudioStreamProcessor
       }
 
       var samples = _samples.AsSpan(0, sampleCount);
-      audioSampleProcessor.ProcessSamples(
-        samples,
-        PlaybackSession.BASS_SettingChannels
-      );
+      audioSampleProcessor.ProcessAudio(_samples, sampleCount);
+      Marshal.Copy(_samples, 0, buffer, sampleCount);
 
       // A copy is published because the shared buffer is overwritten on the next callback.
       managedStream.Samples.OnNext(samples.ToArray());

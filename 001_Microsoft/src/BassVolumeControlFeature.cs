@@ -26,6 +26,6 @@ internal sealed partial class BassVolumeControlFeature: BaseVolumeControlFeature
   /// </summary>
   protected override void ApplyVolume(double volume)
   {
-    SetChannelVolume(_managedStream.GetOutputHandle(), volume);
+    SetChannelVolume(_managedStream.GetNativeStreamHandle(), volume);
   }
 }

@@ -17,7 +17,7 @@ internal sealed partial class EndpointStreamFeature
         {
             // Checked before each attempt so an abort issued during a slow previous attempt stops
             // further tries.
-            if (_streamContext.Session.State == StreamSessionState.Aborted)
+            if (_streamContext.Session.State == StreamSessionState.Aborting)
             {
                 throw new ConnectionAbortedException().WithContext(_streamContext);
             }
@@ -41,6 +41,7 @@ internal sealed partial class EndpointStreamFeature
             }
 
             await WaitForDownloadStartAsync();
+            await StartPlaybackAsync();
 
             break;
         }
@@ -55,7 +56,7 @@ internal sealed partial class EndpointStreamFeature
 
     private async Task StartPlaybackAsync()
     {
-        if (_streamContext.Session.State == StreamSessionState.Aborted)
+        if (_streamContext.Session.State == StreamSessionState.Aborting)
         {
             // The decoding stream is stopped before throwing so it stops downloading.
             Bass.ChannelStop(_fwd.GetDecodingStreamHandle());
@@ -90,16 +91,19 @@ internal sealed partial class EndpointStreamFeature
         }
 
         ChannelEffects.Apply(_fwd.GetEffects());
-        _fwd.GetDownloadHandler().Start();
 
         MetadataSync metadataSync = _streamContext.Features.GetRequiredFeature<MetadataSync>();
 
         await metadataSync.ReadInitialAsync();
+        // Started once the stream details are read, so the session's frame parser gets the
+        // downloaded bytes from the start of the stream.
+        _fwd.GetDownloadHandler().Start();
         await metadataSync.ReadTagsAsync();
         await metadataSync.PublishAsync();
 
         // Activated last, after metadata is published, so end-of-stream handling cannot fire on a
         // half-started session.
         _fwd.GetSyncTrigger().Activate();
+        _fwd.BeginPlayback();
     }
 }

@@ -28,7 +28,7 @@ internal sealed partial class EndpointStreamFeature : BasePlaybackControlFeature
     }
 
     /// <summary>
-    /// Tears down the current stream; skipFade also suppresses the move to Idle, so a dispose-time
+    /// Tears down the current stream; skipFade also suppresses the move to Inactive, so a dispose-time
     /// stop leaves the session state as it was.
     /// </summary>
     private async Task StopInternalAsync(bool skipFade)
@@ -38,11 +38,11 @@ internal sealed partial class EndpointStreamFeature : BasePlaybackControlFeature
             return;
         }
 
-        // While reconnecting there is no running stream to free, so marking the session Aborted
+        // While connecting there is no running stream to free, so marking the session Aborting
         // makes the pending connect loop throw instead.
-        if (_streamContext.Session.State == StreamSessionState.Reconnect)
+        if (_streamContext.Session.State == StreamSessionState.Connecting)
         {
-            await _streamContext.Session.SetState(StreamSessionState.Aborted);
+            await _streamContext.Session.SetState(StreamSessionState.Aborting);
         }
         else
         {
@@ -59,6 +59,7 @@ internal sealed partial class EndpointStreamFeature : BasePlaybackControlFeature
             {
                 // The sync trigger is cancelled before the channels stop so an end-of-stream sync
                 // raised by the stop is not handled as a natural end.
+                _fwd.EndPlayback();
                 _fwd.GetSyncTrigger().Cancel();
                 ChannelEffects.Remove(_fwd.GetEffects());
 
@@ -73,7 +74,7 @@ internal sealed partial class EndpointStreamFeature : BasePlaybackControlFeature
 
             if (!skipFade)
             {
-                await _streamContext.Session.SetState(StreamSessionState.Idle);
+                await _streamContext.Session.SetState(StreamSessionState.Inactive);
             }
         }
     }

@@ -96,22 +96,23 @@ internal sealed partial class MetadataSync: IDisposable
   }
 
   /// <summary>
-  /// Reads tags from the native stream and pushes a trimmed title and artist to the session.
+  /// Reads tags from the native stream and pushes a trimmed title and the station website to the
+  /// session, then reads the track.
   /// </summary>
   private async Task HandleStreamCreated(
     StreamContext streamContext
   )
   {
-    var (streamType, _, _, _, _) = StreamInfoReader.Read(_managedStream.GetStreamHandle());
+    var (streamType, _, _, _, _) = StreamInfoReader.Read(_managedStream.GetDecodingStreamHandle());
 
-    var oggCommentList = ReadTags(_managedStream.GetStreamHandle(), _managedStream.MetadataTagType);
+    var oggCommentList = ReadTags(_managedStream.GetDecodingStreamHandle(), _managedStream.MetadataTagType);
     if (oggCommentList.Length > 0)
     {
       LogBassHelpersTagReadMetaError(_logger, oggCommentList, null);
     }
 
     var streamVendorCommentList =
-      ReadTags(_managedStream.GetStreamHandle(), TagType.ICY);
+      ReadTags(_managedStream.GetDecodingStreamHandle(), TagType.ICY);
     if (streamVendorCommentList.Length > 0)
     {
       LogBassHelpersTagReadIcyError(_logger, streamVendorCommentList, null);
@@ -119,15 +120,16 @@ internal sealed partial class MetadataSync: IDisposable
 
     // WMA tags are read only for WMA streams; other stream types use an empty list so the lookups
     // below find nothing there.
-    var icyCommentList = streamType == StreamType.Wma
-      ? ReadTags(_managedStream.GetStreamHandle(), TagType.WMA)
+    var icyCommentList = streamType == StreamType.WMA
+      ? ReadTags(_managedStream.GetDecodingStreamHandle(), TagType.WMA)
       : [];
     if (icyCommentList.Length > 0)
     {
       LogBassHelpersTagReadWmaError(_logger, icyCommentList, null);
     }
 
-    var icyTitle = FromTag(icyCommentList, "icy-")?.Trim();
+    var icyTitle = FromTag(streamVendorCommentList, "icy-name")?.Trim();
+    var website = FromTag(streamVendorCommentList, "icy-url")?.Trim();
 
     // Sources are tried in order: metadata tags, then ICY, then WMA; the first one with a match
     // wins.
@@ -157,8 +159,10 @@ internal sealed partial class MetadataSync: IDisposable
 
     await _streamContext.Session.UpdateMetadata(
       title,
-      artist
+      website
     );
+
+    await UpdateTrackAsync();
   }
 
   private async Task RefreshAsync()
@@ -168,8 +172,8 @@ internal sealed partial class MetadataSync: IDisposable
 
   private async Task UpdateStreamInfoAsync()
   {
-    var (streamType, streamFormat, sampleRate, bitrate, _) =
-      StreamInfoReader.Read(_managedStream.GetStreamHandle());
+    var (streamType, streamFormat, bitrate, sampleRate, _) =
+      StreamInfoReader.Read(_managedStream.GetDecodingStreamHandle());
     // A zero or negative bitrate means no usable stream details yet, so the session keeps its
     // previous values.
     if (bitrate <= 0)
@@ -180,23 +184,23 @@ internal sealed partial class MetadataSync: IDisposable
     await _streamContext.Session.UpdateStreamInfo(
       streamType,
       streamFormat,
-      sampleRate,
-      bitrate
+      bitrate,
+      sampleRate
     );
   }
 
   private async Task UpdateTrackAsync()
   {
-    var (streamType, _, _, _, _) = StreamInfoReader.Read(_managedStream.GetStreamHandle());
+    var (streamType, _, _, _, _) = StreamInfoReader.Read(_managedStream.GetDecodingStreamHandle());
 
-    var tags = ReadTags(_managedStream.GetStreamHandle());
+    var tags = ReadTags(_managedStream.GetDecodingStreamHandle());
     if (tags.Length > 0)
     {
       LogBassHelpersTagReadAllError(_logger, tags, null);
     }
 
     var oggTags = streamType == StreamType.Ogg
-      ? ReadTags(_managedStream.GetStreamHandle(), TagType.OGG)
+      ? ReadTags(_managedStream.GetDecodingStreamHandle(), TagType.OGG)
       : [];
     if (oggTags.Length > 0)
     {

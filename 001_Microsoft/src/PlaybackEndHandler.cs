@@ -5,7 +5,6 @@ using Microsoft.Extensions.Logging;
 using Screamer.Core.Models;
 using Screamer.Core.Services.Dispatcher;
 using Screamer.Core.Services.Streaming.Events;
-using Screamer.Core.Services.Streaming.SourceNavigation;
 
 internal sealed partial class PlaybackEndHandler : IPlaybackLifecycle
 {
@@ -35,7 +34,7 @@ internal sealed partial class PlaybackEndHandler : IPlaybackLifecycle
     {
         LogDiagnostic("Preparing next track...");
 
-        await _streamContext.PlaybackControl.StopAsync();
+        await _streamContext.PlaybackControl.StopAsync(CancellationToken.None);
 
         // An empty stack means nothing to fall back to, so playback ends for good.
         if (_streamContext.Session.SourceStack.IsEmpty())
@@ -46,6 +45,6 @@ internal sealed partial class PlaybackEndHandler : IPlaybackLifecycle
             return;
         }
 
-        await _streamContext.PlaybackControl.NextAsync();
+        await _streamContext.PlaybackControl.NextAsync(CancellationToken.None);
     }
 }

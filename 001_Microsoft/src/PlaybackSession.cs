@@ -18,11 +18,11 @@ internal sealed partial class PlaybackSession : IDisposable
     private readonly IReadOnlyList<IPlaybackLifecycle> _playbackControlSubFeatures;
 
     /// <summary>
-    /// The incoming handle is stored before the helpers are built, since they receive this session.
+    /// The output device is stored before the helpers are built, since they receive this session.
     /// </summary>
-    public PlaybackSession(IServiceProvider serviceProvider, StreamContext streamContext, int streamHandle)
+    public PlaybackSession(IServiceProvider serviceProvider, StreamContext streamContext, int outputDevice)
     {
-        PutDecodingHandle(streamHandle);
+        _outputDevice = outputDevice;
         _syncTrigger = new StreamSyncTrigger(serviceProvider, streamContext, this);
         _downloadHandler = new DownloadHandler(serviceProvider, streamContext);
         _streamProcessor = new AudioStreamProcessor(serviceProvider, this);

@@ -44,7 +44,7 @@ internal sealed partial class PlaybackStopper: IPlaybackLifecycle
   {
     LogEventReceived(_logger, nameof(StopAsync));
 
-    await _streamContext.PlaybackControl.StopAsync();
+    await _streamContext.PlaybackControl.StopAsync(CancellationToken.None);
 
     await _dispatcher.Publish(
       new StoppedPlayback(_streamContext, "BassAudioPlaybackControlSource")

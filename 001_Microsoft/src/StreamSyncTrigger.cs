@@ -66,6 +66,7 @@ internal sealed partial class StreamSyncTrigger: IDisposable
       return;
     }
 
+    Cancel();
     _streamCreated.Dispose();
 
     _isDisposed = true;

@@ -56,6 +56,7 @@ public sealed class TestHost : IAsyncDisposable
 				collection.AddScreamerCoreSettings();
 				collection.AddSettingsFile<DeviceSettings>(TestSettingsContext.Default);
 				collection.AddScreamerCore(args);
+				collection.AddBassAudio();
 				collection.AddScreamerCoreDesktop();
 				services?.Invoke(collection);
 			})

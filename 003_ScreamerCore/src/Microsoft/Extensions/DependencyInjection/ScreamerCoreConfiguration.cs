@@ -7,6 +7,7 @@ using Screamer.Core.Models;
 using Screamer.Core.Services.AlbumArt;
 using Screamer.Core.Services.AlbumArt.Providers;
 using Screamer.Core.Services.Api;
+using Screamer.Core.Services.Audio.Filters;
 using Screamer.Core.Services.Dispatcher;
 using Screamer.Core.Services.Endpoints;
 using Screamer.Core.Services.Hosting;
@@ -77,6 +78,7 @@ public static class ScreamerCoreConfiguration
 		services.AddSingleton<IAlbumArtProvider, GoogleAlbumArtProvider>();
 		services.AddSingleton<IStreamContextFeatureProvider, AlbumArtFeatureProvider>();
 		services.AddSingletonWithInterfaces(typeof(StatisticsService));
+		services.AddSingleton<IAudioSampleProcessor, AudioSampleProcessor>();
 
 		services.AddSingleton<ISystemMessageSerializer, SystemMessageSerializer>();
 		services.AddJsonData();

@@ -71,8 +71,9 @@ public class ApiStationProvider : IUpdateableStationProvider
     /// </summary>
     public async Task<StationUpdateResult> UpdateStationsAsync(bool requestedByUser)
     {
-        // Covers updates that start before the initial load has assigned the list, so the date
-        // checks below never run against null.
+        // Waits for the initial load, so it cannot replace the list of an update that finished
+        // first; the fallback covers a list that is still unassigned.
+        await (_loadStationsTask ?? Task.CompletedTask);
         _localStationList ??= await LoadStations();
 
         // Don't update if not needed.

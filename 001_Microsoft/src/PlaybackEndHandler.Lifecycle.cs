@@ -1,0 +1,31 @@
+using System;
+using ManagedBass;
+using Screamer.Core.Services.Tasks;
+
+internal sealed partial class PlaybackEndHandler
+{
+    private SyncProcedure? _endProcedure;
+    private int _endSync;
+
+    /// <summary>
+    /// Watches for the end of the decoding stream, which moves on to the next source.
+    /// </summary>
+    public void BeginPlayback()
+    {
+        _endProcedure ??= (_, _, _, _) =>
+        {
+            _endCount++;
+            SafeTask.Run(HandlePlaybackEndAsync, _logger);
+        };
+        _endSync = Bass.ChannelSetSync(_bassAudioSource.GetDecodingStreamHandle(), SyncFlags.End, 0, _endProcedure);
+    }
+
+    public void EndPlayback()
+    {
+        if (_endSync != 0)
+        {
+            Bass.ChannelRemoveSync(_bassAudioSource.GetDecodingStreamHandle(), _endSync);
+            _endSync = 0;
+        }
+    }
+}

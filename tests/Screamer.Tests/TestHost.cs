@@ -1,10 +1,11 @@
-using System.Text.Json.Serialization;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using Screamer.Core.Configuration;
-using Screamer.Core.Configuration.Settings;
+
+// The audio library is one per process, as in the program, so hosts must not run side by side.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Screamer.Tests;
 
@@ -54,8 +55,9 @@ public sealed class TestHost : IAsyncDisposable
 			.ConfigureServices(collection =>
 			{
 				collection.AddScreamerCoreSettings();
-				collection.AddSettingsFile<DeviceSettings>(TestSettingsContext.Default);
 				collection.AddScreamerCore(args);
+				collection.AddScreamerCoreUiSettings();
+				collection.AddScreamerCoreUi();
 				collection.AddBassAudio();
 				collection.AddScreamerCoreDesktop();
 				services?.Invoke(collection);
@@ -64,6 +66,7 @@ public sealed class TestHost : IAsyncDisposable
 			{
 				logging.SetCommandLineOptions(args);
 				logging.AddDesktopTinyLogger(false);
+				logging.AddUiLogger();
 			})
 			.Build();
 		await host.StartAsync();
@@ -87,9 +90,4 @@ public sealed class TestHost : IAsyncDisposable
 		await Host.StopAsync();
 		Host.Dispose();
 	}
-}
-
-[JsonSerializable(typeof(DeviceSettings))]
-internal partial class TestSettingsContext : JsonSerializerContext
-{
 }

@@ -5,7 +5,7 @@ public static class UriHelper
 {
     public static Uri? CreateOrDefault(string src, UriKind uriKind = UriKind.Absolute) => Uri.TryCreate(src, uriKind, out var uri) ? uri : null;
 
-    public static bool CanConnectTo(Uri uri)
+    public static bool CanConnectTo(this Uri uri)
     {
         var scheme = uri.Scheme;
         // Only HTTP, HTTPS, FTP and net.tcp count as reachable; file or relative-style schemes

@@ -154,5 +154,14 @@ namespace Screamer.Core.Resources {
                 return ResourceManager.GetString("PlaybackFailedAudioNotInitialized", resourceCulture);
             }
         }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Skip this error.
+        /// </summary>
+        public static string SkipThisError {
+            get {
+                return ResourceManager.GetString("SkipThisError", resourceCulture);
+            }
+        }
     }
 }

@@ -104,7 +104,7 @@ public sealed class AlbumArtModel : IAlbumArtModel,
     public bool ToggleAlbumArt() {
         // Flips the setting and returns the new value, true meaning album art is now shown.
         var result = false;
-        _ = _userSettings.Modify(x => {
+        _userSettings.Modify(x => {
             result = x.UserInterface.ShowAlbumArt = !x.UserInterface.ShowAlbumArt;
         });
 

@@ -1,6 +1,6 @@
 namespace Screamer.Core.Ui.ApplicationModels
 {
-  using System;
+  using global::System;
 
   using Screamer.Core.Models;
   using Screamer.Core.Services.Dispatcher.MessageTypes;

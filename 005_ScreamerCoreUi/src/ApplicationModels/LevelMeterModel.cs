@@ -1,5 +1,6 @@
 using System;
 using System.Reactive.Disposables;
+using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
 using Screamer.Core.Models;
@@ -22,7 +23,7 @@ namespace Screamer.Core.Ui.ApplicationModels
     {
         private readonly CompositeDisposable disposables;
         private readonly IStreamContextFactory streamContextFactory;
-        private readonly ISettings<Configuration.Settings.UserSettings> settings;
+        private readonly ISettings<Screamer.Core.Configuration.Settings.UserSettings> settings;
         private readonly Subject<IEvent> eventSubject;
 
         private bool isDisposed;
@@ -30,6 +31,16 @@ namespace Screamer.Core.Ui.ApplicationModels
         private bool isWindowActive;
 
         private readonly IObservable<IEvent> whenUpdated;
+
+        public LevelMeterModel(IStreamContextFactory streamContextFactory, ISettings<Screamer.Core.Configuration.Settings.UserSettings> settings)
+        {
+            this.streamContextFactory = streamContextFactory;
+            this.settings = settings;
+            eventSubject = new Subject<IEvent>();
+            whenUpdated = eventSubject.AsObservable();
+            // A new refresh rate is passed on, so the meter starts, stops or changes its pace.
+            disposables = new CompositeDisposable(settings.WhenUpdated.Subscribe(eventSubject.OnNext));
+        }
 
         /// <summary>
         /// All four conditions must hold; a frequency of zero or less turns the meter off, and the

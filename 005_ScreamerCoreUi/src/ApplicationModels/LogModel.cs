@@ -74,12 +74,12 @@ public sealed class LogModel : ILogModel,
         (LogMessageType? type, string description) = (_lastState, context.Session.State) switch
         {
             { Item2: StreamSessionState.Connecting }                                            => (LogMessageType.Connecting, context.Station.Title),
-            { _lastState: StreamSessionState.Connecting, Item2: StreamSessionState.Connected } => (LogMessageType.Connected, context.Session.StateDescription),
-            { _lastState: StreamSessionState.Stalled, Item2: StreamSessionState.Connected }    => (LogMessageType.Resumed, string.Empty),
+            { _lastState: StreamSessionState.Connecting, Item2: StreamSessionState.Active } => (LogMessageType.Connected, context.Session.StateDescription),
+            { _lastState: StreamSessionState.Stalled, Item2: StreamSessionState.Active }    => (LogMessageType.Resumed, string.Empty),
             { Item2: StreamSessionState.Stalled }                                               => (LogMessageType.Stalled, string.Empty),
-            { Item2: StreamSessionState.Stopped }                                               => (LogMessageType.Stopped, string.Empty),
+            { Item2: StreamSessionState.Inactive }                                               => (LogMessageType.Stopped, string.Empty),
             { Item2: StreamSessionState.Aborting }                                              => (LogMessageType.Aborting, string.Empty),
-            _                                                                                   => (null, string.Empty)
+            _                                                                                   => ((LogMessageType?)null, string.Empty)
         };
 
         if (type is not null)
@@ -90,7 +90,7 @@ public sealed class LogModel : ILogModel,
         // Title and track updates arriving while connecting are dropped by the Connected check in
         // the report methods, so they are reported here once connected. This must run before
         // _lastState is overwritten below.
-        if (_lastState == StreamSessionState.Connecting && context.Session.State == StreamSessionState.Connected)
+        if (_lastState == StreamSessionState.Connecting && context.Session.State == StreamSessionState.Active)
         {
             ReportSessionTitle(context);
             ReportTrack(context);
@@ -118,7 +118,7 @@ public sealed class LogModel : ILogModel,
     private void ReportSessionTitle(StreamContext context)
     {
         // Same gate as ReportTrack: only the latest, connected context is logged.
-        if (!context.IsLatest || context.Session.State != StreamSessionState.Connected)
+        if (!context.IsLatest || context.Session.State != StreamSessionState.Active)
         {
             return;
         }
@@ -138,7 +138,7 @@ public sealed class LogModel : ILogModel,
 
     private void ReportTrack(StreamContext context)
     {
-        if (!context.IsLatest || context.Session.State != StreamSessionState.Connected)
+        if (!context.IsLatest || context.Session.State != StreamSessionState.Active)
         {
             return;
         }

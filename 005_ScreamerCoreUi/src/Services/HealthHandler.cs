@@ -37,7 +37,7 @@ namespace Screamer.Core.Ui.Services
             // level.
             return SafeTask.Run(async () =>
             {
-                await ReportConnectionStatusAsync(message.StreamContext);
+                await ReportConnectionStatusAsync(message.Context);
             }, _logger, LogLevel.Information);
         }
 
@@ -45,7 +45,7 @@ namespace Screamer.Core.Ui.Services
         {
             return SafeTask.Run(async () =>
             {
-                await ReportConnectionStatusAsync(message.StreamContext);
+                await ReportConnectionStatusAsync(message.Context);
             }, _logger, LogLevel.Information);
         }
 

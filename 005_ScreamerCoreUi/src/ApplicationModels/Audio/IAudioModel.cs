@@ -1,8 +1,8 @@
 namespace Screamer.Core.Ui.ApplicationModels.Audio
 {
-  using System;
-  using System.Collections.Generic;
-  using System.Threading.Tasks;
+  using global::System;
+  using global::System.Collections.Generic;
+  using global::System.Threading.Tasks;
 
   using Screamer.Core.Models;
   using Screamer.Core.Services.Audio;

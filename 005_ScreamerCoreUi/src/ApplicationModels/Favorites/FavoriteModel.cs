@@ -88,7 +88,7 @@ namespace Screamer.Core.Ui.ApplicationModels.Favorites
                 return favoriteStationIds
                     .Where(stationByIdLookup.ContainsKey)
                     .Select(stationId => stationByIdLookup[stationId])
-                    .OrderBy(station => station.Name)
+                    .OrderBy(station => station.Title)
                     .ToList();
             }
         }

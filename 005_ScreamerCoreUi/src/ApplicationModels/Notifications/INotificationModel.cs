@@ -40,7 +40,7 @@ namespace Screamer.Core.Ui.ApplicationModels.Notifications
     /// <summary>
     /// Emits Unit only, so subscribers re-read Notifications to get the change.
     /// </summary>
-    IObservable<System.Reactive.Unit> WhenUpdated { get; }
+    IObservable<global::System.Reactive.Unit> WhenUpdated { get; }
 
     #endregion
   }

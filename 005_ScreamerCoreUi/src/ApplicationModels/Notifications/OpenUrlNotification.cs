@@ -8,7 +8,7 @@ namespace Screamer.Core.Ui.ApplicationModels.Notifications;
 public record OpenUrlNotification : Notification
 {
     public OpenUrlNotification(Guid ProviderId)
-        : base(ProviderId, NotificationType.Neutral, string.Empty, DefaultIcon)
+        : base(ProviderId, NotificationType.Neutral, string.Empty)
     {
     }
 

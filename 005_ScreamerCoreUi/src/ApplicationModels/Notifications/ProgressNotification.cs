@@ -8,7 +8,7 @@ namespace Screamer.Core.Ui.ApplicationModels.Notifications;
 public record ProgressNotification : Notification
 {
     public ProgressNotification(Guid ProviderId, NotificationType NotificationType, string Message)
-        : base(ProviderId, NotificationType, Message, DefaultIcon)
+        : base(ProviderId, NotificationType, Message)
     {
     }
 

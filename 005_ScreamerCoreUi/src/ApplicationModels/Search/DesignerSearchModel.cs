@@ -15,7 +15,7 @@ public class DesignerSearchModel : ISearchModel
     /// <summary>
     /// Completes at once without emitting, so subscribers never see an update.
     /// </summary>
-    private readonly IObservable<Services.Dispatcher.MessageTypes.IEvent> _whenUpdate = Observable.Empty<Services.Dispatcher.MessageTypes.IEvent>();
+    private readonly IObservable<Screamer.Core.Services.Dispatcher.MessageTypes.IEvent> _whenUpdate = Observable.Empty<Screamer.Core.Services.Dispatcher.MessageTypes.IEvent>();
 
     public string CurrentQuery
     {
@@ -33,7 +33,7 @@ public class DesignerSearchModel : ISearchModel
         }
     }
 
-    public IObservable<Services.Dispatcher.MessageTypes.IEvent> WhenUpdated
+    public IObservable<Screamer.Core.Services.Dispatcher.MessageTypes.IEvent> WhenUpdated
     {
         get
         {

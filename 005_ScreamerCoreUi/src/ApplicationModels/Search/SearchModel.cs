@@ -2,7 +2,6 @@ using Microsoft.Extensions.Logging;
 using Polly;
 using Screamer.Core.Configuration.Settings;
 using Screamer.Core.Models;
-using Screamer.Core.Models.Stations;
 using Screamer.Core.Services.Dispatcher;
 using Screamer.Core.Services.Dispatcher.HandlerTypes;
 using Screamer.Core.Services.Dispatcher.MessageTypes;
@@ -28,7 +27,7 @@ public sealed partial class SearchModel : ISearchModel,
     IExecute<SearchSubmit>,
     IObserve<FavoriteAdded>,
     IObserve<FavoriteRemoved>,
-    IObserve<Services.Streaming.Events.StateChanged>
+    IObserve<Screamer.Core.Services.Streaming.Events.StateChanged>
 {
     private readonly CompositeDisposable disposables;
     private readonly IDispatcher dispatcher;
@@ -88,26 +87,25 @@ public sealed partial class SearchModel : ISearchModel,
         var userSettings = await this.settings.ReadAsync();
 
         var isBlankQuery = string.IsNullOrWhiteSpace(query);
-        // Favourites and contexts are both matched on Uri.ToString(), so the key strings must be
-        // built the same way on both sides.
+        // Favourites and contexts are both matched on the station id.
         var favorites = new HashSet<string>(userSettings.Favorites);
-        // This is a lookup rather than a dictionary because several contexts can share one station
-        // URL. A URL with no context gives an empty sequence, not an exception.
+        // This is a lookup rather than a dictionary because several contexts can share one
+        // station. A station with no context gives an empty sequence, not an exception.
         var lookup = this.streamContextFactory.Contexts
-            .ToLookup(context => context.StationUrl.ToString(), context
-                => context.State);
+            .ToLookup(context => context.Station.Id, context
+                => context.Session.State);
 
         // Each station is paired with its favourite flag and with its first session state that is
-        // neither Stopping nor Stopped. A station with no such session gets the enum's default
+        // neither Aborting nor Inactive. A station with no such session gets the enum's default
         // state.
         var result = this.stationProvider.Stations
             .Search(query)
-            .Select(station => (station, isFavorite: favorites.Contains(station.Url.ToString())))
-            .Select(item => (item.station, item.isFavorite, state: lookup[item.station.Url.ToString()].FirstOrDefault(sessionState
-                => sessionState is not StreamSessionState.Stopping and not StreamSessionState.Stopped)))
-            .OrderBy(item => item.station.Genre)
-            .Where(item => (!userSettings.UserInterface.ShowFavoritesOnly || item.isFavorite || item.state is not StreamSessionState.Stopped)
-                && (isBlankQuery || item.isFavorite || item.state is not StreamSessionState.Stopped))
+            .Select(station => (station, isFavorite: favorites.Contains(station.Id)))
+            .Select(item => (item.station, item.isFavorite, state: lookup[item.station.Id].FirstOrDefault(sessionState
+                => sessionState is not StreamSessionState.Aborting and not StreamSessionState.Inactive)))
+            .OrderBy(item => item.station.Title)
+            .Where(item => (!userSettings.UserInterface.ShowFavoritesOnly || item.isFavorite || item.state is not StreamSessionState.Inactive)
+                && (isBlankQuery || item.isFavorite || item.state is not StreamSessionState.Inactive))
             .Select(item => new SearchResult(item.station, item.isFavorite, item.state))
             .ToList();
 
@@ -210,7 +208,7 @@ public sealed partial class SearchModel : ISearchModel,
         return Task.CompletedTask;
     }
 
-    public Task Handle(Services.Streaming.Events.StateChanged message)
+    public Task Handle(Screamer.Core.Services.Streaming.Events.StateChanged message)
     {
         this.eventSubject.OnNext(message);
         return Task.CompletedTask;

@@ -42,7 +42,7 @@ public class DesignerStreamModel : IStreamModel
         => "𝕏:ixsato⋮𝔽𝔹:ixsato";
 
     public StreamSessionState GetState(StreamContext? context = null)
-        => StreamSessionState.PlayingPhantom;
+        => StreamSessionState.Active;
 
     public string GetStateDescription(StreamContext? context = null)
         => "3585818|192|MP3|Starting";

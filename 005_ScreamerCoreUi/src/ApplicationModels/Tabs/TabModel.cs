@@ -168,12 +168,11 @@ namespace Screamer.Core.Ui.ApplicationModels.Tabs
         {
             // Fire-and-forget: the settings write is not awaited, so tab operations never wait on
             // storage.
-            _ = this.localAppSettings.Modify(appSettings =>
+            this.localAppSettings.Modify(appSettings =>
             {
                 appSettings.ActiveTab = this.ActiveTab?.TabType.ToString() ?? string.Empty;
-                // Tabs are stored by their string form and read back with Enum.Parse, so only tabs
-                // whose string is a TabType name restore.
-                appSettings.OpenTabs = this.tabs.Select(t => t.ToString()).ToList();
+                // Tabs are stored by their type name and read back with Enum.Parse.
+                appSettings.OpenTabs = this.tabs.Select(t => t.TabType.ToString()).ToList();
             });
         }
 

@@ -1,9 +1,12 @@
 using System;
+using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
+using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
 using CommunityToolkit.Diagnostics;
 using Screamer.Core.Models;
+using NotificationType = Screamer.Core.Ui.ApplicationModels.Notifications.NotificationType;
 using Screamer.Core.Services.Dispatcher;
 using Screamer.Core.Services.Dispatcher.HandlerTypes;
 using Screamer.Core.Services.Dispatcher.MessageTypes;
@@ -29,6 +32,17 @@ public sealed class UserStationModel
     private readonly UserStationProvider _userStationProvider;
     private readonly Subject<IEvent> _whenUpdated;
     private bool _disposed;
+
+    public UserStationModel(IDispatcher dispatcher, IStreamContextFactory streamContextFactory, UserStationProvider userStationProvider)
+    {
+        _dispatcher = dispatcher;
+        _streamContextFactory = streamContextFactory;
+        _userStationProvider = userStationProvider;
+        _whenUpdated = new Subject<IEvent>();
+        _disposable = new CompositeDisposable();
+        // Subscribers are called on the thread pool, never on the dispatcher's thread.
+        WhenUpdated = _whenUpdated.ObserveOn(ThreadPoolScheduler.Instance);
+    }
 
     public IObservable<IEvent> WhenUpdated { get; }
 

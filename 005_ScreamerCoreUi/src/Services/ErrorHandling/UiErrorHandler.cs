@@ -7,7 +7,6 @@ using Screamer.Core.Services.Logging.Fenvania;
 using Screamer.Core.Services.Settings;
 using Screamer.Core.Ui.ApplicationModels.Notifications;
 using Screamer.Core.Ui.ApplicationModels.Notifications.Commands;
-using Screamer.Core.Ui.Services.Errors;
 using System;
 using System.Threading;
 using System.Threading.Tasks;

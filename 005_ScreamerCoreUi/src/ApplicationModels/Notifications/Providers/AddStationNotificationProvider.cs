@@ -72,8 +72,8 @@ public class AddStationNotificationProvider(INotificationModel notificationModel
         if (_userSettings.Value.UserInterface.DisableAddFavoriteNotification)
             return;
 
-        // Ephemeral stations get a different prompt that also disables NowPlaying and uploads the
-        // artwork.
+        // Ephemeral stations get a different prompt, which opens them as a station of the user's
+        // own.
         if (context.Station.IsEphemeral)
         {
             CreateAddStationAndDisableNotification(context);
@@ -90,41 +90,21 @@ public class AddStationNotificationProvider(INotificationModel notificationModel
 
     private void CreateAddStationNotification(StreamContext context)
     {
-        _notificationModel.AddNotification(new ConfirmActionNotification(_guid, NotificationType.Neutral, Icons.Heart, "Song found! Add to your favorite stations?", "Add",
+        _notificationModel.AddNotification(new ConfirmActionNotification(_guid, NotificationType.Neutral, "Song found! Add to your favorite stations?", "Add", "Dismiss",
             () =>
             {
-                // Read when the user confirms, not when the prompt was created.
-                var stationArtworkPath = context.State.StationArtwork?.ArtworkPath;
-
-                _dispatcher
-                    .Dispatch(new Favorites.Commands.SetFavorite(context.Station.Id, Favorites.Models.FavoriteStatus.Enabled));
-
-                if (stationArtworkPath is not null)
-                {
-                    _dispatcher
-                        .Dispatch(new Favorites.Commands.SetArtwork(context.Station.Id, stationArtworkPath));
-                }
+                _dispatcher.Execute(new Favorites.Commands.AddFavorite(context.Station.Id));
             }));
     }
 
     private void CreateAddStationAndDisableNotification(StreamContext context)
     {
-        _notificationModel.AddNotification(new ConfirmActionNotification(_guid, NotificationType.Neutral, Icons.Heart, "Song found! Add station to your favorites and disable NowPlaying?", "Add",
+        _notificationModel.AddNotification(new ConfirmActionNotification(_guid, NotificationType.Neutral, "Song found! Add this address to your stations?", "Add", "Dismiss",
             () =>
             {
-                var stationArtworkPath = context.State.StationArtwork?.ArtworkPath;
-
-                // NowPlaying is disabled before the station is marked as a favourite, in this
-                // order.
-                _dispatcher
-                    .Dispatch(new UserStations.Commands.DisableNowPlaying(context.Station.Id))
-                    .Dispatch(new Favorites.Commands.SetFavorite(context.Station.Id, Favorites.Models.FavoriteStatus.Enabled));
-
-                if (stationArtworkPath is not null)
-                {
-                    _dispatcher
-                        .Dispatch(new Favorites.Commands.UploadArtwork(context.Station.Id, stationArtworkPath, Favorites.Models.ArtworkUploadType.Rename));
-                }
+                // An address has no station id to favourite, so it opens as a new station of the
+                // user's own.
+                _dispatcher.Execute(new Tabs.Commands.OpenAddUserStation(context));
             }));
     }
 }

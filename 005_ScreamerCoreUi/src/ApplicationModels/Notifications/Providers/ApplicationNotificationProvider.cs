@@ -22,7 +22,7 @@ public class ApplicationNotificationProvider(INotificationModel notificationMode
         if (_notificationModel.Notifications.Any(x => x.ProviderId == _guid))
             return Task.CompletedTask;
 
-        _notificationModel.AddNotification(new Notification(_guid, message.NotificationType, message.Message, Icons.Application));
+        _notificationModel.AddNotification(new Notification(_guid, message.NotificationType, message.Message));
 
         return Task.CompletedTask;
     }

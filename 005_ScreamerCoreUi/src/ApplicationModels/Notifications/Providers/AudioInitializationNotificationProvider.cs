@@ -6,7 +6,7 @@ namespace Screamer.Core.Ui.ApplicationModels.Notifications.Providers;
 
 
 public class AudioInitializationNotificationProvider(INotificationModel notificationModel)
-    : Services.Dispatcher.HandlerTypes.IObserve<AudioInitializationFailed>
+    : Screamer.Core.Services.Dispatcher.HandlerTypes.IObserve<AudioInitializationFailed>
 {
     private readonly INotificationModel _notificationModel = notificationModel;
 
@@ -19,7 +19,7 @@ public class AudioInitializationNotificationProvider(INotificationModel notifica
         // Clearing first keeps only the latest failure on screen instead of stacking one notice
         // per failed attempt.
         _notificationModel.ClearNotifications(_guid);
-        _notificationModel.AddNotification(new Notification(_guid, NotificationType.Danger, message.Description, Icons.Warning));
+        _notificationModel.AddNotification(new Notification(_guid, NotificationType.Danger, message.Description));
 
         return Task.CompletedTask;
     }

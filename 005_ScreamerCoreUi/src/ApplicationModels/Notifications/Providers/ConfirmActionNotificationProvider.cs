@@ -17,9 +17,9 @@ public class ConfirmActionNotificationProvider(INotificationModel notificationMo
 
     public Task Handle(ConfirmAction message)
     {
-        // Skips the request when one of this provider's shown confirmations compares equal to it.
+        // Skips the request when one of this provider's shown confirmations has the same message.
         // Otherwise each request adds another notification.
-        if (_notificationModel.Notifications.Where(x => x.ProviderId == _guid).OfType<ConfirmActionNotification>().ToList().Any(x => x == message))
+        if (_notificationModel.Notifications.Where(x => x.ProviderId == _guid).OfType<ConfirmActionNotification>().ToList().Any(x => x.Message == message.Message))
             return Task.CompletedTask;
 
         _notificationModel.AddNotification(new ConfirmActionNotification(_guid, message.NotificationType, message.Message, message.ConfirmText, message.DismissText, message.Action));

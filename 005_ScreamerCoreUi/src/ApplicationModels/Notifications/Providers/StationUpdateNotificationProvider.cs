@@ -18,9 +18,9 @@ public class StationUpdateNotificationProvider(INotificationModel notificationMo
 
     public Task Handle(StationUpdateStarted message)
     {
-        // Progress is shown for user requests. Background updates show it only when no station has
-        // ever been updated, which also holds for an empty station list.
-        if (message.RequestedByUser || _stationProvider.Stations.All(x => x.DateUpdated == null))
+        // Progress is shown for user requests. Background updates show it only when there is no
+        // station yet.
+        if (message.RequestedByUser || _stationProvider.Stations.Count == 0)
         {
             _notificationModel.ClearNotifications(_guid);
             _notificationModel.AddNotification(new ProgressNotification(_guid, NotificationType.Neutral, "Loading stations"));
@@ -41,16 +41,16 @@ public class StationUpdateNotificationProvider(INotificationModel notificationMo
         // Results not listed here leave no notification.
         switch (message.Result)
         {
-            case StationUpdateResult.Error:
-                _notificationModel.AddNotification(new Notification(_guid, NotificationType.Warning, "Failed to update stations", Notification.DefaultIcon));
+            case StationUpdateResult.Failed:
+                _notificationModel.AddNotification(new Notification(_guid, NotificationType.Warning, "Failed to update stations"));
                 break;
 
-            case StationUpdateResult.Cached:
-                _notificationModel.AddNotification(new Notification(_guid, NotificationType.Positive, "Resolved stations from cache", Notification.DefaultIcon));
+            case StationUpdateResult.AlreadyUpToDate:
+                _notificationModel.AddNotification(new Notification(_guid, NotificationType.Positive, "Resolved stations from cache"));
                 break;
 
-            case StationUpdateResult.Online:
-                _notificationModel.AddNotification(new Notification(_guid, NotificationType.Positive, "Loaded stations online", Notification.DefaultIcon));
+            case StationUpdateResult.Updated:
+                _notificationModel.AddNotification(new Notification(_guid, NotificationType.Positive, "Loaded stations online"));
                 break;
         }
 

@@ -36,11 +36,11 @@ public class StoppedPlaybackNotificationProvider(INotificationModel notification
             return Task.CompletedTask;
 
         _notificationModel.ClearNotifications(_guid);
-        _notificationModel.AddNotification(new ConfirmActionNotification(_guid, NotificationType.Danger, message.Reason, Icons.Alert, "Restart", () =>
+        _notificationModel.AddNotification(new ConfirmActionNotification(_guid, NotificationType.Danger, message.Reason, "Restart", "Dismiss", () =>
         {
             // Restarts the station that stopped, using the context captured when the notice was
             // created.
-            _streamModel.Play(message.Context.Station.Id);
+            _streamModel.ConnectToStation(message.Context.Station);
         }));
 
         return Task.CompletedTask;

@@ -7,7 +7,7 @@ namespace Screamer.Core.Ui.ApplicationModels.Search.Commands;
 /// <summary>
 /// Updates the search filter which results in being displayed and responds with <see cref="Events.SearchQueryUpdated"/>.
 /// </summary>
-public class SearchQuery(string query, bool immediate) : Services.Dispatcher.MessageTypes.ICommand
+public class SearchQuery(string query, bool immediate) : Screamer.Core.Services.Dispatcher.MessageTypes.ICommand
 {
     /// <summary>
     /// Gets the query value.

@@ -7,7 +7,7 @@ namespace Screamer.Core.Ui.ApplicationModels.Search.Commands;
 /// <summary>
 /// Updates the search filter which results in being displayed and responds with status events.
 /// </summary>
-public class SearchSubmit(string query) : Services.Dispatcher.MessageTypes.ICommand
+public class SearchSubmit(string query) : Screamer.Core.Services.Dispatcher.MessageTypes.ICommand
 {
     /// <summary>
     /// Gets the search query.

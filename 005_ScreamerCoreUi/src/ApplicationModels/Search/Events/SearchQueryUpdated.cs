@@ -7,7 +7,7 @@ namespace Screamer.Core.Ui.ApplicationModels.Search.Events;
 /// <summary>
 /// Indicates the search filter has been modified and search results needs to be updated.
 /// </summary>
-public class SearchQueryUpdated(string query) : Services.Dispatcher.MessageTypes.IEvent
+public class SearchQueryUpdated(string query) : Screamer.Core.Services.Dispatcher.MessageTypes.IEvent
 {
     /// <summary>
     /// Gets the search query.

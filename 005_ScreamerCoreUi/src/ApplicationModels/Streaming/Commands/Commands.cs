@@ -2,7 +2,6 @@ using CommunityToolkit.Diagnostics;
 using Screamer.Core.Models;
 using Screamer.Core.Services.Dispatcher.MessageTypes;
 using Screamer.Core.Ui.ApplicationModels.Favorites.Events;
-using Screamer.Core.Ui.ApplicationModels.Interface.ViewModels;
 using System;
 
 namespace Screamer.Core.Ui.ApplicationModels.Streaming.Commands;

@@ -5,7 +5,7 @@ namespace Screamer.Core.Ui.ApplicationModels.UserStations.Commands
   /// <summary>
   /// Dispatcher command marker type for saving a user-defined station. It carries no data.
   /// </summary>
-  public class SaveUserStation : ICommand
+  public partial class SaveUserStation : ICommand
   {
     #region Constructors
 

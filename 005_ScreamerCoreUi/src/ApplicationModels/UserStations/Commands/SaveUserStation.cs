@@ -7,7 +7,7 @@ using Screamer.Core.Services.Stations.Providers.UserStations.Models;
 
 namespace Screamer.Core.Ui.ApplicationModels.UserStations.Commands
 {
-    public class SaveUserStation : ICommand
+    public partial class SaveUserStation : ICommand
     {
         private readonly UserStation station;
 

@@ -8,6 +8,8 @@ using Polly;
 using Polly.Extensions.Http;
 
 using Screamer.Core.Infrastructure.Logging;
+using Microsoft.Extensions.Configuration;
+using Screamer.Core.Configuration;
 using Screamer.Core.Infrastructure.Logging.Fenvania;
 using Screamer.Core.Ui.Services.ErrorHandling;
 using Screamer.Core.Services.Logging.Fenvania;
@@ -38,7 +40,11 @@ public static class LogConfiguration {
             .AddHttpClient(nameof(JsonLogPublisher))
             .ConfigurePrimaryHttpMessageHandler(_ => new HttpClientHandler())
             .AddPolicyHandler(RetryPolicy)
-            .AddTypedClient<JsonLogPublisher>((client, _) => new JsonLogPublisher(client));
+            .AddTypedClient<JsonLogPublisher>((client, sp) => new JsonLogPublisher(
+                client,
+                sp.GetRequiredService<IConfiguration>().GetValue(ScreamerVersionConfiguration.LogServiceUrlKey, ScreamerVersion.FenvaniaLogServiceUrl)!,
+                "YOUR_LOG_SERVICE_APP_ID",
+                "YOUR_LOG_SERVICE_APP_KEY"));
 
         // Both ILogPublisher and the GetLogPublisher factory resolve the same typed
         // JsonLogPublisher.

@@ -197,15 +197,11 @@ public static class PresetsParser
                     .Where(streamElement => streamElement.Name == "stream")
                     .Select(streamElement => new Uri(streamElement.Value))
             })
-            .Select(station => new PresetsStation
-            {
-                Id = GetXmlAttribute(station.PresetElement, "id"),
-                Author = GetXmlAttribute(station.PresetElement, "author"),
-                Website = CreateUri(station.PresetElement, "website"),
-                Logo = CreateUri(station.PresetElement, "logo"),
-                CoverUrl = CreateUri(station.PresetElement, "cover"),
-                StreamUrls = station.StreamUrls,
-            });
+            .Select(station => new PresetsStation(
+                GetXmlAttribute(station.PresetElement, "id"),
+                GetXmlAttribute(station.PresetElement, "title"),
+                CreateUri(station.PresetElement, "website"),
+                station.StreamUrls.ToList()));
     }
 
     private static string GetXmlAttribute(XElement element, string attributeName)

@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
 
-namespace Screamer.Windows.Core.Services.System;
+namespace Screamer.Core.Ui.Services.SystemServices;
 
 /// <summary>
 /// No-op clipboard for design time.

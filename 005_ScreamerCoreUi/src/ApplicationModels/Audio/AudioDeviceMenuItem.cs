@@ -1,6 +1,6 @@
 using Screamer.Core.Services.Audio;
 
-namespace Screamer.Core.ApplicationModels
+namespace Screamer.Core.Ui.ApplicationModels.Audio
 {
     /// <summary>
     /// Menu entry for one output device; Header and IsChecked are set once and never change

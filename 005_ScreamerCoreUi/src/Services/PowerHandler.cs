@@ -17,10 +17,10 @@ using Screamer.Core.Services.Streaming.Events;
 // ReSharper disable UnusedVariable
 #pragma warning disable MA0026
 
-namespace Screamer.Windows.Core.Services;
+namespace Screamer.Core.Ui.Services;
 
 /// <summary>
-/// Keeps Windows awake while a stream is running, connecting or reconnecting and the user setting
+/// Keeps Windows awake while a stream is active, connecting or stalled and the user setting
 /// allows it; re-evaluated on every latest-stream state change and every settings update.
 /// </summary>
 public sealed class PowerHandler :
@@ -48,7 +48,7 @@ public sealed class PowerHandler :
         // A settings change can turn the option on or off mid-playback, so the state is recomputed
         // against the latest stream context; the returned task is discarded.
         _disposer = new CompositeDisposable(
-            _userSettings.WhenUpdated.Subscribe(_ => _ = UpdateSleepState(streamContextFactory.Latest, _userSettings.Value))
+            _userSettings.WhenUpdated.Subscribe(update => _ = UpdateSleepState(streamContextFactory.Latest, _userSettings.Value))
         );
     }
 
@@ -84,8 +84,8 @@ public sealed class PowerHandler :
     {
         var preventSleep = userSettings.Playback.PreventComputerSleep
                            && context.Session.State is
-                               StreamSessionState.Running or StreamSessionState.Connecting or
-                               StreamSessionState.Reconnecting;
+                               StreamSessionState.Active or StreamSessionState.Connecting or
+                               StreamSessionState.Stalled;
 
         // The cache is updated before the marshalled call runs, so a failing native call is not
         // retried until the desired state flips.

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using Screamer.Core.Services.Settings;
 using Screamer.Core.Services.Settings.Events;
 
-namespace Screamer.Windows.Core.Services.Settings;
+namespace Screamer.Core.Ui.Services.Settings;
 
 /// <summary>
 /// Settings used at design time: values live only in memory, updates never fire and writes do

@@ -7,7 +7,7 @@ using Microsoft.Extensions.Hosting;
 using Microsoft.Win32;
 #pragma warning disable MA0046, MA0003
 
-namespace Screamer.Windows.Core.Services;
+namespace Screamer.Core.Ui.Services;
 
 public class RegistryHandler :
     IHostedService

@@ -5,9 +5,9 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
-using Microsoft.Toolkit.Diagnostics;
-using Screamer.Core.Messages.Commands;
+using CommunityToolkit.Diagnostics;
 using Screamer.Core.Models;
+using NotificationType = Screamer.Core.Ui.ApplicationModels.Notifications.NotificationType;
 using Screamer.Core.Services.Dispatcher;
 using Screamer.Core.Services.Dispatcher.HandlerTypes;
 using Screamer.Core.Services.Dispatcher.MessageTypes;
@@ -16,11 +16,14 @@ using Screamer.Core.Services.Settings;
 using Screamer.Core.Services.Stations.Models;
 using Screamer.Core.Services.Stations.Providers.Presets;
 using Screamer.Core.Services.Stations.Providers.Presets.Models;
-using Screamer.Core.Services.Stations.Providers.UserStations.Commands;
+using Screamer.Core.Ui.ApplicationModels.Favorites.Commands;
+using Screamer.Core.Ui.ApplicationModels.Notifications;
+using Screamer.Core.Ui.ApplicationModels.Notifications.Commands;
+using Screamer.Core.Ui.ApplicationModels.UserStations.Commands;
 using Screamer.Core.Configuration.Settings;
-using Screamer.Windows.Core.Messages.Commands;
+using Screamer.Core.Ui.Services.Migration.Commands;
 
-namespace Screamer.Windows.Core.Services.Migration;
+namespace Screamer.Core.Ui.Services.Migration;
 
 public partial class MigrationHandler : IExecute<ExportStations>, IExecute<ImportStations> {
     private readonly IDispatcher _dispatcher;
@@ -60,9 +63,9 @@ public partial class MigrationHandler : IExecute<ExportStations>, IExecute<Impor
             // Add favorites after saving the stations just in case we importing the favorite as well
             await _dispatcher.Execute(commands.OfType<AddFavorite>().ToList());
             await _dispatcher.Execute(new ShowApplicationNotification(CountLabel(commands.Count),
-                commands.Count > 0 ? NotificationType.Success : NotificationType.Info));
+                commands.Count > 0 ? NotificationType.Positive : NotificationType.Neutral));
         } catch (Exception) {
-            await _dispatcher.Execute(new ShowApplicationNotification(CountLabel(0), NotificationType.Info));
+            await _dispatcher.Execute(new ShowApplicationNotification(CountLabel(0), NotificationType.Neutral));
         }
     }
 
@@ -99,7 +102,7 @@ public partial class MigrationHandler : IExecute<ExportStations>, IExecute<Impor
             }
 
             return new SaveUserStation(station.Id, station.Title,
-                station.WebsiteUrl != null ? new Uri(station.WebsiteUrl) : null,
+                station.WebsiteUrl,
                 station.Tags,
                 station.Sources.Where(x => Uri.TryCreate(x, UriKind.Absolute, out _)).Select(x => new Uri(x)).ToImmutableArray());
         } catch (Exception ex) {
@@ -125,6 +128,6 @@ public partial class MigrationHandler : IExecute<ExportStations>, IExecute<Impor
     private static string CountLabel(int count) =>
         count > 0 ? $"imported {count} stations" : "no stations imported";
 
-    [LoggerMessage(EventId = 0, Level = LogLevel.Error, Message = "Could not create import command for {import_type}")]
+    [LoggerMessage(EventId = 0, Level = LogLevel.Error, Message = "Could not create import command for {importType}")]
     private partial void LogFailedImport(Exception exception, string importType);
 }

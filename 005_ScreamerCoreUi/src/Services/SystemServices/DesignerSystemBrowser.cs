@@ -1,6 +1,6 @@
 using System;
 
-namespace Screamer.Windows.Core.Services.System;
+namespace Screamer.Core.Ui.Services.SystemServices;
 
 /// <summary>
 /// No-op browser for design time.

@@ -81,6 +81,17 @@ sealed class NetStream : Channel
 		}
 	}
 
+	bool PreBuffered
+	{
+		get
+		{
+			lock (Gate)
+			{
+				return _samples.Count >= _preBufferSamples || _downloadEnded || _ended;
+			}
+		}
+	}
+
 	public override int Frequency => _frequency;
 	public override int Channels => _channels;
 	public override ChannelType Type => _type;
@@ -150,6 +161,12 @@ sealed class NetStream : Channel
 		var found = stream._formatFound.Task.Wait(left > TimeSpan.Zero ? left : TimeSpan.Zero);
 		if (found && stream._formatFound.Task.Result)
 		{
+			// As the native library, the stream is handed out once its buffer is pre-filled.
+			while (!stream.PreBuffered && DateTime.UtcNow < deadline)
+			{
+				Thread.Sleep(10);
+			}
+
 			error = Errors.OK;
 			return stream;
 		}

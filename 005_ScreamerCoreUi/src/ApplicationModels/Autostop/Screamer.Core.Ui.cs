@@ -234,10 +234,9 @@ namespace Screamer.Core.Ui.ApplicationModels.Autostop
 			LogStart(duration, state);
 			OnStopAtTimeChanged(DateTime.Now + duration);
 			// The warning fires one minute before the stop: a 10-minute muted arm gives 540000 ms
-			// here and 600000 ms below. Durations under one minute make this value negative, and
-			// the (int) casts overflow for durations beyond about 24.8 days, so Change would
-			// throw.
-			autoStopPendingTimer.Change((int)duration.Add(TimeSpan.FromMinutes(-1.0)).TotalMilliseconds, -1);
+			// here and 600000 ms below; durations under one minute warn at once. The (int) casts
+			// overflow for durations beyond about 24.8 days, so Change would throw.
+			autoStopPendingTimer.Change(Math.Max(0, (int)duration.Add(TimeSpan.FromMinutes(-1.0)).TotalMilliseconds), -1);
 			autoStopTimer.Change((int)duration.TotalMilliseconds, -1);
 			autostopType = state;
 		}

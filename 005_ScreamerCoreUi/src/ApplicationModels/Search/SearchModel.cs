@@ -97,7 +97,7 @@ public sealed partial class SearchModel : ISearchModel,
 
         // Each station is paired with its favourite flag and with its first session state that is
         // neither Aborting nor Inactive. A station with no such session gets the enum's default
-        // state.
+        // state. A blank query lists the favourites and the stations playing.
         var result = this.stationProvider.Stations
             .Search(query)
             .Select(station => (station, isFavorite: favorites.Contains(station.Id)))
@@ -105,7 +105,7 @@ public sealed partial class SearchModel : ISearchModel,
                 => sessionState is not StreamSessionState.Aborting and not StreamSessionState.Inactive)))
             .OrderBy(item => item.station.Title)
             .Where(item => (!userSettings.UserInterface.ShowFavoritesOnly || item.isFavorite || item.state is not StreamSessionState.Inactive)
-                && (isBlankQuery || item.isFavorite || item.state is not StreamSessionState.Inactive))
+                && (!isBlankQuery || item.isFavorite || item.state is not StreamSessionState.Inactive))
             .Select(item => new SearchResult(item.station, item.isFavorite, item.state))
             .ToList();
 

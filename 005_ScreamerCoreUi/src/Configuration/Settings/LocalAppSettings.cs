@@ -7,7 +7,7 @@ namespace Screamer.Core.Ui.Configuration.Settings;
 
 public class LocalAppSettings : DeviceSettings
 {
-    private string activeTab = "Tuner";
+    private string activeTab = "Welcome";
 
     private IReadOnlyList<string> openTabs = Array.Empty<string>();
 
@@ -57,7 +57,7 @@ public class LocalAppSettings : DeviceSettings
 
         if (ActiveTab is null)
         {
-            ActiveTab = "Tuner";
+            ActiveTab = "Welcome";
         }
 
         if (OpenTabs is null)

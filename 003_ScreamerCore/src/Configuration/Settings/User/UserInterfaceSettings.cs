@@ -18,7 +18,7 @@ public class UserInterfaceSettings
 
 	public bool ShowLogOnConnect { get; set; }
 
-	public bool ShowStationsOnStartup { get; set; } = true;
+	public bool ShowStationsOnStartup { get; set; }
 
 	public bool SystemNotificationOnTrackChange { get; set; }
 

@@ -1,0 +1,125 @@
+using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
+using Microsoft.Extensions.Logging;
+using Screamer.Core.Models;
+using Screamer.Core.Services.Stations.Models;
+using Screamer.Core.Ui.ApplicationModels;
+using Screamer.Core.Ui.ApplicationModels.Autostop;
+using Screamer.Core.Ui.ApplicationModels.Audio;
+using Screamer.Core.Ui.ApplicationModels.Notifications;
+using Screamer.Core.Ui.ApplicationModels.Streaming;
+
+namespace Screamer.Tests.Ui;
+
+/// <summary>
+/// Playing stations through the program's stream model, against the stand-in server.
+/// </summary>
+public class StreamModelTests(StandInServerFixture server) : IClassFixture<StandInServerFixture>
+{
+	private async Task<TestHost> StartAsync(string? contentRoot = null)
+	{
+		var host = await TestHost.StartAsync(contentRoot, settings: server.Settings);
+		await TestHost.WaitUntil(() => host.Get<IAudioModel>().IsInitialized);
+		return host;
+	}
+
+	[Fact]
+	public async Task A_stopped_stream_resumes_after_the_program_restarts()
+	{
+		var contentRoot = TestHost.NewContentRoot();
+		await using (var host = await StartAsync(contentRoot))
+		{
+			var streams = host.Get<IStreamModel>();
+			var context = await streams.ConnectToUrl(server.Url("streams/alpha"));
+			Assert.Equal(StreamSessionState.Active, streams.GetState());
+			Assert.True(streams.CanStop());
+
+			await streams.Stop();
+
+			Assert.Equal(StreamSessionState.Inactive, context.Session.State);
+		}
+
+		await using (var host = await StartAsync(contentRoot))
+		{
+			var streams = host.Get<IStreamModel>();
+			Assert.True(streams.CanResume());
+
+			await streams.Resume();
+
+			Assert.Equal(StreamSessionState.Active, streams.GetState());
+			Assert.Equal(server.Url("streams/alpha"), streams.GetStreamUrl());
+		}
+	}
+
+	[Fact]
+	public async Task A_random_station_is_one_of_the_list()
+	{
+		await using var host = await StartAsync();
+		var stations = host.Get<IStationProvider>();
+		await TestHost.WaitUntil(() => stations.Stations.Count > 0);
+
+		var context = await host.Get<IStreamModel>().ConnectToRandom();
+
+		Assert.Contains(context.Station, stations.Stations);
+	}
+
+	[Fact]
+	public async Task The_log_records_connecting_connected_and_the_track()
+	{
+		await using var host = await StartAsync();
+		var messages = host.Get<ILogModel>().WhenMessage;
+		var track = messages.FirstAsync(m => m.MessageType == LogMessageType.Track).Timeout(TimeSpan.FromSeconds(10)).ToTask();
+		var recorded = messages.TakeUntil(track.ToObservable()).ToList().ToTask();
+
+		await host.Get<IStreamModel>().ConnectToUrl(server.Url("streams/charlie"));
+
+		Assert.Equal("Charlie News - Top of the Hour", (await track).Message);
+		Assert.Equal(
+			[LogMessageType.Connecting, LogMessageType.Connected],
+			(await recorded).Select(m => m.MessageType).Where(t => t is LogMessageType.Connecting or LogMessageType.Connected));
+	}
+
+	[Fact]
+	public async Task Autostop_stops_playback_after_its_time()
+	{
+		await using var host = await StartAsync();
+		var streams = host.Get<IStreamModel>();
+		await streams.ConnectToUrl(server.Url("streams/delta"));
+
+		host.Get<IAutostopModel>().SetAutostop(TimeSpan.FromMilliseconds(300));
+
+		await TestHost.WaitUntil(() => streams.GetState() == StreamSessionState.Inactive);
+	}
+
+	[Fact]
+	public async Task A_failed_connection_shows_a_notice_whose_restart_connects_again()
+	{
+		await using var host = await StartAsync();
+		var notifications = host.Get<INotificationModel>();
+		var streams = host.Get<IStreamModel>();
+		await streams.ConnectToUrl(server.Url("streams/offline"));
+		ConfirmActionNotification Restart() => notifications.Notifications.OfType<ConfirmActionNotification>().SingleOrDefault(n => n.ConfirmText == "Restart");
+		await TestHost.WaitUntil(() => Restart() is not null);
+		var notice = Restart();
+		var connecting = streams.WhenUpdated.OfType<Screamer.Core.Services.Streaming.Events.ConnectingToStation>()
+			.FirstAsync().Timeout(TimeSpan.FromSeconds(10)).ToTask();
+
+		Assert.Equal("Restart", notice.ConfirmText);
+		notice.Action();
+
+		Assert.Equal(server.Url("streams/offline"), (await connecting).Context.Station.Sources.Single());
+	}
+
+	[Fact]
+	public async Task An_error_logged_with_its_exception_becomes_a_notice()
+	{
+		await using var host = await StartAsync();
+		var notices = host.Get<INotificationModel>();
+		Assert.DoesNotContain(notices.Notifications, n => n.DismissText == "Skip this error");
+
+		host.Get<ILogger<StreamModelTests>>().LogError(new InvalidOperationException("broken"), "Something failed");
+
+		await TestHost.WaitUntil(() => notices.Notifications.OfType<ConfirmActionNotification>().Any(n => n.DismissText == "Skip this error"));
+		Assert.Contains(notices.Notifications, n => n.Message == "An internal error occurred Do you want to send the report right now?");
+	}
+}

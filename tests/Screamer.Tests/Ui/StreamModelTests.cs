@@ -52,6 +52,23 @@ public class StreamModelTests(StandInServerFixture server) : IClassFixture<Stand
 	}
 
 	[Fact]
+	public async Task Connections_to_directory_stations_report_their_health()
+	{
+		await using var host = await StartAsync();
+		var stations = host.Get<IStationProvider>();
+		await TestHost.WaitUntil(() => stations.Stations.Any(s => s.Id == "api-offline"));
+		var streams = host.Get<IStreamModel>();
+
+		// The first source fails and the second plays; then a station whose only source fails.
+		await streams.ConnectToStation(stations.Stations.Single(s => s.Id == "api-fallback"));
+		await streams.ConnectToStation(stations.Stations.Single(s => s.Id == "api-offline"));
+
+		await TestHost.WaitUntil(() => server.Recorder.Health.Any(p => p.StationId == "fallback") && server.Recorder.Health.Any(p => p.StationId == "offline"));
+		Assert.Contains("streams/alpha\",\"healthy\":true", server.Recorder.Health.Last(p => p.StationId == "fallback").Body.ToString());
+		Assert.Contains("streams/offline\",\"healthy\":false", server.Recorder.Health.Last(p => p.StationId == "offline").Body.ToString());
+	}
+
+	[Fact]
 	public async Task A_random_station_is_one_of_the_list()
 	{
 		await using var host = await StartAsync();

@@ -58,6 +58,7 @@ public static class ScreamerCoreConfiguration
 		services.AddSingleton<GetDefaultHttpClient>(provider => () => provider.GetRequiredService<IHttpClientFactory>().CreateClient());
 		services.AddHttpClient(nameof(StationApi), (provider, client) => client.BaseAddress = provider.GetRequiredService<IConfiguration>().GetValue(ScreamerVersionConfiguration.ApiAddressKey, ScreamerVersion.ApiAddress));
 		services.AddSingleton<GetStationApi>(provider => () => new StationApi(provider.GetRequiredService<IHttpClientFactory>().CreateClient(nameof(StationApi))));
+		services.AddTransient<IStationApi>(provider => provider.GetRequiredService<GetStationApi>()());
 
 		// Stations: each provider once, the aggregate as the station provider of the program.
 		services.AddSingleton<ApiStationProvider>();

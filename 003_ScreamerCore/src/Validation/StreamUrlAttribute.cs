@@ -9,9 +9,9 @@ namespace Screamer.Core.Validation;
 public sealed class StreamUrlAttribute : ValidationAttribute
 {
 	public override bool IsValid(object? value) =>
-		value is not string text || string.IsNullOrWhiteSpace(text) || IsStreamUrl(text);
+		value is not string text || string.IsNullOrWhiteSpace(text) || ValidUrl(text);
 
-	internal static bool IsStreamUrl(string text) =>
+	public static bool ValidUrl(string text) =>
 		Uri.TryCreate(text.Trim(), UriKind.Absolute, out var uri) && uri.CanConnectTo();
 }
 
@@ -24,7 +24,7 @@ public sealed class StreamUrlLinesAttribute : ValidationAttribute
 		value is not string text
 		|| text.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)
 			.Where(line => !string.IsNullOrWhiteSpace(line))
-			.All(StreamUrlAttribute.IsStreamUrl);
+			.All(StreamUrlAttribute.ValidUrl);
 }
 
 /// <summary>
@@ -35,6 +35,6 @@ public sealed class WebsiteUrlAttribute : ValidationAttribute
 	public override bool IsValid(object? value) =>
 		value is not string text
 		|| string.IsNullOrWhiteSpace(text)
-		|| StreamUrlAttribute.IsStreamUrl(text)
-		|| StreamUrlAttribute.IsStreamUrl("http://" + text.Trim());
+		|| StreamUrlAttribute.ValidUrl(text)
+		|| StreamUrlAttribute.ValidUrl("http://" + text.Trim());
 }

@@ -1,26 +1,14 @@
-using Screamer.Core.Infrastructure.Logging.Fenvania;
-using Screamer.Windows.Views.NotificationBar.Notifications.Upgrades;
-using Screamer.Windows.Views.Tabs.About;
-using Polly;
-using Polly.Extensions.Http;
-using Screamer.Core;
 using Screamer.Core.Configuration;
-using Screamer.Core.Desktop.Services.Upgrades;
 using Screamer.Core.Services.Dispatcher;
-using Screamer.Core.Services.Logging;
-using Screamer.Core.Services.Logging.Fenvania;
-using Screamer.Core.Services.Serializing;
-using Screamer.Core.Services.Tasks;
-using Screamer.Windows;
-using Screamer.Windows.Configuration;
-using Screamer.Windows.Core.Services;
-using Screamer.Windows.Core.Services.ErrorHandling;
-using Screamer.Windows.Core.Services.Logging;
-using Screamer.Windows.Services;
-using Screamer.Windows.Services.Upgrades;
-using Screamer.Windows.Views.NotificationBar;
-using Screamer.Windows.Views.Tabs.AddStation;
-using Screamer.Windows.Views.Tabs.Settings;
+using Screamer.Core.Ui.Services.SystemServices;
+using Screamer.Ui.Desktop;
+using Screamer.Ui.Desktop.ApplicationModels.Windowing;
+using Screamer.Ui.Desktop.Services;
+using Screamer.Ui.Desktop.Services.InterProcess;
+using Screamer.Ui.Desktop.Services.SystemServices;
+using Screamer.Ui.Desktop.Services.Upgrades;
+using TinyHotKey;
+using TinyIpc.DependencyInjection;
 
 namespace Microsoft.Extensions.DependencyInjection
 {
@@ -34,16 +22,22 @@ namespace Microsoft.Extensions.DependencyInjection
             services.AddSingleton<App>();
             // Each singleton is resolved once and the same instance is handed out for its
             // implemented interfaces.
-            services.AddSingleton<TrayIcon>(r => r.AddImplementedInterfaces());
-            services.AddSingleton<SingleInstanceHandler>(r => r.AddImplementedInterfaces());
-            services.AddSingleton<UpgradeService>(r => r.AddImplementedInterfaces());
+            services.AddSingletonWithInterfaces(typeof(ScreamerTrayIcon));
+            services.AddSingletonWithInterfaces(typeof(SingleInstanceHandler));
+            services.AddSingletonWithInterfaces(typeof(UpgradeService));
+            services.AddSingletonWithInterfaces(typeof(ResourceUriHandler));
+            services.AddSingletonWithInterfaces(typeof(WindowModel));
+            services.AddSingletonWithInterfaces(typeof(HotKeyService));
+            services.AddSingletonWithInterfaces(typeof(InterProcessMessageHub));
 
             services.AddSingleton<IUiMarshaler, WpfUiMarshaler>();
+            services.AddSingleton<ISystemBrowser, WindowsSystemBrowser>();
+            // Commands and events marked for the system also go to the other running copies.
+            services.AddSingleton<IInnerDispatcher, BroadcastDispatcher>();
+            services.AddSingleton<ITinyIpcFactory>(new TinyIpcFactory($"{ScreamerVersion.Version}.ipc-multicast-message-channel"));
+            services.AddSingleton<ITinyHotKey, TinyHotKeyInstance>();
             // Transient, so Program gets a fresh instance each time it resolves one.
             services.AddTransient<StartupIpc>();
-
-            // Registered as a hosted service, so it starts and stops with the host.
-            services.AddHostedService<AppDomainExceptionHandler>();
 
             return services;
         }

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using Screamer.Windows.Configuration;
+using Screamer.Ui.Desktop.Configuration;
 
 namespace Microsoft.Extensions.DependencyInjection
 {

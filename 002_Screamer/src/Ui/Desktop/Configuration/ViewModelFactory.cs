@@ -8,7 +8,7 @@ namespace Screamer.Ui.Desktop.Configuration;
 /// Each created model gets its own service scope, kept under the model instance until Destroy or
 /// Dispose releases it.
 /// </summary>
-public sealed class ViewModelFactory : IViewModelFactory
+public sealed class ViewModelFactory : IViewModelFactory, IDisposable
 {
     private readonly ConcurrentDictionary<object, IDisposable> viewDisposables = [];
 

@@ -82,7 +82,7 @@ public partial class ResourceUriHandler
 
                 if (station is null)
                 {
-                    dispatcher.Execute(new ShowSystemNotification("Error", $"Could not find station matching {uri}", NotificationType.Error));
+                    dispatcher.Execute(new ShowSystemNotification("Error", $"Could not find station matching {uri}", NotificationType.Danger));
                     break;
                 }
 

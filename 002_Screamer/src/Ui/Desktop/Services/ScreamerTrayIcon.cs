@@ -5,6 +5,7 @@ using CommunityToolkit.Mvvm.Input;
 using H.NotifyIcon.Core;
 using Screamer.Core.Configuration.Settings;
 using Screamer.Core.Models;
+using NotificationType = Screamer.Core.Ui.ApplicationModels.Notifications.NotificationType;
 using Screamer.Core.Services.Dispatcher.HandlerTypes;
 using Screamer.Core.Services.Hosting.Events;
 using Screamer.Core.Services.Settings;
@@ -209,7 +210,7 @@ public class ScreamerTrayIcon : IDisposable,
         var icon = message.NotificationType switch
         {
             NotificationType.Warning => NotificationIcon.Warning,
-            NotificationType.Error => NotificationIcon.Error,
+            NotificationType.Danger => NotificationIcon.Error,
             _ => NotificationIcon.Info
         };
         // A null or empty message is replaced with placeholder text.

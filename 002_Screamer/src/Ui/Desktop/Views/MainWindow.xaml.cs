@@ -11,7 +11,7 @@ using Screamer.Core.Configuration.Settings;
 using Screamer.Core.Messages.Commands;
 using Screamer.Core.Services.Dispatcher;
 using Screamer.Core.Services.Settings;
-using Screamer.Core.Ui.ApplicationModels.Audio.Commands;
+using Screamer.Core.Models.VolumeControl.Commands;
 using Screamer.Core.Ui.Configuration.Settings;
 using Screamer.Core.Ui.Messages.Events;
 using Screamer.Ui.Desktop.ApplicationModels.Windowing.Commands;

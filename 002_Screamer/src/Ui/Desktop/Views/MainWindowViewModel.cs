@@ -22,7 +22,6 @@ using System.Windows.Threading;
 using Screamer.Core.Models;
 using Screamer.Core.Services.Dispatcher;
 using Screamer.Core.Services.Dispatcher.MessageTypes;
-using Screamer.Core.Ui.ApplicationModels.Navigation;
 
 namespace Screamer.Ui.Desktop.Views;
 
@@ -208,16 +207,16 @@ public partial class MainWindowViewModel : WindowBase, IDisposable
             switch (eventArgs.Key)
             {
                 case Key.F1:
-                    tabModel.ShowTab(new Tab(TabType.UrlHistory));
+                    tabModel.ShowTab(new Tab(TabType.Stations));
                     break;
                 case Key.F2:
-                    tabModel.ShowTab(new Tab(TabType.AudioSettings));
+                    tabModel.ShowTab(new Tab(TabType.Settings));
                     break;
                 case Key.F3:
-                    tabModel.ShowTab(new Tab(TabType.RecordingSettings));
+                    tabModel.ShowTab(new Tab(TabType.Log));
                     break;
                 case Key.F4:
-                    tabModel.ShowTab(new Tab(TabType.General));
+                    tabModel.ShowTab(new Tab(TabType.Welcome));
                     break;
             }
         }

@@ -2,6 +2,9 @@ namespace Screamer.Core.Configuration.Settings.User;
 
 public class UserInterfaceSettings
 {
+	/// <summary>Refresh rates the level meter offers, in Hz; 0 is off.</summary>
+	public static IReadOnlyList<int> VisualizationFrequencies { get; } = [0, 15, 30, 60];
+
 	public bool AlwaysOnTop { get; set; }
 
 	public bool DisableAddFavoriteNotification { get; set; }

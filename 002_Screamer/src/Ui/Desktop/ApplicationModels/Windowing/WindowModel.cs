@@ -1,10 +1,10 @@
 using System;
 using System.Reactive.Disposables;
+using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
 using Microsoft.Win32;
 using Screamer.Core.Configuration.Settings;
-using Screamer.Core.Extensions;
 using Screamer.Core.Models;
 using Screamer.Core.Services.Dispatcher;
 using Screamer.Core.Services.Dispatcher.HandlerTypes;
@@ -69,6 +69,17 @@ public sealed class WindowModel :
     private readonly Subject<IEvent> updatedSubject;
 
     private bool disposed;
+
+    public WindowModel(IDispatcher dispatcher, IStreamContextFactory streamContextFactory, ISettings<UserSettings> userSettings)
+    {
+        this.dispatcher = dispatcher;
+        this.streamContextFactory = streamContextFactory;
+        this.userSettings = userSettings;
+        updatedSubject = new Subject<IEvent>();
+        WhenUpdated = updatedSubject.AsObservable();
+        // A changed setting, such as always on top, is passed on to the window.
+        subscriptions = new CompositeDisposable(userSettings.WhenUpdated.Subscribe(updatedSubject.OnNext));
+    }
 
     public bool AlwaysOnTop => userSettings.Value.UserInterface.AlwaysOnTop;
 

@@ -176,9 +176,9 @@ public sealed partial class InterProcessMessageHub : BackgroundService, ISystemM
             return Task.CompletedTask;
         }
 
-        // Received commands are dispatched with Broadcast set to None. The Remote value the sender
-        // set is not passed on.
-        var messageWithoutBroadcast = message with { Broadcast = Broadcast.None };
+        // Received commands are dispatched with Broadcast set to InProcess. The System value the
+        // sender set is not passed on.
+        var messageWithoutBroadcast = message with { Broadcast = Broadcast.InProcess };
 
         return messageWithoutBroadcast switch
         {
@@ -198,7 +198,7 @@ public sealed partial class InterProcessMessageHub : BackgroundService, ISystemM
 
             if (isOtherInstaceRunning)
             {
-                await BroadcastMessage(new HandleResourceUri { Uri = resourceUri, Broadcast = Broadcast.Remote });
+                await BroadcastMessage(new HandleResourceUri { Uri = resourceUri, Broadcast = Broadcast.System });
 
                 return true;
             }

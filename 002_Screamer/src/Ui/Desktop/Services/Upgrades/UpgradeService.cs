@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using Screamer.Core.Configuration;
@@ -26,10 +27,13 @@ public partial class UpgradeService(
     ISystemBrowser systemBrowser,
     GetDefaultHttpClient getHttpClient,
     ISettings<LocalAppSettings> localAppSettings,
-    ILogger<UpgradeService> logger)
+    ILogger<UpgradeService> logger,
+    IConfiguration configuration)
     : IHostedService, IExecute<CheckForUpgrades>
 {
     public static readonly Uri UpgradeEndpoint = new("https://updates.example/Screamer.win-x64/Releases/");
+
+    private readonly Uri upgradeEndpoint = configuration.GetValue(ScreamerVersionConfiguration.UpgradeEndpointKey, UpgradeEndpoint)!;
     
     /// <summary>
     /// One fresh id per service instance tags every notification this service shows, so
@@ -76,9 +80,9 @@ public partial class UpgradeService(
             return;
         }
         
-        ShowNotification(new ProgressNotification(providerId, NotificationType.None, "Upgrading to new version"));
+        ShowNotification(new ProgressNotification(providerId, NotificationType.Neutral, "Upgrading to new version"));
 
-        var updateArgument = $"--update \"{UpgradeEndpoint.OriginalString}\"";
+        var updateArgument = $"--update \"{upgradeEndpoint.OriginalString}\"";
 
         LogExecuting(pathToUpdateExe, updateArgument!);
         
@@ -123,7 +127,7 @@ public partial class UpgradeService(
 
         if (userInitiated)
         {
-            ShowNotification(new ProgressNotification(providerId, NotificationType.None, "Checking for new versions"));
+            ShowNotification(new ProgressNotification(providerId, NotificationType.Neutral, "Checking for new versions"));
         }
 
         // Failures are logged as Warning when the user asked for the check, and as Information for
@@ -144,7 +148,7 @@ public partial class UpgradeService(
                 if (EnvironmentHelper.IsSquirrelDeployed)
                 {
                     ShowNotification(new ConfirmActionNotification(providerId,
-                            NotificationType.Info,
+                            NotificationType.Neutral,
                             "A new version of Screamer Radio is available, restart to upgrade.",
                             "Upgrade now",
                             "Later",
@@ -155,7 +159,7 @@ public partial class UpgradeService(
                 else
                 {
                     ShowNotification(new ConfirmActionNotification(providerId,
-                            NotificationType.Info,
+                            NotificationType.Neutral,
                             "A new version of Screamer Radio is available!",
                             "Download now",
                             "Later",
@@ -170,7 +174,7 @@ public partial class UpgradeService(
             if (userInitiated)
             {
                 ShowNotification(new Notification(providerId,
-                    NotificationType.Info,
+                    NotificationType.Neutral,
                     "No new version of Screamer Radio was found.",
                     "Dismiss"));
             }
@@ -185,8 +189,8 @@ public partial class UpgradeService(
     private async Task<Version?> CheckForUpdates()
     {
         // An empty or "about:blank" endpoint turns the check off.
-        if (string.IsNullOrWhiteSpace(UpgradeEndpoint.OriginalString) 
-            || UpgradeEndpoint.OriginalString == "about:blank")
+        if (string.IsNullOrWhiteSpace(upgradeEndpoint.OriginalString) 
+            || upgradeEndpoint.OriginalString == "about:blank")
         {
             return null;
         }
@@ -199,7 +203,7 @@ public partial class UpgradeService(
             
             // This relies on the endpoint ending in '/', so ".../Releases/" becomes
             // ".../Releases/RELEASES".
-            HttpResponseMessage response = await httpClient.GetAsync(new Uri(UpgradeEndpoint.OriginalString + "RELEASES"));
+            HttpResponseMessage response = await httpClient.GetAsync(new Uri(upgradeEndpoint.OriginalString + "RELEASES"));
 
             // A missing RELEASES file means no release is published, so it returns null without a
             // warning.

@@ -284,7 +284,7 @@ public sealed class TabViewModel : ObservableObject, IDisposable
             TabType.Licenses => viewModelFactory.Create<LicensesViewModel>(),
             TabType.Log => viewModelFactory.Create<LogViewModel>(),
             TabType.Settings => viewModelFactory.Create<SettingsViewModel>(),
-            TabType.Search => viewModelFactory.Create<SearchViewModel>(),
+            TabType.Stations => viewModelFactory.Create<SearchViewModel>(),
             TabType.Welcome => viewModelFactory.Create<WelcomeViewModel>(),
             _ => (ITabViewModel) null
         };

@@ -14,7 +14,7 @@ namespace Screamer.Ui.Desktop.Views.NotificationBar.Notifications
         private readonly ConfirmActionNotification notification;
 
         public ConfirmActionViewModel()
-            : this(new DesignerNotificationModel(), new ConfirmActionNotification(Guid.NewGuid(), NotificationType.Success, "Do you want to perform some type of action?", "Hell yes", "Naw, I'm cool", () => {}).WithLink("Read more", () => {}))
+            : this(new DesignerNotificationModel(), new ConfirmActionNotification(Guid.NewGuid(), NotificationType.Positive, "Do you want to perform some type of action?", "Hell yes", "Naw, I'm cool", () => {}).WithLink("Read more", () => {}))
         {
         }
 

@@ -35,9 +35,9 @@ namespace Screamer.Ui.Desktop.Views.NotificationBar.Notifications
         /// </summary>
         private static LinearGradientBrush GetBackGroundBrush(NotificationType notificationType) => notificationType switch
         {
-            NotificationType.Error => new LinearGradientBrush(GetColor("#A31B1B"), GetColor("#5F1515"), 90),
+            NotificationType.Danger => new LinearGradientBrush(GetColor("#A31B1B"), GetColor("#5F1515"), 90),
             NotificationType.Warning => new LinearGradientBrush(GetColor("#916528"), GetColor("#5E4420"), 90),
-            NotificationType.Success => new LinearGradientBrush(GetColor("#3C873A"), GetColor("#32592F"), 90),
+            NotificationType.Positive => new LinearGradientBrush(GetColor("#3C873A"), GetColor("#32592F"), 90),
             _ => new LinearGradientBrush(GetColor("#626262"), GetColor("#313131"), 90)
         };
 

@@ -15,7 +15,7 @@ public class NotificationViewModel : NotificationObject
     /// Parameterless constructor gives the designer a sample critical-error notification with fixed
     /// message and dismiss text.
     /// </summary>
-    public NotificationViewModel() : base(new DesignerNotificationModel(), new Notification(Guid.NewGuid(), NotificationType.CriticalError, "Something, something, notification", "Dismiss"))
+    public NotificationViewModel() : base(new DesignerNotificationModel(), new Notification(Guid.NewGuid(), NotificationType.Danger, "Something, something, notification", "Dismiss"))
     {
     }
 

@@ -124,7 +124,7 @@ public class AboutViewModel : ObservableObject, ITabViewModelWithEvents
         statsTimer.Stop();
     }
 
-    public Tab Tab { get; } = new Tab(TabType.Bottom);
+    public Tab Tab { get; } = new Tab(TabType.About);
 
     ~AboutViewModel()
     {

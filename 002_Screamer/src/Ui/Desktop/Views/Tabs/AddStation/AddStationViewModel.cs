@@ -98,7 +98,7 @@ namespace Screamer.Ui.Desktop.Views.Tabs.AddStation
             userStationModel = new DesignerUserStationModel();
 
             Background = Brushes.Black;
-            Tab = new Tab(TabType.AddStationTab);
+            Tab = new Tab(TabType.AddStation);
 
             Title = "Amsterdam Trance Radio (1.FM)";
             WebsiteUrl = "https://www.1.fm/Station/atr/";

@@ -1,12 +1,10 @@
 using System.Windows;
-using Screamer.Core.Services.Injectables;
 
 namespace Screamer.Ui.Desktop.Views.Tabs.EditStation;
 
 /// <summary>
 /// Interaction logic for EditStationView.xaml
 /// </summary>
-[RegisterTransient(typeof(EditStationView))]
 public partial class EditStationView
 {
     public EditStationView()

@@ -100,7 +100,7 @@ namespace Screamer.Ui.Desktop.Views.Tabs.EditStation
             userStationModel = new DesignerUserStationModel();
 
             Background = Brushes.Black;
-            Tab = new Tab(TabType.EditStationTab);
+            Tab = new Tab(TabType.EditStation);
 
             Title = "Amsterdam Trance Radio (1.FM)";
             WebsiteUrl = "https://www.1.fm/Station/atr/";

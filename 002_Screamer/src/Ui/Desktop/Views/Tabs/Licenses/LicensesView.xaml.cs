@@ -1,11 +1,9 @@
-using Screamer.Core.Services.Injectables;
 
 namespace Screamer.Ui.Desktop.Views.Tabs.Licenses;
 
 /// <summary>
 /// Interaction logic for LicensesView.xaml
 /// </summary>
-[RegisterSingleton(typeof(LicensesView))]
 public partial class LicensesView
 {
     /// <summary>

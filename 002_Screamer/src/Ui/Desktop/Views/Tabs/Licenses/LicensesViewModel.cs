@@ -126,7 +126,7 @@ public class LicensesViewModel : ObservableObject, ITabViewModel
     {
         using StreamReader sr =
             new(
-                Application.Current.GetResourceStream($"Licenses/{filename}"),
+                Application.GetResourceStream(new Uri($"Licenses/{filename}", UriKind.Relative))!.Stream,
                 Encoding.UTF8);
 
         return sr.ReadToEnd();

@@ -4,7 +4,6 @@ using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Screamer.Core.Configuration.Settings;
-using Screamer.Core.Services.Injectables;
 using Screamer.Core.Services.Settings;
 using Screamer.Core.Ui.ApplicationModels;
 
@@ -13,7 +12,6 @@ namespace Screamer.Ui.Desktop.Views.Tabs.Log;
 /// <summary>
 /// Interaction logic for LogView.xaml
 /// </summary>
-[RegisterSingleton(typeof(LogView))]
 public sealed partial class LogView : IDisposable
 {
     /// <summary>

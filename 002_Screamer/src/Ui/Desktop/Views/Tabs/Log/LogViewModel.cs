@@ -136,9 +136,9 @@ public class LogViewModel : ObservableObject, IDisposable, ITabViewModel
                         LogMessageType.Resumed => "Resumed",
                         LogMessageType.Stopped => "Stopped",
                         LogMessageType.Connected => "Connected",
-                        LogMessageType.Station => "Title",
+                        LogMessageType.Title => "Title",
                         LogMessageType.Track => "Track",
-                        LogMessageType.Link => "URL",
+                        LogMessageType.URL => "URL",
                         _ => logMessage.MessageType.ToString()
                     };
 
@@ -151,9 +151,9 @@ public class LogViewModel : ObservableObject, IDisposable, ITabViewModel
                         LogMessageType.Resumed => new SolidColorBrush(playingColor),
                         LogMessageType.Stopped => new SolidColorBrush(stoppedColor),
                         LogMessageType.Connected => new SolidColorBrush(playingColor),
-                        LogMessageType.Station => new SolidColorBrush(stationColor),
+                        LogMessageType.Title => new SolidColorBrush(stationColor),
                         LogMessageType.Track => new SolidColorBrush(trackColor),
-                        LogMessageType.Link => new SolidColorBrush(connectColor),
+                        LogMessageType.URL => new SolidColorBrush(connectColor),
                         _ => null
                     };
 

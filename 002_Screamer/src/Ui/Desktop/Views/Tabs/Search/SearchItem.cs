@@ -42,7 +42,7 @@ public class SearchItem : ObservableObject
         // Clears the selection on the owning view model, not on this row.
         ClearSelectionCommand = new RelayCommand(() => parent.SelectedItem = null);
         // Delete and edit can run only for stations marked editable.
-        DeleteCommand = new AsyncRelayCommand(() => userStationModel.DeleteStation(station), () => station.IsEditable);
+        DeleteCommand = new AsyncRelayCommand(() => userStationModel.DeleteStation(station, true), () => station.IsEditable);
         EditCommand = new AsyncRelayCommand(() => windowModel.ShowEditStation(station), () => station.IsEditable);
         ToggleFavoriteCommand = new AsyncRelayCommand(ToggleFavorite);
         ToggleShowFavoritesOnlyCommand = new RelayCommand(() => searchModel.ToggleShowFavoritesOnly());
@@ -58,9 +58,9 @@ public class SearchItem : ObservableObject
     /// <summary>
     /// Any state other than Stopped counts as active and is drawn green-yellow.
     /// </summary>
-    public SolidColorBrush StationForeground => sessionState != StreamSessionState.Stopped ? Brushes.GreenYellow : Brushes.WhiteSmoke;
+    public SolidColorBrush StationForeground => sessionState != StreamSessionState.Inactive ? Brushes.GreenYellow : Brushes.WhiteSmoke;
 
-    public SolidColorBrush CategoryForeground => sessionState != StreamSessionState.Stopped ? Brushes.GreenYellow : Brushes.LightGray;
+    public SolidColorBrush CategoryForeground => sessionState != StreamSessionState.Inactive ? Brushes.GreenYellow : Brushes.LightGray;
 
     public System.Windows.Visibility FavoriteVisible => isFavorite.ToVisibility();
 

@@ -67,7 +67,7 @@ public class SearchViewModel : ObservableObject, ITabViewModel
                 this,
                 new MockStation("1.FM Amsterdam Trance Radio", new[] { "Dance Music", "Trance" }),
                 true,
-                StreamSessionState.Stopped
+                StreamSessionState.Inactive
             ),
             new(
                 favoriteModel,
@@ -77,7 +77,7 @@ public class SearchViewModel : ObservableObject, ITabViewModel
                 this,
                 new MockStation("Deep Mix Moscow Radio", new[] { "Downtempo and Lounge", "Russia" }),
                 true,
-                StreamSessionState.Playing
+                StreamSessionState.Active
             ),
             new(
                 favoriteModel,
@@ -87,7 +87,7 @@ public class SearchViewModel : ObservableObject, ITabViewModel
                 this,
                 new MockStation("Soma FM - Drone zone", new[] { "Downtempo and Lounge" }),
                 false,
-                StreamSessionState.Stopped
+                StreamSessionState.Inactive
             )
         };
     }
@@ -177,7 +177,7 @@ public class SearchViewModel : ObservableObject, ITabViewModel
 
     public string Icon { get; } = IcoMoon.Feed;
 
-    public Tab Tab { get; } = new(TabType.Search);
+    public Tab Tab { get; } = new(TabType.Stations);
 
     public void Dispose()
     {
@@ -239,7 +239,7 @@ public class SearchViewModel : ObservableObject, ITabViewModel
             return;
         }
 
-        searchModel.SearchQuery(query);
+        searchModel.SearchQuery(query, false);
     }
 
     public void MouseDownOnItem(MouseButtonEventArgs eventArgs)

@@ -1,0 +1,13 @@
+using Screamer.Core.Services.Dispatcher.MessageTypes;
+
+namespace Screamer.Ui.Desktop.ApplicationModels.Windowing.Commands;
+
+/// <summary>
+/// Command with no payload; the message type alone carries the meaning.
+/// </summary>
+public class CenterWindow : ICommand
+{
+	public CenterWindow()
+	{
+	}
+}

@@ -69,7 +69,7 @@ public class StandInServerTests(StandInServerFixture server) : IClassFixture<Sta
 		Assert.True(File.Exists(Path.Combine(contentRoot, "Presets._json")));
 		await using (var host = await TestHost.StartAsync(contentRoot))
 		{
-			Assert.Contains(host.Get<PresetsProvider>().Stations, s => s.Id == "preset-preset-golf");
+			Assert.Contains(host.Get<PresetsProvider>().Stations, s => s.Id == "preset:preset-golf");
 		}
 	}
 

@@ -5,7 +5,7 @@ namespace Screamer.Core.Configuration.Constants;
 /// </summary>
 public static class DirectoryTags
 {
-	public const string PresetStationIdPrefix = "preset-";
+	public const string PresetStationIdPrefix = "preset:";
 
 	public const string PublicStationIdPrefix = "api-";
 

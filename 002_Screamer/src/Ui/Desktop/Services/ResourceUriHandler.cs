@@ -64,7 +64,9 @@ public partial class ResourceUriHandler
             throw new ArgumentException("Invalid URI");
         }
 
-        switch (uri.Segments[0].TrimEnd('/'))
+        // The kind of link is its host: screamer://station/<id>, screamer://stations#export,
+        // screamer://tag/<tag>.
+        switch (uri.Host)
         {
             case "station":
             {

@@ -156,10 +156,10 @@ public class ScreamerTrayIcon : IDisposable,
                 .ObserveOnSynchronizationContext()
                 .Subscribe(h =>
                     {
-                        if (!h.Context.IsPlaying())
-                        {
-                            h.Context.IsConnected();
-                        }
+                        // Playing, connecting or idle, the tray icon shows the state.
+                        this.trayIcon.Icon = h.Context.IsPlaying()
+                            ? this.playIcon.Handle
+                            : h.Context.IsConnecting() ? this.connectingIcon.Handle : this.idleIcon.Handle;
                     }),
 
             this.streamModel.WhenUpdated.OfType<TrackUpdated>()

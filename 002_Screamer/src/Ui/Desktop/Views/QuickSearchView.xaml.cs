@@ -6,6 +6,11 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Screamer.Ui.Desktop.ApplicationModels.Windowing.Commands;
 using System.Reactive.Linq;
+using System.Windows;
+using CommunityToolkit.Mvvm.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection;
+using Screamer.Core.Services.Dispatcher;
+using Screamer.Ui.Desktop.Configuration;
 
 namespace Screamer.Ui.Desktop.Views;
 
@@ -17,6 +22,20 @@ public sealed partial class QuickSearchView : UserControl, IDisposable
     public QuickSearchView()
     {
         InitializeComponent();
+
+        if (DesignTimeConfiguration.IsInDesignMode)
+        {
+            return;
+        }
+
+        // Typing searches, Return submits, and a FocusSearch command (Ctrl+L) moves the focus here.
+        SearchText.TextChanged += (_, _) => (DataContext as QuickSearchViewModel)?.SearchChangedCommand.Execute(null);
+        subscriptions.Add(SearchText.WhenLoaded().Subscribe(WhenSearchTextLoaded));
+        subscriptions.Add(SearchText.WhenKeyDown().SubscribeAsync(WhenSearchTextKeyDown));
+        subscriptions.Add(Ioc.Default.GetRequiredService<IDispatcherObserver>()
+            .WhenCommand<FocusSearch>()
+            .ObserveOnSynchronizationContext()
+            .Subscribe(WhenFocusSearchCommand));
     }
 
     public void Dispose()

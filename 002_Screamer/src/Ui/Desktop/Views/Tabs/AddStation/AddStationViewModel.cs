@@ -100,11 +100,12 @@ namespace Screamer.Ui.Desktop.Views.Tabs.AddStation
             Background = Brushes.Black;
             Tab = new Tab(TabType.AddStation);
 
-            Title = "Amsterdam Trance Radio (1.FM)";
-            WebsiteUrl = "https://www.1.fm/Station/atr/";
-
+            // The commands come first: setting Title refreshes SaveCommand.
             CancelCommand = new(() => tabModel.CloseTab(Tab));
             SaveCommand = new(Save, () => !HasErrors);
+
+            Title = "Amsterdam Trance Radio (1.FM)";
+            WebsiteUrl = "https://www.1.fm/Station/atr/";
         }
 
         public AddStationViewModel(ITabModel tabModel, IUserStationModel userStationModel, AddStationTab tab)

@@ -102,15 +102,16 @@ namespace Screamer.Ui.Desktop.Views.Tabs.EditStation
             Background = Brushes.Black;
             Tab = new Tab(TabType.EditStation);
 
+            // The commands come first: setting Title refreshes SaveCommand.
+            CancelCommand = new(() => tabModel.CloseTab(Tab));
+            DeleteCommand = new(() => userStationModel.DeleteStation(Station, true));
+            SaveCommand = new(Save, () => !HasErrors);
+
             Title = "Amsterdam Trance Radio (1.FM)";
             WebsiteUrl = "https://www.1.fm/Station/atr/";
             Tags = "User, Testing";
             Sources = "https://www.example.com/stream.m3u";
             Station = new MockStation(Title);
-
-            CancelCommand = new(() => tabModel.CloseTab(Tab));
-            DeleteCommand = new(() => userStationModel.DeleteStation(Station, true));
-            SaveCommand = new(Save, () => !HasErrors);
         }
 
         public EditStationViewModel(ITabModel tabModel, IUserStationModel userStationModel, EditStationTab tab)

@@ -308,8 +308,9 @@ namespace Screamer.Ui.Desktop.Views.Tabs.Settings
             AudioDevices.Clear();
             AudioDevices.AddRange(audioModel.Devices);
             // Picks the device whose Id matches the stored OutputDeviceId. If none matches, for
-            // example because that device was unplugged, it falls back to the first listed device.
-            SelectedAudioDevice = AudioDevices.FirstOrDefault(d => d.Id == localAppSettings.Value.OutputDeviceId) ?? AudioDevices[0];
+            // example because that device was unplugged, it falls back to the first listed device,
+            // or none while the list is empty.
+            SelectedAudioDevice = AudioDevices.FirstOrDefault(d => d.Id == localAppSettings.Value.OutputDeviceId) ?? AudioDevices.FirstOrDefault();
             OnPropertyChanged(nameof(AudioDevices));
             // The view learns of the new list and selection only from these two notifications.
             OnPropertyChanged(nameof(SelectedAudioDevice));

@@ -2,6 +2,8 @@ using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using Screamer.Core.Models;
+using Screamer.Core.Services.Settings;
+using Screamer.Core.Services.Statistics;
 using Screamer.Core.Services.Stations.Models;
 using Screamer.Core.Ui.ApplicationModels;
 using Screamer.Core.Ui.ApplicationModels.Autostop;
@@ -66,6 +68,43 @@ public class StreamModelTests(StandInServerFixture server) : IClassFixture<Stand
 		await TestHost.WaitUntil(() => server.Recorder.Health.Any(p => p.StationId == "fallback") && server.Recorder.Health.Any(p => p.StationId == "offline"));
 		Assert.Contains("streams/alpha\",\"healthy\":true", server.Recorder.Health.Last(p => p.StationId == "fallback").Body.ToString());
 		Assert.Contains("streams/offline\",\"healthy\":false", server.Recorder.Health.Last(p => p.StationId == "offline").Body.ToString());
+	}
+
+	[Fact]
+	public async Task Album_art_of_the_playing_track_is_found_and_cycles()
+	{
+		await using var host = await StartAsync();
+		var streams = host.Get<IStreamModel>();
+		await streams.ConnectToUrl(server.Url("streams/bravo"));
+		await TestHost.WaitUntil(() => streams.HasTrackName());
+		var albumArt = host.Get<IAlbumArtModel>();
+
+		var image = await albumArt.GetAlbumArt();
+
+		Assert.Equal("image/png", image!.ContentType);
+		Assert.True(albumArt.CycleAlbumArt());
+	}
+
+	[Fact]
+	public async Task Startups_play_time_and_downloaded_bytes_are_counted_across_runs()
+	{
+		var contentRoot = TestHost.NewContentRoot();
+		await using (var host = await StartAsync(contentRoot))
+		{
+			var streams = host.Get<IStreamModel>();
+			await streams.ConnectToUrl(server.Url("streams/echo"));
+			await Task.Delay(1500);
+			await streams.Stop();
+		}
+
+		await using (var host = await StartAsync(contentRoot))
+		{
+			var statistics = host.Get<ISettings<Statistics>>().Value;
+			Assert.Equal(2, statistics.ApplicationStartups);
+			Assert.True(statistics.PlayTime >= 1);
+			Assert.True(statistics.DownloadedBytes > 16_000);
+			Assert.Equal(0, statistics.DownloadedBytesSinceStart);
+		}
 	}
 
 	[Fact]

@@ -64,7 +64,6 @@ internal sealed partial class PlaybackSession
     {
         _decodingStreamHandle = 0;
         _nativeStreamHandle = 0;
-        _externalFxStreamHandle = 0;
         _streamType = StreamType.Unknown;
     }
 

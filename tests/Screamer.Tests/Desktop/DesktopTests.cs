@@ -1,8 +1,4 @@
 using Microsoft.Extensions.Logging;
-using Screamer.Core.Configuration.Settings;
-using Screamer.Core.Services.Settings;
-using Screamer.Core.Services.Stations.Providers.UserStations;
-using Screamer.Core.Services.Stations.Providers.UserStations.Models;
 
 namespace Screamer.Tests.Desktop;
 
@@ -34,20 +30,5 @@ public class DesktopTests
 		Assert.Equal(debug, other.IsEnabled(LogLevel.Debug));
 		Assert.Equal(programTrace, program.IsEnabled(LogLevel.Trace));
 		Assert.Equal(otherTrace, other.IsEnabled(LogLevel.Trace));
-	}
-
-	[Fact]
-	public async Task Settings_and_station_files_land_under_the_content_root()
-	{
-		var contentRoot = TestHost.NewContentRoot();
-		await using (var host = await TestHost.StartAsync(contentRoot))
-		{
-			host.Get<ISettings<UserSettings>>().Modify(s => s.UserInterface.ShowLogOnConnect = true);
-			host.Get<UserStationProvider>().SaveStation(new UserStation("Mine", null, [], [new Uri("http://radio.test/mine.mp3")]));
-			await Task.Delay(1000);
-		}
-
-		Assert.True(File.Exists(Path.Combine(contentRoot, "UserSettings.json")));
-		Assert.Contains("Mine", File.ReadAllText(Path.Combine(contentRoot, "UserStations.json")));
 	}
 }

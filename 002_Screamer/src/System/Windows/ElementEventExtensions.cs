@@ -36,7 +36,4 @@ public static class ElementEventExtensions
 
     public static IObservable<EventPattern<EventArgs>> WhenStateChanged(this Window window) =>
         Observable.FromEventPattern<EventHandler, EventArgs>(h => window.StateChanged += h, h => window.StateChanged -= h);
-
-    /// <summary>Visible for true, collapsed for false.</summary>
-    public static Visibility ToVisibility(this bool visible) => visible ? Visibility.Visible : Visibility.Collapsed;
 }

@@ -16,17 +16,6 @@ public static class SafeTask
 		return Track(RunAsync(action, exception => logger.Log(level, exception, message ?? "Task failed")));
 	}
 
-	public static Task Run(Func<Task> action, bool rethrow)
-	{
-		return Track(RunAsync(action, exception =>
-		{
-			if (rethrow)
-			{
-				throw exception;
-			}
-		}));
-	}
-
 	/// <summary>
 	/// Completes when every task started through this class has ended.
 	/// </summary>

@@ -151,21 +151,21 @@ public sealed class AudioModel : IAudioModel, IDisposable, IHostedService,
     /// </summary>
     private async Task InitializeAsync(Func<Task> initialize)
     {
-        IEvent result;
         try
         {
             await initialize().ConfigureAwait(false);
-            result = new AudioInitialized();
         }
         catch (AudioInitializationException exception)
         {
-            result = new AudioInitializationFailed(Describe(exception.Error));
+            var failed = new AudioInitializationFailed(Describe(exception.Error));
+            _whenUpdated.OnNext(failed);
+            await _dispatcher.Publish(failed).ConfigureAwait(false);
+            return;
         }
 
-        _whenUpdated.OnNext(result);
-        await (result is AudioInitialized initialized
-            ? _dispatcher.Publish(initialized)
-            : _dispatcher.Publish((AudioInitializationFailed)result)).ConfigureAwait(false);
+        var initialized = new AudioInitialized();
+        _whenUpdated.OnNext(initialized);
+        await _dispatcher.Publish(initialized).ConfigureAwait(false);
     }
 
     private static string Describe(AudioInitializationError error) => error switch

@@ -1,5 +1,6 @@
 using System.Net.Http;
 using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Hosting;
 using Screamer.Core.Configuration;
 using Screamer.Core.Configuration.Settings;
@@ -48,7 +49,7 @@ public static class ScreamerCoreConfiguration
 		services.AddSingleton<ObservableDispatcher>();
 		services.AddSingleton<IInnerDispatcher>(provider => provider.GetRequiredService<ObservableDispatcher>());
 		services.AddSingleton<IDispatcherObserver>(provider => provider.GetRequiredService<ObservableDispatcher>());
-		services.TryAddUiMarshaler();
+		services.TryAddSingleton<IUiMarshaler, NullUiMarshaler>();
 
 		services.AddSingleton<IHostedService>(provider => new HostLifetimePublisher(provider.GetRequiredService<IDispatcher>(), args));
 		services.AddSingletonWithInterfaces(typeof(AppDomainExceptionHandler));
@@ -84,13 +85,5 @@ public static class ScreamerCoreConfiguration
 		services.AddSingleton<ISystemMessageSerializer, SystemMessageSerializer>();
 		services.AddJsonData();
 		return services;
-	}
-
-	private static void TryAddUiMarshaler(this IServiceCollection services)
-	{
-		if (!services.Any(descriptor => descriptor.ServiceType == typeof(IUiMarshaler)))
-		{
-			services.AddSingleton<IUiMarshaler, NullUiMarshaler>();
-		}
 	}
 }

@@ -1,6 +1,5 @@
 using Microsoft.Extensions.Hosting;
 using Screamer.Core.Configuration;
-using Screamer.Core.Services.Dispatcher;
 
 // ReSharper disable once CheckNamespace
 namespace Microsoft.Extensions.DependencyInjection;
@@ -50,10 +49,9 @@ public static class StaticServiceRegistration
 
 	private static IServiceCollection AddInterfacesOf(this IServiceCollection services, Type type)
 	{
+		// The dispatcher's handler interfaces are among this program's own.
 		var interfaces = type.GetInterfaces()
-			.Where(i => HandlerLocator.GetDispatcherInterfaces(type).Contains(i)
-				|| i == typeof(IHostedService)
-				|| i.Namespace?.StartsWith("Screamer.", StringComparison.Ordinal) == true);
+			.Where(i => i == typeof(IHostedService) || i.Namespace?.StartsWith("Screamer.", StringComparison.Ordinal) == true);
 		foreach (var serviceType in interfaces)
 		{
 			services.AddSingleton(serviceType, provider => provider.GetRequiredService(type));

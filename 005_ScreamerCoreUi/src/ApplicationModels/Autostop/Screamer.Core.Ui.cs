@@ -8,7 +8,6 @@ using CommunityToolkit.Diagnostics;
 using Microsoft.Extensions.Logging;
 using Screamer.Core.Configuration.Settings;
 using Screamer.Core.Models;
-using NotificationType = Screamer.Core.Ui.ApplicationModels.Notifications.NotificationType;
 using Screamer.Core.Models.VolumeControl;
 using Screamer.Core.Models.VolumeControl.Events;
 using Screamer.Core.Services.Dispatcher;

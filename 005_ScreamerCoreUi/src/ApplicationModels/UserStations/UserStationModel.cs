@@ -6,13 +6,13 @@ using System.Reactive.Subjects;
 using System.Threading.Tasks;
 using CommunityToolkit.Diagnostics;
 using Screamer.Core.Models;
-using NotificationType = Screamer.Core.Ui.ApplicationModels.Notifications.NotificationType;
 using Screamer.Core.Services.Dispatcher;
 using Screamer.Core.Services.Dispatcher.HandlerTypes;
 using Screamer.Core.Services.Dispatcher.MessageTypes;
 using Screamer.Core.Services.Stations.Providers.UserStations;
 using Screamer.Core.Services.Stations.Providers.UserStations.Events;
 using Screamer.Core.Services.Streaming.Events;
+using Screamer.Core.Ui.ApplicationModels.Notifications;
 using Screamer.Core.Ui.ApplicationModels.Notifications.Commands;
 using Screamer.Core.Ui.ApplicationModels.UserStations.Commands;
 

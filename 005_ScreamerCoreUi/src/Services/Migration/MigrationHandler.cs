@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using CommunityToolkit.Diagnostics;
 using Screamer.Core.Models;
-using NotificationType = Screamer.Core.Ui.ApplicationModels.Notifications.NotificationType;
 using Screamer.Core.Services.Dispatcher;
 using Screamer.Core.Services.Dispatcher.HandlerTypes;
 using Screamer.Core.Services.Dispatcher.MessageTypes;

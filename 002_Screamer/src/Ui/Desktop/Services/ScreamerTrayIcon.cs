@@ -5,7 +5,6 @@ using CommunityToolkit.Mvvm.Input;
 using H.NotifyIcon.Core;
 using Screamer.Core.Configuration.Settings;
 using Screamer.Core.Models;
-using NotificationType = Screamer.Core.Ui.ApplicationModels.Notifications.NotificationType;
 using Screamer.Core.Services.Dispatcher.HandlerTypes;
 using Screamer.Core.Services.Hosting.Events;
 using Screamer.Core.Services.Settings;

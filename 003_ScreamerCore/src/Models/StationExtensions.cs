@@ -38,7 +38,7 @@ namespace Screamer.Core.Models
             var idQuery = terms.Where(t => GetStationIndexRegex().IsMatch(t));
             var nameTerms = terms.Where(t => !GetStationIndexRegex().IsMatch(t));
             var initialMatches = from station in stations
-                                 where nameTerms.All(name => station.Title.ContainsIgnoringCase(name))
+                                 where nameTerms.All(name => station.SearchHash.ContainsIgnoringCase(name))
                                  select station;
 
             var distinctMatches = initialMatches.Distinct();

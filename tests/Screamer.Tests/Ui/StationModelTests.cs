@@ -25,13 +25,16 @@ public class StationModelTests(StandInServerFixture server) : IClassFixture<Stan
 	}
 
 	[Fact]
-	public async Task A_blank_query_and_the_favourites_filter_list_the_favourites()
+	public async Task A_tag_query_lists_its_stations_and_a_blank_query_or_the_favourites_filter_the_favourites()
 	{
 		await using var host = await StartWithStationsAsync();
 		host.Get<ISettings<UserSettings>>().Modify(s => s.Favorites = ["api-bravo"]);
 		var search = host.Get<ISearchModel>();
 
 		Assert.Equal(7, (await search.GetSearchResults("Stand-in")).Count);
+		var jazz = await search.GetSearchResults(Tag.FormatQuery("Jazz"));
+		Assert.Contains(jazz, r => r.Station.Id == "api-bravo");
+		Assert.All(jazz, r => Assert.Contains("Jazz", r.Station.Tags));
 		Assert.Equal("api-bravo", Assert.Single(await search.GetSearchResults("")).Station.Id);
 		Assert.True(search.ToggleShowFavoritesOnly());
 

@@ -1,6 +1,7 @@
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using Microsoft.Extensions.Logging;
+using Screamer.Core.Configuration.Settings;
 using Screamer.Core.Models;
 using Screamer.Core.Services.Settings;
 using Screamer.Core.Services.Statistics;
@@ -26,7 +27,7 @@ public class StreamModelTests(StandInServerFixture server) : IClassFixture<Stand
 	}
 
 	[Fact]
-	public async Task A_stopped_stream_resumes_after_the_program_restarts()
+	public async Task A_stopped_stream_resumes_at_the_next_start_at_the_volume_last_set_on_the_chosen_device()
 	{
 		var contentRoot = TestHost.NewContentRoot();
 		await using (var host = await StartAsync(contentRoot))
@@ -39,17 +40,24 @@ public class StreamModelTests(StandInServerFixture server) : IClassFixture<Stand
 			await streams.Stop();
 
 			Assert.Equal(StreamSessionState.Inactive, context.Session.State);
+			Assert.True(streams.CanResume());
+			host.Get<IAudioModel>().SetVolume(0.55);
+			host.Get<ISettings<UserSettings>>().Modify(s => s.Playback.AutoResumeOnStart = true);
+			await TestHost.WaitUntil(() => host.Get<ISettings<DeviceSettings>>().Value.ApplicationState.Volume == 0.55);
 		}
 
-		await using (var host = await StartAsync(contentRoot))
+		await using (var host = await TestHost.StartAsync(contentRoot, settings: server.Settings))
 		{
+			// The audio has started before the stream model resumes.
+			Assert.True(host.Get<IAudioModel>().IsInitialized);
 			var streams = host.Get<IStreamModel>();
-			Assert.True(streams.CanResume());
+			await TestHost.WaitUntil(() => streams.GetState() == StreamSessionState.Active);
 
-			await streams.Resume();
-
-			Assert.Equal(StreamSessionState.Active, streams.GetState());
+			var context = host.Get<IStreamContextFactory>().Latest;
 			Assert.Equal(server.Url("streams/alpha"), streams.GetStreamUrl());
+			Assert.Equal(0.55, context.VolumeControl.Volume, 3);
+			// Device 0 is BASS's "No sound".
+			Assert.NotEqual(0, context.Features.GetRequiredFeature<PlaybackSession>().GetOutputDevice());
 		}
 	}
 

@@ -79,11 +79,12 @@ public sealed class AudioModel : IAudioModel, IDisposable, IHostedService,
         _whenUpdated.Dispose();
     }
 
-    public Task StartAsync(CancellationToken cancellationToken)
-    {
+    /// <summary>
+    /// Completes when the audio is initialized, so the models started after it play on the
+    /// chosen device.
+    /// </summary>
+    public Task StartAsync(CancellationToken cancellationToken) =>
         SafeTask.Run(() => InitializeAsync(_audioSubsystem.Initialize), _logger);
-        return Task.CompletedTask;
-    }
 
     public Task StopAsync(CancellationToken cancellationToken) => Task.CompletedTask;
 

@@ -9,6 +9,7 @@ using Microsoft.Extensions.Logging;
 using Screamer.Core.Configuration.Settings;
 using Screamer.Core.Configuration.Settings.Device;
 using Screamer.Core.Models;
+using Screamer.Core.Models.VolumeControl.Events;
 using Screamer.Core.Services;
 using Screamer.Core.Services.Dispatcher.HandlerTypes;
 using Screamer.Core.Services.Settings;
@@ -21,11 +22,11 @@ namespace Screamer.Core.Ui.ApplicationModels.Streaming;
 
 /// <summary>
 /// Plays stations: connects, resumes and stops the stream contexts, keeps the last stream in the
-/// device settings so it can be resumed after a restart, and describes what is playing. A null
+/// device settings so it can be resumed after a restart at the volume last set, and describes what is playing. A null
 /// context means the latest one.
 /// </summary>
 public sealed class StreamModel : IStreamModel, IDisposable, IHostedService,
-    IObserve<StateChanged>, IObserve<SessionUpdated>, IObserve<TrackUpdated>, IObserve<ConnectingToStation>,
+    IObserve<StateChanged>, IObserve<SessionUpdated>, IObserve<TrackUpdated>, IObserve<ConnectingToStation>, IObserve<VolumeChanged>,
     IExecute<ConnectToStation>, IExecute<ConnectToUrl>, IExecute<ConnectToRandom>, IExecute<ResumePlayback>, IExecute<StopAll>
 {
     private readonly IStreamContextFactory _streamContextFactory;
@@ -170,6 +171,21 @@ public sealed class StreamModel : IStreamModel, IDisposable, IHostedService,
     public Task Handle(TrackUpdated message) => Update(message);
 
     public Task Handle(ConnectingToStation message) => Update(message);
+
+    /// <summary>
+    /// Keeps the volume the user set for the stream to resume; the mute fade to 0 is not kept.
+    /// </summary>
+    public Task Handle(VolumeChanged message)
+    {
+        var volumeControl = message.Context.VolumeControl;
+        if (message.Context.IsLatest && !volumeControl.Muted && _deviceSettings.Value.ApplicationState is { } state
+            && !MathEx.Equals(state.Volume, ApplicationState.RoundVolume(volumeControl.Volume)))
+        {
+            _deviceSettings.Modify(settings => settings.ApplicationState.SetVolume(volumeControl.Volume));
+        }
+
+        return Task.CompletedTask;
+    }
 
     private StreamContext Latest(StreamContext context) => context ?? _streamContextFactory.Latest;
 

@@ -21,6 +21,7 @@ public partial class ResourceUriHandler
     IDispatcher dispatcher,
     IStationProvider stationProvider,
     IWindowModel windowModel,
+    IUiMarshaler uiMarshaler,
     ILogger<ResourceUriHandler> logger
 ) : IObserve<HostStarted>, IExecute<HandleResourceUri>
 {
@@ -109,7 +110,8 @@ public partial class ResourceUriHandler
             // "stations" without an "#export" fragment falls through to default and does nothing.
             case "stations" when uri.Fragment.Replace("#", string.Empty) == "export":
             {
-                windowModel.ExportStations();
+                // The save dialog is shown on the UI thread; handlers run on the thread pool.
+                uiMarshaler.Invoke(windowModel.ExportStations);
                 break;
             }
 

@@ -142,6 +142,11 @@ public partial class MainWindow : ScreamerWindow
                     {
                         this.CenterWindow();
                     }
+
+                    // The level meter waits for a window and a workspace state, so both are told
+                    // once the window shows.
+                    SendWindowStateChangedMessage(dispatcher, WindowState);
+                    dispatcher.Publish(new WorkspaceStateChange(WorkspaceState.Connected));
                 }),
 
             this.WhenContentRendered()

@@ -168,7 +168,7 @@ namespace Screamer.Ui.Desktop.Views.Tabs.AddStation
             if (!validationResults.ToList().Any())
             {
                 // No Id is passed here, unlike the edit form.
-                userStationModel.SaveStation(Title, new Uri(WebsiteUrl), Tags, Sources);
+                userStationModel.SaveStation(Title, SaveUserStation.FormatUrl(WebsiteUrl, true), Tags, Sources);
                 return tabModel.CloseTab(Tab);
             }
 

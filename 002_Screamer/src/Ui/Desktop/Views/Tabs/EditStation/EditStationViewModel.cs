@@ -170,9 +170,9 @@ namespace Screamer.Ui.Desktop.Views.Tabs.EditStation
 
             if (!validationResults.ToList().Any())
             {
-                // The station's Id is passed along with the new values. new Uri runs only after
-                // both checks found no error.
-                userStationModel.SaveStation(Station.Id, Title, new Uri(WebsiteUrl), Tags, Sources);
+                // The station's Id is passed along with the new values; a website without a
+                // scheme gets http:// as the check allowed.
+                userStationModel.SaveStation(Station.Id, Title, SaveUserStation.FormatUrl(WebsiteUrl, true), Tags, Sources);
                 return tabModel.CloseTab(Tab);
             }
 

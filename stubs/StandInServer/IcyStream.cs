@@ -21,10 +21,9 @@ public static class IcyStream
 
     /// <summary>
     /// Writes the stream until the client goes, the server stops, <paramref name="loops"/> loops
-    /// are sent (0: up to an hour). After a 2 s burst it is paced at the bitrate, unless
-    /// <paramref name="fast"/>.
+    /// are sent (0: up to an hour). After a 2 s burst it is paced at the bitrate.
     /// </summary>
-    public static async Task ServeAsync(HttpContext context, StreamInfo info, byte[] mp3, int loops, bool fast, CancellationToken stopping)
+    public static async Task ServeAsync(HttpContext context, StreamInfo info, byte[] mp3, int loops, CancellationToken stopping)
     {
         var response = context.Response;
         var withMeta = context.Request.Headers["Icy-MetaData"].ToString().Trim() == "1";
@@ -54,13 +53,10 @@ public static class IcyStream
                 var block = MetaBlock(info.Titles.Count > 0 ? info.Titles[loop % info.Titles.Count] : string.Empty);
                 for (var offset = 0; offset < mp3.Length; offset += Chunk)
                 {
-                    if (!fast)
+                    var wait = TimeSpan.FromSeconds((double)(sent - Burst) / BytesPerSecond) - clock.Elapsed;
+                    if (wait > TimeSpan.Zero)
                     {
-                        var wait = TimeSpan.FromSeconds((double)(sent - Burst) / BytesPerSecond) - clock.Elapsed;
-                        if (wait > TimeSpan.Zero)
-                        {
-                            await Task.Delay(wait, token);
-                        }
+                        await Task.Delay(wait, token);
                     }
 
                     var audio = mp3.AsMemory(offset, Math.Min(Chunk, mp3.Length - offset));

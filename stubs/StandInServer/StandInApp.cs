@@ -73,8 +73,6 @@ public static class StandInApp
                 : Results.BadRequest("updatedSince is not an ISO date-time");
         });
         app.MapGet("/api/stations/latest", (HttpContext context) => Json(context, stations.Latest()));
-        app.MapGet("/api/stations/{id}", (HttpContext context, string id) =>
-            stations.Find(id) is { } station ? Json(context, station) : Results.NotFound());
         app.MapPost("/api/stations/{id}/health", async (HttpContext context, string id) =>
         {
             await recorder.AddAsync(context.Request, id);
@@ -85,19 +83,16 @@ public static class StandInApp
         app.MapGet("/presets/presets-v2.json", (HttpContext context) => Results.Text(WithBase(context, presets), "application/json"));
         app.MapGet("/presets/version", () => Results.Text(presetsVersion.ToString(), "text/plain"));
 
-        // 3. Image search page and its images. A query holding "noart" finds nothing.
+        // 3. Image search page and its images.
         app.MapGet("/search", (HttpContext context, string? q) =>
         {
             var query = (q ?? string.Empty).Replace("\"", string.Empty).Trim();
             var html = new StringBuilder();
             html.Append("<!doctype html>\n<html><head><title>").Append(WebUtility.HtmlEncode(query)).Append(" - image search</title></head><body>\n");
-            if (!query.Contains("noart", StringComparison.OrdinalIgnoreCase))
+            for (var i = 0; i < images.Length; i++)
             {
-                for (var i = 0; i < images.Length; i++)
-                {
-                    html.Append("<div class=\"result\"><img class=\"result-image\" src=\"").Append(BaseOf(context)).Append("/images/").Append(images[i])
-                        .Append("\" alt=\"").Append(WebUtility.HtmlEncode(query)).Append(" cover ").Append(i + 1).Append("\"></div>\n");
-                }
+                html.Append("<div class=\"result\"><img class=\"result-image\" src=\"").Append(BaseOf(context)).Append("/images/").Append(images[i])
+                    .Append("\" alt=\"").Append(WebUtility.HtmlEncode(query)).Append(" cover ").Append(i + 1).Append("\"></div>\n");
             }
 
             html.Append("</body></html>\n");
@@ -109,9 +104,9 @@ public static class StandInApp
                 : Results.NotFound());
 
         // 4. Radio streams. /streams/offline is unreachable. ?loops=N ends after N loops of the
-        // MP3, ?fast=1 sends without pacing.
+        // MP3.
         app.MapGet("/streams/offline", () => Results.StatusCode(StatusCodes.Status503ServiceUnavailable));
-        app.MapGet("/streams/{name}", async (HttpContext context, string name, int? loops, int? fast) =>
+        app.MapGet("/streams/{name}", async (HttpContext context, string name, int? loops) =>
         {
             if (!streams.TryGetValue(name, out var info))
             {
@@ -119,11 +114,11 @@ public static class StandInApp
                 return;
             }
 
-            await IcyStream.ServeAsync(context, info, mp3, loops ?? 0, fast == 1, stopping);
+            await IcyStream.ServeAsync(context, info, mp3, loops ?? 0, stopping);
         });
 
         // 5. Playlists pointing at the streams.
-        app.MapGet("/playlists/{name}.{ext}", (HttpContext context, string name, string ext, int? bare) =>
+        app.MapGet("/playlists/{name}.{ext}", (HttpContext context, string name, string ext) =>
         {
             if (!playlists.TryGetValue(name, out var entries))
             {
@@ -133,7 +128,7 @@ public static class StandInApp
             var urls = entries.Select(e => WithBase(context, e)).ToArray();
             return ext switch
             {
-                "pls" => Results.Text(Pls(name, urls, bare == 1), "audio/x-scpls"),
+                "pls" => Results.Text(Pls(name, urls), "audio/x-scpls"),
                 "m3u" => Results.Text(M3u(name, urls), "audio/x-mpegurl"),
                 "asx" => Results.Text(Asx(name, urls), "video/x-ms-asf"),
                 "txt" => Results.Text(string.Join("\n", urls) + "\n", "text/plain"),
@@ -141,13 +136,11 @@ public static class StandInApp
             };
         });
 
-        // 6. Error-report sink (the log service address is a root path, so "/" takes posts too).
+        // 6. Error-report sink.
         app.MapPost("/logs", (HttpRequest request) => RecordLogAsync(request, recorder));
-        app.MapPost("/", (HttpRequest request) => RecordLogAsync(request, recorder));
 
         // 7. Upgrade feed: the caller GETs its base address + "RELEASES".
         app.MapGet("/upgrade/RELEASES", () => Results.File(Path.Combine(data, "RELEASES"), "text/plain"));
-        app.MapGet("/upgrade", () => Results.File(Path.Combine(data, "RELEASES"), "text/plain"));
 
         // 8. What was posted; DELETE forgets it.
         app.MapGet("/recorded", () => Results.Json(new { health = recorder.Health, logs = recorder.Logs }, JsonOptions));
@@ -175,22 +168,13 @@ public static class StandInApp
     private static IResult Json(HttpContext context, object value) =>
         Results.Text(WithBase(context, JsonSerializer.Serialize(value, JsonOptions)), "application/json");
 
-    /// <summary>
-    /// Standard PLS. With bare, each entry is also given as a line holding the URL alone, which
-    /// is what PlsPlaylistParser reads as written (it tries each whole line as a URL).
-    /// </summary>
-    private static string Pls(string name, string[] urls, bool bare)
+    private static string Pls(string name, string[] urls)
     {
         var text = new StringBuilder("[playlist]\n").Append("NumberOfEntries=").Append(urls.Length).Append('\n');
         for (var i = 0; i < urls.Length; i++)
         {
-            text.Append("File").Append(i + 1).Append('=').Append(urls[i]).Append('\n');
-            if (bare)
-            {
-                text.Append(urls[i]).Append('\n');
-            }
-
-            text.Append("Title").Append(i + 1).Append('=').Append(name).Append(' ').Append(i + 1).Append('\n')
+            text.Append("File").Append(i + 1).Append('=').Append(urls[i]).Append('\n')
+                .Append("Title").Append(i + 1).Append('=').Append(name).Append(' ').Append(i + 1).Append('\n')
                 .Append("Length").Append(i + 1).Append("=-1\n");
         }
 
@@ -201,11 +185,11 @@ public static class StandInApp
         "#EXTM3U\n" + string.Concat(urls.Select((url, i) => $"#EXTINF:-1,{name} {i + 1}\n{url}\n"));
 
     /// <summary>
-    /// ASX with each URL both on the entry (what AsxPlaylistParser reads) and on its ref (the usual
-    /// form). No XML declaration: the parser's tag reader does not know "?>".
+    /// ASX with each URL on the ref of its entry. No XML declaration: the parser's tag reader does
+    /// not know "?>".
     /// </summary>
     private static string Asx(string name, string[] urls) =>
         $"<asx version=\"3.0\">\n<title>{name}</title>\n"
-        + string.Concat(urls.Select((url, i) => $"<entry href=\"{url}\">\n<title>{name} {i + 1}</title>\n<ref href=\"{url}\" />\n</entry>\n"))
+        + string.Concat(urls.Select((url, i) => $"<entry>\n<title>{name} {i + 1}</title>\n<ref href=\"{url}\" />\n</entry>\n"))
         + "</asx>\n";
 }

@@ -66,6 +66,4 @@ public sealed class StationDirectory
     /// <summary>GET /api/stations?updatedSince=: current stations updated after since, deleted ones too.</summary>
     public StationsResponse UpdatedSince(DateTime since) =>
         new(_current.Where(s => s.Updated > since).OrderBy(s => s.Updated).ToArray());
-
-    public ApiStation? Find(string id) => _current.FirstOrDefault(s => s.Id == id);
 }

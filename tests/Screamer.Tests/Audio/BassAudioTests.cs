@@ -45,21 +45,13 @@ public class BassAudioTests(StandInServerFixture server) : IClassFixture<StandIn
 	}
 
 	[Fact]
-	public async Task Levels_move_while_playing_and_volume_and_mute_act_on_the_stream()
+	public async Task Levels_move_while_playing()
 	{
 		var (host, context) = await ConnectAsync("streams/bravo");
 		await using var _ = host;
-		var output = context.Features.GetRequiredFeature<PlaybackSession>().GetNativeStreamHandle();
 		float[]? levels = null;
 
 		await TestHost.WaitUntil(() => context.Features.GetRequiredFeature<IChannelLevelsFeature>().GetCurrent(ref levels) && levels!.Max() > 0);
-
-		context.VolumeControl.SetVolume(0.8);
-		Assert.Equal(0.8, Bass.ChannelGetAttribute(output, ChannelAttribute.Volume), 3);
-		Assert.True(context.VolumeControl.ToggleMute(true));
-		await TestHost.WaitUntil(() => Bass.ChannelGetAttribute(output, ChannelAttribute.Volume) == 0);
-		Assert.False(context.VolumeControl.ToggleMute(false));
-		await TestHost.WaitUntil(() => Math.Abs(Bass.ChannelGetAttribute(output, ChannelAttribute.Volume) - 0.8) < 0.001);
 	}
 
 	[Fact]

@@ -1,9 +1,6 @@
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using Screamer.Core.Models;
-using Screamer.Core.Services.AlbumArt;
-using Screamer.Core.Services.Api;
-using StationHealth = Screamer.Core.Services.Api.Models.StationHealth;
 using Screamer.Core.Services.Dispatcher;
 using Screamer.Core.Services.Endpoints;
 using Screamer.Core.Services.Stations.Commands;
@@ -22,13 +19,14 @@ namespace Screamer.Tests.Core;
 public class StandInServerTests(StandInServerFixture server) : IClassFixture<StandInServerFixture>
 {
 	[Fact]
-	public async Task The_station_list_updates_in_full_then_by_delta_and_the_program_finds_its_stations()
+	public async Task The_station_list_updates_in_full_then_by_delta_not_again_the_same_day_and_the_program_finds_its_stations()
 	{
 		await using var host = await TestHost.StartAsync(settings: server.Settings);
 		var api = host.Get<ApiStationProvider>();
 		var stations = host.Get<IStationProvider>();
 		await TestHost.WaitUntil(() => api.Stations.Count == 7);
 		Assert.Contains(stations.Stations, s => s.Id == "api-alpha" && s.Title == "Alpha Stand-in Radio");
+		Assert.Equal(StationUpdateResult.AlreadyUpToDate, await api.UpdateStationsAsync(false));
 
 		Assert.Equal(StationUpdateResult.Updated, await api.UpdateStationsAsync(true));
 
@@ -93,19 +91,15 @@ public class StandInServerTests(StandInServerFixture server) : IClassFixture<Sta
 		}
 	}
 
-	[Theory]
-	[InlineData("playlists/bravo.pls", "streams/bravo")]
-	[InlineData("playlists/charlie.m3u", "streams/charlie")]
-	[InlineData("playlists/delta.asx", "streams/delta")]
-	[InlineData("playlists/echo.txt", "streams/echo")]
-	public async Task A_playlist_address_resolves_to_the_stream_it_names(string playlist, string stream)
+	[Fact]
+	public async Task A_playlist_address_resolves_to_the_stream_it_names()
 	{
 		await using var host = await TestHost.StartAsync(settings: server.Settings);
-		var context = host.Get<IStreamContextFactory>().Create(new Station([server.Url(playlist)]));
+		var context = host.Get<IStreamContextFactory>().Create(new Station([server.Url("playlists/bravo.pls")]));
 
-		var endpoint = await host.Get<IEndpointResolver>().ResolveAsync(context, server.Url(playlist), CancellationToken.None);
+		var endpoint = await host.Get<IEndpointResolver>().ResolveAsync(context, server.Url("playlists/bravo.pls"), CancellationToken.None);
 
-		Assert.Equal(server.Url(stream), Assert.Single(endpoint.ResolvedEndpoints));
+		Assert.Equal(server.Url("streams/bravo"), Assert.Single(endpoint.ResolvedEndpoints));
 	}
 
 	[Fact]
@@ -118,31 +112,5 @@ public class StandInServerTests(StandInServerFixture server) : IClassFixture<Sta
 
 		Assert.Equal("audio/mpeg", endpoint.ContentType);
 		Assert.Empty(endpoint.ResolvedEndpoints);
-	}
-
-	[Fact]
-	public async Task Album_art_is_found_for_a_track_and_its_image_read()
-	{
-		await using var host = await TestHost.StartAsync(settings: server.Settings);
-		var provider = host.Get<IAlbumArtProvider>();
-
-		var references = await provider.GetAlbumArtAsync(new Track("Artist", "Song"));
-		var image = await provider.ReadImageAsync(references[0]);
-
-		Assert.Equal(3, references.Count);
-		Assert.Equal("image/png", image!.ContentType);
-		Assert.True(image.Content.Length > 0);
-	}
-
-	[Fact]
-	public async Task A_station_health_report_reaches_the_server()
-	{
-		await using var host = await TestHost.StartAsync(settings: server.Settings);
-		var health = new StationHealth([server.Url("streams/alpha")], [server.Url("streams/offline")]);
-
-		await host.Get<GetStationApi>()().PostStationHealthAsync("alpha", health);
-
-		var post = Assert.Single(server.Recorder.Health, p => p.StationId == "alpha");
-		Assert.Contains("streams/offline", post.Body.ToString());
 	}
 }

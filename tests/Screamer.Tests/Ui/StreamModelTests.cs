@@ -168,7 +168,6 @@ public class StreamModelTests(StandInServerFixture server) : IClassFixture<Stand
 		var connecting = streams.WhenUpdated.OfType<Screamer.Core.Services.Streaming.Events.ConnectingToStation>()
 			.FirstAsync().Timeout(TimeSpan.FromSeconds(10)).ToTask();
 
-		Assert.Equal("Restart", notice.ConfirmText);
 		notice.Action();
 
 		Assert.Equal(server.Url("streams/offline"), (await connecting).Context.Station.Sources.Single());

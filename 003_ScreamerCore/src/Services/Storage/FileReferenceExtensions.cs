@@ -1,4 +1,3 @@
-using System.Text;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Text.Json.Serialization.Metadata;
@@ -24,15 +23,6 @@ public static class FileReferenceExtensions
 	public static Task WriteJsonAsync<T>(this IFileReference file, JsonSerializerContext context, T value)
 	{
 		return file.WriteDataAsync(stream => JsonSerializer.SerializeAsync(stream, value, typeof(T), context));
-	}
-
-	/// <summary>
-	/// Replaces the content of the file with the text, as UTF-8.
-	/// </summary>
-	public static Task WriteTextAsync(this IFileReference file, string text)
-	{
-		var bytes = Encoding.UTF8.GetBytes(text);
-		return file.WriteDataAsync(stream => stream.WriteAsync(bytes, 0, bytes.Length));
 	}
 
 	public static async Task<T> DeserializeFromJsonAsync<T>(this Stream stream, JsonTypeInfo<T> typeInfo)

@@ -8,7 +8,6 @@ public static class LogFields
 	public const string ApplicationModule = "application_module";
 	public const string BuildCommit = "build_commit";
 	public const string BuildDate = "build_date";
-	public const string BuildId = "build_id";
 	public const string BuildVersion = "build_version";
 	public const string ErrorHandled = "error_handled";
 	public const string ErrorType = "error_type";

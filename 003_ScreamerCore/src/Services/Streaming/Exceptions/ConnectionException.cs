@@ -7,14 +7,6 @@ namespace Screamer.Core.Services.Streaming.Exceptions;
 /// </summary>
 public class ConnectionException : Exception
 {
-	public ConnectionException()
-	{
-	}
-
-	public ConnectionException(string message) : base(message)
-	{
-	}
-
 	public StreamContext? Context { get; private set; }
 
 	internal void SetContext(StreamContext context) => Context = context;

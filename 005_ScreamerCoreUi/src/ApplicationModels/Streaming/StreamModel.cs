@@ -22,8 +22,8 @@ namespace Screamer.Core.Ui.ApplicationModels.Streaming;
 
 /// <summary>
 /// Plays stations: connects, resumes and stops the stream contexts, keeps the last stream in the
-/// device settings so it can be resumed after a restart at the volume last set, and describes what is playing. A null
-/// context means the latest one.
+/// device settings so it can be resumed after a restart at the volume last set, and describes what
+/// is playing. A null context means the latest one.
 /// </summary>
 public sealed class StreamModel : IStreamModel, IDisposable, IHostedService,
     IObserve<StateChanged>, IObserve<SessionUpdated>, IObserve<TrackUpdated>, IObserve<ConnectingToStation>, IObserve<VolumeChanged>,

@@ -7,7 +7,7 @@ namespace ManagedBass;
 /// <summary>Channels: playback, sample data, levels, format, attributes, tags, syncs and effects.</summary>
 public static partial class Bass
 {
-	/// <summary>Starts or resumes a stream on its device; Decode for a decoding channel.</summary>
+	/// <summary>Starts a stream on its device; Decode for a decoding channel.</summary>
 	public static bool ChannelPlay(int Handle, bool Restart = false) =>
 		Find(Handle) is { } channel && channel.Play() && Succeed();
 
@@ -26,11 +26,8 @@ public static partial class Bass
 		return Succeed();
 	}
 
-	public static bool ChannelPause(int Handle) =>
-		Find(Handle) is { } channel && channel.Pause() && Succeed();
-
 	/// <summary>
-	/// Playing, Paused or Stopped; Stalled while a URL stream waits for data (before the
+	/// Playing or Stopped; Stalled while a URL stream waits for data (before the
 	/// pre-buffer is filled, or when it ran dry). A decoding channel is Playing until it ends.
 	/// </summary>
 	public static PlaybackState ChannelIsActive(int Handle) =>
@@ -155,7 +152,7 @@ public static partial class Bass
 	public static bool ChannelGetInfo(int Handle, out ChannelInfo Info)
 	{
 		var channel = Find(Handle);
-		Info = channel is null ? default : new ChannelInfo(channel.Frequency, channel.Channels, channel.Flags, channel.Type);
+		Info = channel is null ? default : new ChannelInfo(channel.Frequency, channel.Channels, channel.Type);
 		return channel is not null;
 	}
 

@@ -11,10 +11,6 @@ public static partial class Bass
 {
 	static readonly bool[] Initialized = new bool[2];
 	static int _currentDevice = -1;
-	static double _volume = 1;
-
-	/// <summary>Number of devices, "No sound" included.</summary>
-	public static int DeviceCount => Initialized.Length;
 
 	/// <summary>
 	/// Initializes a device (-1 for the default one, 1). The frequency, flags and window are
@@ -115,38 +111,6 @@ public static partial class Bass
 				else
 				{
 					_currentDevice = value;
-					_lastError = Errors.OK;
-				}
-			}
-		}
-	}
-
-	/// <summary>Output volume of the current device, 0 to 1; stored and read back.</summary>
-	public static double Volume
-	{
-		get
-		{
-			lock (Gate)
-			{
-				_lastError = _currentDevice < 0 ? Errors.Init : Errors.OK;
-				return _currentDevice < 0 ? -1 : _volume;
-			}
-		}
-		set
-		{
-			lock (Gate)
-			{
-				if (_currentDevice < 0)
-				{
-					_lastError = Errors.Init;
-				}
-				else if (value < 0 || value > 1)
-				{
-					_lastError = Errors.Parameter;
-				}
-				else
-				{
-					_volume = value;
 					_lastError = Errors.OK;
 				}
 			}

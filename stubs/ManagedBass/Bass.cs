@@ -4,7 +4,7 @@ using ManagedBass.Internal;
 namespace ManagedBass;
 
 /// <summary>
-/// The BASS API as 001 uses it: errors, version, options, plugins (this file), devices
+/// The BASS API as 001 uses it: errors, version, options (this file), devices
 /// (Bass.Device.cs), streams (Bass.Streams.cs) and channels (Bass.Channels.cs). Handles are
 /// nonzero; a failing call returns 0, -1 or false and sets <see cref="LastError"/> for the
 /// calling thread.
@@ -115,19 +115,6 @@ public static partial class Bass
 		Fail(Errors.Parameter);
 		return null;
 	}
-
-	/// <summary>
-	/// Add-ons (AAC, Opus, HLS, WMA) are native libraries that cannot be loaded here: always 0,
-	/// with FileOpen.
-	/// </summary>
-	public static int PluginLoad(string FileName)
-	{
-		Fail(Errors.FileOpen);
-		return 0;
-	}
-
-	/// <summary>No plugin is ever loaded, so there is none to free: false, with Handle.</summary>
-	public static bool PluginFree(int Handle) => Fail(Errors.Handle);
 
 	internal static void SetError(Errors error) => _lastError = error;
 

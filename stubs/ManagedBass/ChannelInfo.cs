@@ -4,11 +4,10 @@ namespace ManagedBass;
 /// <summary>Format of a channel as reported by <see cref="Bass.ChannelGetInfo(int)"/>.</summary>
 public readonly struct ChannelInfo
 {
-	internal ChannelInfo(int frequency, int channels, BassFlags flags, ChannelType channelType)
+	internal ChannelInfo(int frequency, int channels, ChannelType channelType)
 	{
 		Frequency = frequency;
 		Channels = channels;
-		Flags = flags;
 		ChannelType = channelType;
 	}
 
@@ -17,8 +16,6 @@ public readonly struct ChannelInfo
 
 	/// <summary>Number of channels (1 mono, 2 stereo).</summary>
 	public int Channels { get; }
-
-	public BassFlags Flags { get; }
 
 	public ChannelType ChannelType { get; }
 }

@@ -18,9 +18,6 @@ public readonly struct DeviceInfo
 	/// <summary>Stable device id; null for the "No sound" device.</summary>
 	public string? Driver { get; }
 
-	/// <summary>Always true: the stand-in's devices cannot be unplugged.</summary>
-	public bool IsEnabled => true;
-
 	public bool IsDefault { get; }
 
 	public bool IsInitialized { get; }

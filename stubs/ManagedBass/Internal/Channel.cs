@@ -156,22 +156,6 @@ abstract class Channel(int handle, int device, BassFlags flags)
 		return true;
 	}
 
-	public bool Pause()
-	{
-		lock (Gate)
-		{
-			if (IsDecode || _outputState != PlaybackState.Playing)
-			{
-				return Bass.Fail(IsDecode ? Errors.Decode : Errors.NotAvailable);
-			}
-
-			_outputState = PlaybackState.Paused;
-		}
-
-		OutputClock.Remove(this);
-		return true;
-	}
-
 	/// <summary>Stops the channel; one created with AutoFree is freed.</summary>
 	public void Stop()
 	{

@@ -35,14 +35,23 @@ public sealed partial class InjectView : UserControl, IDisposable
     {
         InitializeComponent();
 
+        Loaded += (_, _) =>
+        {
+            if (serviceScope is null)
+            {
+                ViewTypeChanged();
+            }
+        };
+
         subscriptions = new CompositeDisposable
         {
             this.WhenUnloaded()
                 .ObserveOnSynchronizationContext()
                 .Subscribe(e =>
                 {
-                    // Unloading releases the scope of the shown view and ends this subscription.
-                    Dispose();
+                    // Unloading releases the scope of the shown view; it is resolved again when loaded.
+                    serviceScope?.Dispose();
+                    serviceScope = null;
                 })
         };
     }

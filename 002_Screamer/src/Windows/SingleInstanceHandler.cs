@@ -105,7 +105,18 @@ namespace Screamer.Windows
         /// A zero timeout never blocks. The result is stored directly, so a failed attempt leaves
         /// holdingMutex false.
         /// </summary>
-        private static bool AquireMutex() => holdingMutex = mutex.WaitOne(TimeSpan.Zero, true);
+        private static bool AquireMutex()
+        {
+            try
+            {
+                return holdingMutex = mutex.WaitOne(TimeSpan.Zero, true);
+            }
+            catch (AbandonedMutexException)
+            {
+                // Ownership passes to this thread when the previous owner exited without releasing.
+                return holdingMutex = true;
+            }
+        }
 
         private static void ReleaseMutex()
         {

@@ -91,7 +91,15 @@ public sealed class SingleInstanceHandler
     private static bool AquireMutex()
     {
         // A zero timeout never blocks; it only reports whether ownership was gained.
-        return holdingMutex = mutex.WaitOne(TimeSpan.Zero, true);
+        try
+        {
+            return holdingMutex = mutex.WaitOne(TimeSpan.Zero, true);
+        }
+        catch (AbandonedMutexException)
+        {
+            // Ownership passes to this thread when the previous owner exited without releasing.
+            return holdingMutex = true;
+        }
     }
     
     private static void ReleaseMutex()

@@ -134,9 +134,25 @@ public partial class UpgradeService(
         // the background check.
         await SafeTask.Run(async () =>
         {
-            Version? upgradeAvailable = await CheckForUpdates();
+            Version? upgradeAvailable;
+            try
+            {
+                upgradeAvailable = await CheckForUpdates();
+            }
+            catch (HttpRequestException)
+            {
+                if (userInitiated)
+                {
+                    ShowNotification(new Notification(providerId,
+                        NotificationType.Warning,
+                        "Checking for new versions of Screamer Radio failed.",
+                        "Dismiss"));
+                }
 
-            // Version.CompareTo(null) returns 1, so a failed or empty check (null) never counts as
+                return;
+            }
+
+            // Version.CompareTo(null) returns 1, so an empty check (null) never counts as
             // an upgrade. Example: 1.2.0 vs 1.3.0 gives -1, so an upgrade is offered.
             var hasUpgrade = ScreamerVersion.Version.CompareTo(upgradeAvailable) == -1;
 
@@ -181,8 +197,8 @@ public partial class UpgradeService(
 
         }, logger, userInitiated ? LogLevel.Warning : LogLevel.Information);
         
-        // The check time is stored even when CheckForUpdates returned null after a 404 or an HTTP
-        // error, so scheduled checks still back off.
+        // The check time is stored even when CheckForUpdates returned null after a 404 or failed
+        // with an HTTP error, so scheduled checks still back off.
         localAppSettings.Modify(settings => settings.Upgrades.LastUpgradeCheck = DateTime.UtcNow);
     }
 
@@ -218,10 +234,10 @@ public partial class UpgradeService(
         }
         catch (HttpRequestException exception)
         {
-            // Only HTTP failures are handled here; other exceptions reach the SafeTask wrapper in
-            // InvokeUpdateCheck.
+            // HTTP failures are logged here and passed on to InvokeUpdateCheck; other exceptions
+            // reach the SafeTask wrapper in InvokeUpdateCheck.
             LogCheckFailed(exception);
-            return null;
+            throw;
         }
     }
 

@@ -179,7 +179,7 @@ public partial class MainWindow : ScreamerWindow
                .Subscribe(d => dispatcher.Execute(new FocusSearch())),
 
             this.WhenMouseLeftButtonDown()
-                .TakeUntil(this.WhenClosing())
+                .TakeUntil(this.WhenClosing().Where(c => !c.EventArgs.Cancel))
                 .Delay(TimeSpan.FromMilliseconds(50)) // Ugly fix to fix resizing in full screen ?
                 .ObserveOnSynchronizationContext()
                 .Subscribe(e =>

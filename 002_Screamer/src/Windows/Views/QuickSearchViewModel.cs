@@ -77,6 +77,7 @@ namespace Screamer.Windows.Views
                             this.SearchText = message.Query;
                             this.OnPropertyChanged(nameof(this.SearchText));
                             this.OnPropertyChanged(nameof(this.ClearSearchVisible));
+                            this.OnPropertyChanged(nameof(this.SearchHintVisible));
                         }));
         }
 

@@ -79,6 +79,7 @@ public sealed class QuickSearchViewModel : ObservableObject, IDisposable
 
                 base.OnPropertyChanged(nameof(this.SearchText));
                 base.OnPropertyChanged(nameof(this.ClearSearchVisible));
+                base.OnPropertyChanged(nameof(this.SearchHintVisible));
             })
         };
     }

@@ -85,6 +85,7 @@ namespace Screamer.Windows.Views.Tabs.About
                 (sender, e) =>
                 {
                     OnPropertyChanged(nameof(DotNetMemoryUsage));
+                    currentProcess?.Refresh();
                     OnPropertyChanged(nameof(TotalMemoryUsage));
                     OnPropertyChanged(nameof(TotalProcessorTime));
                     OnPropertyChanged(nameof(RunningTime));

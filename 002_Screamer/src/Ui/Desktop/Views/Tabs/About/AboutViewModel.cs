@@ -112,6 +112,7 @@ public class AboutViewModel : ObservableObject, ITabViewModelWithEvents
             delegate
             {
                 OnPropertyChanged(nameof(DotNetMemoryUsage));
+                currentProcess?.Refresh();
                 OnPropertyChanged(nameof(TotalMemoryUsage));
                 OnPropertyChanged(nameof(TotalProcessorTime));
                 OnPropertyChanged(nameof(RunningTime));

@@ -11,5 +11,5 @@ public class WpfUiMarshaler : IUiMarshaler
     /// With no running application or dispatcher, the task is skipped and a completed task is
     /// returned.
     /// </summary>
-    public Task Invoke(Func<Task> task) => Application.Current?.Dispatcher?.InvokeAsync(task)?.Task ?? Task.CompletedTask;
+    public Task Invoke(Func<Task> task) => Application.Current?.Dispatcher?.InvokeAsync(task)?.Task.Unwrap() ?? Task.CompletedTask;
 }

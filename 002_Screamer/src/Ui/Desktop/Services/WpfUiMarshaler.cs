@@ -8,10 +8,10 @@ public class WpfUiMarshaler : IUiMarshaler
 {
     /// <summary>
     /// When there is no application or dispatcher, the delegate is skipped. The returned task
-    /// completes once the delegate returns, not when its inner task finishes.
+    /// completes when the delegate's inner task finishes.
     /// </summary>
     public Task Invoke(Func<Task> task)
     {
-        return System.Windows.Application.Current?.Dispatcher?.InvokeAsync(task)?.Task ?? Task.CompletedTask;
+        return System.Windows.Application.Current?.Dispatcher?.InvokeAsync(task)?.Task.Unwrap() ?? Task.CompletedTask;
     }
 }

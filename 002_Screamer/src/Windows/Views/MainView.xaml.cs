@@ -174,9 +174,9 @@ public partial class MainView : ScreamerWindow
                     dispatcher.Execute(new FocusSearch());
                 }),
 
-            // Do not register for mouse clicks when window is closing
+            // Do not register for mouse clicks when window is closing and the close is not cancelled
             this.WhenMouseLeftButtonDown()
-                .TakeUntil(this.WhenClosing())
+                .TakeUntil(this.WhenClosing().Where(e => !e.EventArgs.Cancel))
                 .Delay(TimeSpan.FromMilliseconds(50))
                 .ObserveOnSynchronizationContext()
                 .Subscribe(e =>

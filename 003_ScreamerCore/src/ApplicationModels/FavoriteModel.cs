@@ -128,7 +128,7 @@ namespace Screamer.Core.ApplicationModels
         {
             station ??= streamContextFactory.Latest.Station;
 
-            return userSettings.Value.Favorites.Any(favorite => favorite == station.Id);
+            return userSettings.Value.Favorites?.Any(favorite => favorite == station.Id) ?? false;
         }
 
         public async Task<bool> ToggleFavorite(Station? station = null)
@@ -147,9 +147,10 @@ namespace Screamer.Core.ApplicationModels
 
             if(favorites.Any(favoriteId => favoriteId == station.Id))
             {
+                favorites = favorites.Remove(station.Id);
                 userSettings.Modify(settings =>
                 {
-                    settings.Favorites = favorites.Remove(station.Id).ToArray();
+                    settings.Favorites = favorites.ToArray();
                 });
 
                 await Publish(new FavoriteRemoved(station.Id));
@@ -158,9 +159,10 @@ namespace Screamer.Core.ApplicationModels
                 return false;
             }
 
+            favorites = favorites.Add(station.Id);
             userSettings.Modify(settings =>
             {
-                settings.Favorites = favorites.Add(station.Id).ToArray();
+                settings.Favorites = favorites.ToArray();
             });
 
             await Publish(new FavoriteAdded(station.Id));
@@ -213,9 +215,10 @@ namespace Screamer.Core.ApplicationModels
                 return;
             }
 
+            favorites = favorites.Add(message.Station.Id);
             userSettings.Modify(settings =>
             {
-                settings.Favorites = favorites.Add(message.Station.Id).ToArray();
+                settings.Favorites = favorites.ToArray();
             });
 
             await Publish(new FavoriteAdded(message.Station.Id));
@@ -231,9 +234,10 @@ namespace Screamer.Core.ApplicationModels
                 return;
             }
 
+            favorites = favorites.Remove(message.Station.Id);
             userSettings.Modify(settings =>
             {
-                settings.Favorites = favorites.Remove(message.Station.Id).ToArray();
+                settings.Favorites = favorites.ToArray();
             });
 
             await Publish(new FavoriteRemoved(message.Station.Id));

@@ -62,7 +62,7 @@ namespace Screamer.Core.Configuration.Settings.Device
 			// The context volume is rounded to two decimals first, matching how the constructor
 			// and SetVolume store it.
 			return
-				(AlbumArt?.Equals(AlbumArtState.Create(other.Features.GetFeature<IAlbumArtFeature>()?.LastAlbumArt)) ?? false) &&
+				object.Equals(AlbumArt, AlbumArtState.Create(other.Features.GetFeature<IAlbumArtFeature>()?.LastAlbumArt)) &&
 				StationId == other.Station.Id &&
 				Stream.Equals(other.Session) &&
 				Track.Equals(other.Session.Track) &&

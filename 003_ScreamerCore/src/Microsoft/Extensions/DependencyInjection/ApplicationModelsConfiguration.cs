@@ -13,7 +13,7 @@ namespace Microsoft.Extensions.DependencyInjection
         {
             foreach (var type in new ApplicationModelResolver().ResolveStatically())
             {
-                services.AddSingleton(type, registration => { });
+                services.AddSingleton(type);
             }
 
             return services;

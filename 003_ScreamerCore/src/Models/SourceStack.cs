@@ -53,6 +53,11 @@ namespace Screamer.Core.Models
             CancellationToken cancellationToken)
         {
             // Returns null once every address, including resolved redirects, has been tried.
+            if (_url.Count == 0 && _redirectHistory.Count > 0)
+            {
+                _url = _redirectHistory.Pop();
+            }
+
             while (_url.Count > 0)
             {
                 _currentEndpoint = _url.Pop();

@@ -14,11 +14,11 @@ namespace Screamer.Tests.Audio;
 /// </summary>
 public class BassAudioTests(StandInServerFixture server) : IClassFixture<StandInServerFixture>
 {
-	private async Task<(TestHost Host, StreamContext Context)> ConnectAsync(string stream)
+	private async Task<(TestHost Host, StreamContext Context)> ConnectAsync(params string[] streams)
 	{
 		var host = await TestHost.StartAsync(settings: server.Settings);
 		await host.Get<IAudioSubsystem>().Initialize();
-		var context = host.Get<IStreamContextFactory>().Create(new Station([server.Url(stream)]));
+		var context = host.Get<IStreamContextFactory>().Create(new Station(streams.Select(server.Url).ToArray()));
 		await context.PlaybackControl.StartAsync(CancellationToken.None);
 		return (host, context);
 	}
@@ -67,6 +67,16 @@ public class BassAudioTests(StandInServerFixture server) : IClassFixture<StandIn
 		Assert.Equal(StreamSessionState.Inactive, context.Session.State);
 		Assert.Equal(PlaybackState.Stopped, Bass.ChannelIsActive(output));
 		Assert.Equal(0, session.GetDecodingStreamHandle());
+	}
+
+	[Fact]
+	public async Task A_playlist_stream_that_ends_hands_on_to_the_next_source_of_the_station()
+	{
+		var (host, context) = await ConnectAsync("playlists/once.pls", "streams/bravo");
+		await using var _ = host;
+
+		// One loop of the stand-in's audio lasts about five seconds.
+		await TestHost.WaitUntil(() => context.Session.SourceUrl == server.Url("streams/bravo") && context.Session.State == StreamSessionState.Active);
 	}
 
 	[Fact]

@@ -64,8 +64,9 @@ namespace Screamer.Core.Services.AlbumArt.Providers
                 IReadOnlyList<AlbumArtReference> references = ImageTagRegex()
                     .Matches(html)
                     .Cast<Match>()
+                    .Where(m => m.Groups["src"].Value.Length != 0 && Uri.TryCreate(uri, m.Groups["src"].Value, out _))
                     .Select(m => new AlbumArtReference(
-                        new Uri(m.Groups["src"].Value),
+                        new Uri(uri, m.Groups["src"].Value),
                         m.Groups["alt"].Value))
                     .Take(5)
                     .ToList();

@@ -78,5 +78,13 @@ public class AudioModelTests(StandInServerFixture server) : IClassFixture<StandI
 			processor.ProcessAudio(block, block.Length);
 			return Math.Abs(block[^2] - block[^1]) < 0.01 && block.All(sample => Math.Abs(sample) <= 1);
 		});
+
+		// Quiet audio afterwards is not raised: the gain recovers no further than unity.
+		await TestHost.WaitUntil(() =>
+		{
+			var quiet = Enumerable.Repeat(0.1f, 200_000).ToArray();
+			processor.ProcessAudio(quiet, quiet.Length);
+			return Math.Abs(quiet[^1] - Math.Sin(0.1 * 1.2566371)) < 0.001;
+		});
 	}
 }

@@ -56,12 +56,12 @@ namespace Screamer.Core.Services.Audio.Filters
             }
 
             // Gain only recovers once 50 ms have passed since the last reduction; the rate is
-            // fixed for the whole block. Recovery has no upper bound, so gain can rise above 1.0.
+            // fixed for the whole block. Recovery stops at 1.0, so gain never rises above unity.
             var restoringAmplifier = _stopwatch.ElapsedMilliseconds - _lastAmplifierResetMoment > 50 ? 0.00002f : 0.0f;
 
             for (var _ind = 0; _ind < length; _ind++)
             {
-                _amplifier += restoringAmplifier;
+                _amplifier = Math.Min(_amplifier + restoringAmplifier, 1.0f);
                 data[_ind] = ProcessSingleSample(data[_ind]);
             }
         }

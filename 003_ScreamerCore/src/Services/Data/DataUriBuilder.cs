@@ -34,10 +34,10 @@ namespace Screamer.Core.Services.Data
             }
 
             mimeType = match.Groups[1].Value;
-            // Any parameter text at all, not only ";base64", makes the payload decode as base64;
-            // invalid base64 throws FormatException instead of returning false. Without parameters
+            // Only parameters ending in ";base64" make the payload decode as base64;
+            // invalid base64 throws FormatException instead of returning false. Otherwise
             // the payload is percent-decoded as UTF-8.
-            data = !string.IsNullOrEmpty(match.Groups[2].Value) ?
+            data = match.Groups[2].Value.EndsWith(";base64", StringComparison.OrdinalIgnoreCase) ?
                 Convert.FromBase64String(match.Groups[3].Value) :
                 Encoding.UTF8.GetBytes(Uri.UnescapeDataString(match.Groups[3].Value));
             return true;

@@ -7,22 +7,24 @@ namespace Screamer.Tests.Core;
 
 public class FrameParsingTests
 {
-	/// <summary>MPEG-1 layer III, 128 kbit/s, 44.1 kHz, stereo: 417 bytes a frame.</summary>
-	private static byte[] MpegFrame()
+	private static byte[] MpegFrame(int length, byte versionAndLayer, byte bitrateAndSampleRate)
 	{
-		var frame = new byte[417];
+		var frame = new byte[length];
 		frame[0] = 0xFF;
-		frame[1] = 0xFB;
-		frame[2] = 0x90;
+		frame[1] = versionAndLayer;
+		frame[2] = bitrateAndSampleRate;
 		return frame;
 	}
 
-	[Fact]
-	public async Task Mpeg_frames_written_in_pieces_give_their_format()
+	/// <summary>Layer III, stereo: MPEG-1 at 128 kbit/s and 44.1 kHz, then MPEG-2, whose frames hold half the samples.</summary>
+	[Theory]
+	[InlineData(417, 0xFB, 0x90, 128, 44100)]
+	[InlineData(208, 0xF3, 0x80, 64, 22050)]
+	public async Task Mpeg_frames_written_in_pieces_give_their_format(int length, byte versionAndLayer, byte bitrateAndSampleRate, int bitrate, int sampleRate)
 	{
 		using var buffer = new MpegFrameBuffer();
 		var frame = buffer.WhenFrameReceived.FirstAsync().Timeout(TimeSpan.FromSeconds(5)).ToTask();
-		var data = MpegFrame().Concat(MpegFrame()).Concat(MpegFrame()).ToArray();
+		var data = Enumerable.Repeat(MpegFrame(length, versionAndLayer, bitrateAndSampleRate), 3).SelectMany(f => f).ToArray();
 
 		// Written in pieces that cut through headers, as a download hands them on.
 		for (int offset = 0; offset < data.Length; offset += 100)
@@ -32,9 +34,9 @@ public class FrameParsingTests
 
 		var header = (await frame).Header;
 		Assert.Equal(MpegLayer.Layer3, header.Layer);
-		Assert.Equal(128, header.Bitrate);
-		Assert.Equal(44100, header.SampleRate);
-		Assert.Equal(417, header.FrameLength);
+		Assert.Equal(bitrate, header.Bitrate);
+		Assert.Equal(sampleRate, header.SampleRate);
+		Assert.Equal(length, header.FrameLength);
 	}
 
 	[Fact]

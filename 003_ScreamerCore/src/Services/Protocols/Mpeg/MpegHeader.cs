@@ -146,7 +146,10 @@ namespace Screamer.Core.Services.Protocols.Mpeg {
 				return ((12 * bitrate * 1000 / sampleRate) + (padding ? 1 : 0)) * 4;
 			}
 			else {
-				return (144 * bitrate * 1000 / sampleRate) + (padding ? 1 : 0);
+				// MPEG-2 and MPEG-2.5 sample rates all lie below 32000 Hz; their Layer III frames
+				// carry half as many samples.
+				int coefficient = (layer == MpegLayer.Layer3 && sampleRate < 32000) ? 72 : 144;
+				return (coefficient * bitrate * 1000 / sampleRate) + (padding ? 1 : 0);
 			}
 
 		}

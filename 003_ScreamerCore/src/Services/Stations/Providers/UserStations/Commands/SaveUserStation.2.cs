@@ -36,7 +36,7 @@ namespace Screamer.Core.Services.Stations.Providers.UserStations.Commands
             // present.
             if (properties.Any(static url => !url.IsAbsoluteUri))
             {
-                yield return $"A station with the id '{stationId}' already exists.";
+                yield return $"The source URL must be absolute.";
             }
         }
     }

@@ -98,7 +98,7 @@ namespace Screamer.Core.Services.Stations.Providers.UserStations.Commands
         /// </summary>
         private static IReadOnlyList<string> ParseTags(string input)
         {
-            return input.Split(',')
+            return (input ?? string.Empty).Split(',')
                 .Where(s => s?.Length > 0 is true)
                 .Select(s => s.Trim())
                 .ToImmutableArray();

@@ -8,7 +8,7 @@ public partial class UserStationProvider
     /// <summary>
     /// Brings a stored station to the current shape: its deprecated categories become tags.
     /// </summary>
-    private static UserStation UpgradeStation(UserStation station) => station.WithMigration() with { Categories = null };
+    private static UserStation UpgradeStation(UserStation station) => station.WithMigration();
 
     private static Station ToStation(UserStation station) => new(station);
 }

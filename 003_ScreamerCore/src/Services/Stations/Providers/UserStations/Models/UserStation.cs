@@ -102,5 +102,5 @@ public record UserStation
     public UserStation WithMigration()
         => Categories is null
             ? this
-            : this with {Tags = Tags.Concat(Categories).ToImmutableArray()};
+            : this with {Tags = Tags.Concat(Categories).ToImmutableArray(), Categories = null};
 }

@@ -76,11 +76,14 @@ public class StandInServerTests(StandInServerFixture server) : IClassFixture<Sta
 	{
 		var contentRoot = TestHost.NewContentRoot();
 		var station = new UserStation("My Station", null, ["mine"], [server.Url("streams/alpha")]);
+		var closingStation = new UserStation("Closing Station", null, ["mine"], [server.Url("streams/bravo")]);
 		await using (var host = await TestHost.StartAsync(contentRoot))
 		{
 			host.Get<UserStationProvider>().SaveStation(station);
 			// Saving waits for a pause in the changes.
 			await TestHost.WaitUntil(() => File.Exists(Path.Combine(contentRoot, "UserStations.json")));
+			// A change with no pause before closing is saved on closing.
+			host.Get<UserStationProvider>().SaveStation(closingStation);
 		}
 
 		await using (var host = await TestHost.StartAsync(contentRoot))
@@ -88,6 +91,7 @@ public class StandInServerTests(StandInServerFixture server) : IClassFixture<Sta
 			var found = Assert.Single(host.Get<IStationProvider>().Stations, s => s.Id == station.Id);
 			Assert.Equal("My Station", found.Title);
 			Assert.True(found.IsEditable);
+			Assert.Contains(host.Get<IStationProvider>().Stations, s => s.Id == closingStation.Id);
 		}
 	}
 

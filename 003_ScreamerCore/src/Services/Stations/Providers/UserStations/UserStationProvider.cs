@@ -101,6 +101,12 @@ public partial class UserStationProvider : IStationProvider, IDisposable
         {
             _subscriptions.Dispose();
             _stationsUpdated.Dispose();
+
+            if (_hasUnsavedChanges)
+            {
+                SaveAsync().ConfigureAwait(false).GetAwaiter().GetResult();
+            }
+
             _file.Dispose();
         }
 

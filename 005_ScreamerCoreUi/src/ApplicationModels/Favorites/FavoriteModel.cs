@@ -133,7 +133,7 @@ namespace Screamer.Core.Ui.ApplicationModels.Favorites
             station ??= streamContextFactory.Latest.Station;
             // Reads settings directly rather than the local list, so this answers correctly even
             // before loading has finished.
-            return settings.Value.Favorites.Any(current => current == station.Id);
+            return settings.Value.Favorites?.Any(current => current == station.Id) ?? false;
         }
 
         public async Task<bool> ToggleFavorite(Station station = null)

@@ -271,12 +271,12 @@ public sealed partial class TabModel : ITabModel,
             return DefaultTabs;
         }
 
-        // Enum.Parse throws on an unknown name, which fails the whole restore. Add and edit
+        // Names that don't match a tab type are skipped. Add and edit
         // station tabs are filtered out because they need context that isn't saved.
         var tabs = settings.OpenTabs
-            .Select(t => (TabType)Enum.Parse(typeof(TabType), t))
-            .Where(IsRestorable)
-            .Select(t => new Tab(t))
+            .Select(t => Enum.TryParse<TabType>(t, out var type) ? type : (TabType?)null)
+            .Where(t => t.HasValue && IsRestorable(t.Value))
+            .Select(t => new Tab(t!.Value))
             .ToImmutableList();
 
         return tabs.Count > 0 ? tabs : DefaultTabs;

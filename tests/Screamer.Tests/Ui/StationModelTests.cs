@@ -8,6 +8,7 @@ using Screamer.Core.Ui.ApplicationModels.Notifications;
 using Screamer.Core.Ui.ApplicationModels.Search;
 using Screamer.Core.Ui.ApplicationModels.Tabs;
 using Screamer.Core.Ui.ApplicationModels.UserStations;
+using Screamer.Core.Ui.Configuration.Settings;
 using Screamer.Core.Ui.Services.Migration.Commands;
 
 namespace Screamer.Tests.Ui;
@@ -126,6 +127,8 @@ public class StationModelTests(StandInServerFixture server) : IClassFixture<Stan
 			var tabs = host.Get<ITabModel>();
 			await tabs.ShowTab(new Tab(TabType.Licenses));
 			await tabs.CloseTab(new Tab(TabType.About));
+			// A tab kind that this version does not know is left out.
+			host.Get<ISettings<LocalAppSettings>>().Modify(s => s.OpenTabs = [.. s.OpenTabs, "Retired"]);
 		}
 
 		await using (var host = await TestHost.StartAsync(contentRoot))

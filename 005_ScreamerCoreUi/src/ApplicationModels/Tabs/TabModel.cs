@@ -171,7 +171,7 @@ namespace Screamer.Core.Ui.ApplicationModels.Tabs
             this.localAppSettings.Modify(appSettings =>
             {
                 appSettings.ActiveTab = this.ActiveTab?.TabType.ToString() ?? string.Empty;
-                // Tabs are stored by their type name and read back with Enum.Parse.
+                // Tabs are stored by their type name and read back with Enum.TryParse.
                 appSettings.OpenTabs = this.tabs.Select(t => t.TabType.ToString()).ToList();
             });
         }
@@ -212,11 +212,11 @@ namespace Screamer.Core.Ui.ApplicationModels.Tabs
             if (localAppSettings.OpenTabs.Count == 0)
                 return initialTabs;
 
-            // Enum.Parse throws on a name that is not a TabType, which fails the whole restore.
+            // Names that don't match a tab type are skipped.
             var savedTabs = localAppSettings.OpenTabs
-                .Select(t => (TabType)Enum.Parse(typeof(TabType), t))
-                .Where(IsValid)
-                .Select(t => new Tab(t))
+                .Select(t => Enum.TryParse<TabType>(t, out var type) ? type : (TabType?)null)
+                .Where(t => t.HasValue && IsValid(t.Value))
+                .Select(t => new Tab(t!.Value))
                 .ToImmutableList();
 
             return savedTabs.Count > 0 ? savedTabs : initialTabs;

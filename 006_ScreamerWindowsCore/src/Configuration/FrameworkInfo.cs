@@ -8,10 +8,10 @@ public static class FrameworkInfo
 	private static readonly string _type = ".NET Framework";
 
 	/// <summary>
-	/// If the registry read fails this would parse "Unknown" and throw, failing static
-	/// initialization of the whole class.
+	/// If the registry read fails the version string is "Unknown" and this falls back to
+	/// version 0.0.
 	/// </summary>
-	private static readonly Version _version = new(GetVersionString(true));
+	private static readonly Version _version = Version.TryParse(GetVersionString(true), out var parsed) ? parsed : new Version();
 
 	private static readonly string _versionString = GetVersionString(false);
 

@@ -54,7 +54,7 @@ public record ExportedStation() {
     public bool IsValid() =>
         !string.IsNullOrEmpty(Id)
         && !string.IsNullOrEmpty(Title)
-        && !string.IsNullOrEmpty(WebsiteUrl)
+        && (WebsiteUrl is null || WebsiteUrl.Length > 0)
         && Tags != null
         && Sources != null;
 }

@@ -105,10 +105,10 @@ public partial class SystemBrowser : ISystemBrowser
                 return false;
             }
 
-            // Group 1 takes everything up to "exe" without the "exe" itself and surrounding
-            // quotes, group 2 the rest. For "\"C:\\b\\x.exe\" --a \"%1\"" this gives "C:\\b\\x."
+            // Group 1 takes everything up to and including "exe" without the surrounding
+            // quotes, group 2 the rest. For "\"C:\\b\\x.exe\" --a \"%1\"" this gives "C:\\b\\x.exe"
             // and "--a \"%1\"".
-            var match = Regex.Match(commandKeyValue, @"""*([^%]+)exe""*\s*(.*)");
+            var match = Regex.Match(commandKeyValue, @"""*([^%]+exe)""*\s*(.*)");
 
             if (!match.Success)
             {

@@ -34,7 +34,7 @@ public class SystemClipboard : ISystemClipboard
                 global::System.Windows.Clipboard.SetText(text);
 
                 return Task.CompletedTask;
-            }).ConfigureAwait(true);
+            }, true).ConfigureAwait(true);
 
             await _dispatcher.Execute(new ShowSystemNotification("Copied to clipboard", text, NotificationType.Information)).ConfigureAwait(true);
         }

@@ -8,7 +8,7 @@ using System.Linq;
 
 namespace Screamer.Core.Services.Stations.Providers.UserStations.Commands
 {
-    public class SaveUserStation : ICommand
+    public partial class SaveUserStation : ICommand
     {
         private readonly UserStation _station;
 

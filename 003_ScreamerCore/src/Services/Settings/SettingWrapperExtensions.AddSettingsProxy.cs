@@ -7,13 +7,13 @@ namespace Screamer.Core.Services.Settings
     /// </summary>
     public static partial class SettingWrapperExtensions
     {
-        public static IServiceCollection AddSettingsProxy<T0, T1>(this IServiceCollection services)
-            where T0 : class, new()
-            where T1 : class, T0, new()
+        public static IServiceCollection AddSettingsProxy<TInterface, TImplementation>(this IServiceCollection services)
+            where TInterface : class, new()
+            where TImplementation : class, TInterface, new()
         {
-            // The wrapper reads the ISettings of T1 registered in the container, so both
-            // interfaces share one source of settings.
-            return services.AddSingleton(static provider => (ISettings<T0>)(new SettingsWrapper<T0, T1>(provider.GetRequiredService<ISettings<T1>>())));
+            // The wrapper reads the ISettings of TImplementation registered in the container, so
+            // both interfaces share one source of settings.
+            return services.AddSingleton(static provider => (ISettings<TInterface>)(new SettingsWrapper<TInterface, TImplementation>(provider.GetRequiredService<ISettings<TImplementation>>())));
         }
     }
 }

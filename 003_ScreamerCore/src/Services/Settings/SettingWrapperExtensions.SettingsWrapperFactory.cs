@@ -8,21 +8,21 @@ public static partial class SettingWrapperExtensions
     /// <summary>
     ///     Creates a <see cref="SettingsWrapper{TInterface,TImplementation}"/> from a service provider.
     /// </summary>
-    private sealed class SettingsWrapperWrapper<T0, T1>
-        where T0 : class, new()
-        where T1 : class, T0, new()
+    private sealed class SettingsWrapperFactory<TInterface, TImplementation>
+        where TInterface : class, new()
+        where TImplementation : class, TInterface, new()
     {
         /// <summary>
-        /// One shared instance per closed T0/T1 pair; the type holds no state, so every caller can
-        /// reuse it.
+        /// One shared instance per closed TInterface/TImplementation pair; the type holds no state,
+        /// so every caller can reuse it.
         /// </summary>
-        internal static readonly SettingsWrapperWrapper<T0, T1> Instance = new SettingsWrapperWrapper<T0, T1>();
+        internal static readonly SettingsWrapperFactory<TInterface, TImplementation> Instance = new SettingsWrapperFactory<TInterface, TImplementation>();
 
-        internal ISettings<T0> CreateWrapper(IServiceProvider isp)
+        internal ISettings<TInterface> CreateWrapper(IServiceProvider serviceProvider)
         {
-            // Throws when no ISettings<T1> is registered; the wrapper exposes the T1 registration
-            // as ISettings<T0>.
-            return new SettingsWrapper<T0, T1>(isp.GetRequiredService<ISettings<T1>>());
+            // Throws when no ISettings<TImplementation> is registered; the wrapper exposes the
+            // TImplementation registration as ISettings<TInterface>.
+            return new SettingsWrapper<TInterface, TImplementation>(serviceProvider.GetRequiredService<ISettings<TImplementation>>());
         }
     }
 }

@@ -1,10 +1,10 @@
-// Stand-in for the BASS audio library's .NET wrapper (ManagedBass), written from the callers in 001_Microsoft.
+// Stand-in for the BASS audio library's .NET wrapper (ManagedBass), written from the callers in Screamer.Audio.BassAudio.
 using ManagedBass.Internal;
 
 namespace ManagedBass;
 
 /// <summary>
-/// The BASS API as 001 uses it: errors, version, options (this file), devices
+/// The BASS API as Screamer.Audio.BassAudio uses it: errors, version, options (this file), devices
 /// (Bass.Device.cs), streams (Bass.Streams.cs) and channels (Bass.Channels.cs). Handles are
 /// nonzero; a failing call returns 0, -1 or false and sets <see cref="LastError"/> for the
 /// calling thread.

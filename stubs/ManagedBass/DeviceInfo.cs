@@ -1,4 +1,4 @@
-// Stand-in for the BASS audio library's .NET wrapper (ManagedBass), written from the callers in 001_Microsoft.
+// Stand-in for the BASS audio library's .NET wrapper (ManagedBass), written from the callers in Screamer.Audio.BassAudio.
 namespace ManagedBass;
 
 /// <summary>An output device as reported by <see cref="Bass.GetDeviceInfo"/>.</summary>

@@ -1,6 +1,6 @@
 // Stand-in for the outside servers (station directory, presets, image search, radio streams,
 // log sink, upgrade feed), written from the program's callers.
-// The station directory API as 003's StationApi and ApiStationProvider read it.
+// The station directory API as Screamer.Core's StationApi and ApiStationProvider read it.
 using System.Text.Json;
 
 namespace StandInServer;

@@ -1,5 +1,5 @@
 // Stand-in for TinyHotKey's public types, written from their caller
-// 002_Screamer/src/Ui/Desktop/Services/HotKeyService.cs
+// Screamer/src/Ui/Desktop/Services/HotKeyService.cs
 // (ITinyHotKey.RegisterHotKey(Modifier.None, Key.Play / Key.MediaPlayPause / Key.MediaStop, Func<Task>),
 // ITinyHotKeyRegistration.Dispose()).
 namespace TinyHotKey;

@@ -1,5 +1,5 @@
 // Stand-in for TinyHotKey's implementation of ITinyHotKey, the service injected into
-// 002_Screamer/src/Ui/Desktop/Services/HotKeyService.cs.
+// Screamer/src/Ui/Desktop/Services/HotKeyService.cs.
 // On Windows: Win32 RegisterHotKey/UnregisterHotKey on a dedicated thread with a thread
 // message loop (WM_HOTKEY). Elsewhere: registering succeeds but never fires.
 using System.Collections.Concurrent;

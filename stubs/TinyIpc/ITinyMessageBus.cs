@@ -1,5 +1,5 @@
 // Stand-in for TinyIpc's message bus interface, written from its caller
-// 002_Screamer/src/Ui/Desktop/Services/InterProcess/InterProcessMessageHub.cs
+// Screamer/src/Ui/Desktop/Services/InterProcess/InterProcessMessageHub.cs
 // (PublishAsync with a byte[] payload, SubscribeAsync(token) read with await foreach and payload.ToArray()).
 namespace TinyIpc.Messaging;
 

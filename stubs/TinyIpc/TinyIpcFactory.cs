@@ -1,5 +1,5 @@
 // Stand-in for TinyIpc's DI factory types, written from their caller
-// 002_Screamer/src/Ui/Desktop/Services/InterProcess/InterProcessMessageHub.cs
+// Screamer/src/Ui/Desktop/Services/InterProcess/InterProcessMessageHub.cs
 // (ITinyIpcFactory.CreateInstance(), ITinyIpcInstance.MessageBus, ITinyIpcInstance.Dispose()).
 using TinyIpc.Messaging;
 

@@ -1,5 +1,5 @@
 // Stand-in for TinyIpc's TinyMessageBus, the bus behind ITinyMessageBus used by
-// 002_Screamer/src/Ui/Desktop/Services/InterProcess/InterProcessMessageHub.cs.
+// Screamer/src/Ui/Desktop/Services/InterProcess/InterProcessMessageHub.cs.
 // Transport: one folder per channel under the user's temp folder, one file per message;
 // every instance polls the folder and delivers files written by other instances.
 using System.Collections.Concurrent;

@@ -1,4 +1,4 @@
-// Stand-in for the TinyLogger logging library, written from its callers in 004_Screamer.
+// Stand-in for the TinyLogger logging library, written from its callers in Screamer.Core.Desktop.
 
 using System.Collections;
 using System.Collections.Concurrent;

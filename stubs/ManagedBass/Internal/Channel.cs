@@ -1,4 +1,4 @@
-// Stand-in for the BASS audio library's .NET wrapper (ManagedBass), written from the callers in 001_Microsoft.
+// Stand-in for the BASS audio library's .NET wrapper (ManagedBass), written from the callers in Screamer.Audio.BassAudio.
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 

@@ -1,4 +1,4 @@
-// Stand-in for the BASS audio library's .NET wrapper (ManagedBass), written from the callers in 001_Microsoft.
+// Stand-in for the BASS audio library's .NET wrapper (ManagedBass), written from the callers in Screamer.Audio.BassAudio.
 namespace ManagedBass.Internal;
 
 /// <summary>A first-in first-out queue of interleaved float samples. Not thread-safe.</summary>

@@ -108,23 +108,23 @@ namespace Screamer.Core.Services.Protocols.Mpeg {
 		/// <summary>
 		/// Checks only the length and the sync bits. Field values are judged later through IsValid.
 		/// </summary>
-		private static MpegParseResult TryCheckHeader(ReadOnlySpan<byte> a) {
+		private static MpegParseResult TryCheckHeader(ReadOnlySpan<byte> span) {
 			// check well-known values
 			// length
-			if (a.Length < 4) {
+			if (span.Length < 4) {
 				return MpegParseResult.NotEnoughData;
 			}
 
 			// sync
-			if (a[0] != 0xFF || (a[1] & 0xE0) != 0xE0) {
+			if (span[0] != 0xFF || (span[1] & 0xE0) != 0xE0) {
 				return MpegParseResult.MissingFrameSync;
 			}
 
 			// CRC protected?
-			bool isCrcProtected = (a[1] & 0x01) == 0;
+			bool isCrcProtected = (span[1] & 0x01) == 0;
 
 			// check additional length
-			if (a.Length < (4 + (isCrcProtected ? 2 : 0))) {
+			if (span.Length < (4 + (isCrcProtected ? 2 : 0))) {
 				return MpegParseResult.NotEnoughData;
 			}
 
@@ -154,8 +154,8 @@ namespace Screamer.Core.Services.Protocols.Mpeg {
 
 		}
 
-		private static MpegChannelMode GetChannelMode(byte a) {
-			return a switch {
+		private static MpegChannelMode GetChannelMode(byte channelModeBits) {
+			return channelModeBits switch {
 				0x00 => MpegChannelMode.Stereo,
 				0x01 => MpegChannelMode.JointStereo,
 				0x02 => MpegChannelMode.DualChannel,
@@ -164,8 +164,8 @@ namespace Screamer.Core.Services.Protocols.Mpeg {
 			};
 		}
 
-		private static MpegVersion ParseVersion(byte a) {
-			return a switch {
+		private static MpegVersion ParseVersion(byte versionBits) {
+			return versionBits switch {
 				0x00 => MpegVersion.Version25,
 				0x02 => MpegVersion.Version2,
 				0x03 => MpegVersion.Version1,
@@ -173,8 +173,8 @@ namespace Screamer.Core.Services.Protocols.Mpeg {
 			};
 		}
 
-		private static MpegLayer ParseLayer(byte a) {
-			return a switch {
+		private static MpegLayer ParseLayer(byte layerBits) {
+			return layerBits switch {
 				0x01 => MpegLayer.Layer3,
 				0x02 => MpegLayer.Layer2,
 				0x03 => MpegLayer.Layer1,
@@ -182,21 +182,21 @@ namespace Screamer.Core.Services.Protocols.Mpeg {
 			};
 		}
 
-		private static int GetSampleRate(MpegVersion a, byte b) {
-			return a switch {
-				MpegVersion.Version1 => b switch {
+		private static int GetSampleRate(MpegVersion version, byte sampleRateIndex) {
+			return version switch {
+				MpegVersion.Version1 => sampleRateIndex switch {
 					0b00 => 44100,
 					0b01 => 48000,
 					0b10 => 32000,
 					_ => 0,
 				},
-				MpegVersion.Version2 => b switch {
+				MpegVersion.Version2 => sampleRateIndex switch {
 					0b00 => 22050,
 					0b01 => 24000,
 					0b10 => 16000,
 					_ => 0,
 				},
-				MpegVersion.Version25 => b switch {
+				MpegVersion.Version25 => sampleRateIndex switch {
 					0b00 => 11025,
 					0b01 => 12000,
 					0b10 => 8000,
@@ -206,31 +206,31 @@ namespace Screamer.Core.Services.Protocols.Mpeg {
 			};
 		}
 
-		private static int GetBitrate(MpegVersion a, MpegLayer b, byte c) {
-			return a switch {
-				MpegVersion.Version1 => b switch {
-					MpegLayer.Layer1 => V1L1(c),
-					MpegLayer.Layer2 => V1L2(c),
-					MpegLayer.Layer3 => V1L3(c),
+		private static int GetBitrate(MpegVersion version, MpegLayer layer, byte bitrateIndex) {
+			return version switch {
+				MpegVersion.Version1 => layer switch {
+					MpegLayer.Layer1 => V1L1(bitrateIndex),
+					MpegLayer.Layer2 => V1L2(bitrateIndex),
+					MpegLayer.Layer3 => V1L3(bitrateIndex),
 					_ => 0
 				},
-				MpegVersion.Version2 => GetBitrate(b, c),
-				MpegVersion.Version25 => GetBitrate(b, c),
+				MpegVersion.Version2 => GetBitrate(layer, bitrateIndex),
+				MpegVersion.Version25 => GetBitrate(layer, bitrateIndex),
 				_ => 0
 			};
 		}
 
-		private static int GetBitrate(MpegLayer a, byte b) {
-			return a switch {
-				MpegLayer.Layer1 => V2L1(b),
-				MpegLayer.Layer2 => V2L2L3(b),
-				MpegLayer.Layer3 => V2L2L3(b),
+		private static int GetBitrate(MpegLayer layer, byte bitrateIndex) {
+			return layer switch {
+				MpegLayer.Layer1 => V2L1(bitrateIndex),
+				MpegLayer.Layer2 => V2L2L3(bitrateIndex),
+				MpegLayer.Layer3 => V2L2L3(bitrateIndex),
 				_ => 0,
 			};
 		}
 
-		private static int V1L1(byte a) {
-			return a switch {
+		private static int V1L1(byte bitrateIndex) {
+			return bitrateIndex switch {
 				0b0000 => 0,
 				0b0001 => 32,
 				0b0010 => 64,
@@ -250,8 +250,8 @@ namespace Screamer.Core.Services.Protocols.Mpeg {
 			};
 		}
 
-		private static int V1L2(byte a) {
-			return a switch {
+		private static int V1L2(byte bitrateIndex) {
+			return bitrateIndex switch {
 				0b0000 => 0,
 				0b0001 => 32,
 				0b0010 => 48,
@@ -271,8 +271,8 @@ namespace Screamer.Core.Services.Protocols.Mpeg {
 			};
 		}
 
-		private static int V1L3(byte a) {
-			return a switch {
+		private static int V1L3(byte bitrateIndex) {
+			return bitrateIndex switch {
 				0b0000 => 0,
 				0b0001 => 32,
 				0b0010 => 40,
@@ -292,8 +292,8 @@ namespace Screamer.Core.Services.Protocols.Mpeg {
 			};
 		}
 
-		private static int V2L1(byte a) {
-			return a switch {
+		private static int V2L1(byte bitrateIndex) {
+			return bitrateIndex switch {
 				0b0000 => 0,
 				0b0001 => 32,
 				0b0010 => 48,
@@ -313,8 +313,8 @@ namespace Screamer.Core.Services.Protocols.Mpeg {
 			};
 		}
 
-		private static int V2L2L3(byte a) {
-			return a switch {
+		private static int V2L2L3(byte bitrateIndex) {
+			return bitrateIndex switch {
 				0b0000 => 0,
 				0b0001 => 8,
 				0b0010 => 16,
@@ -345,31 +345,31 @@ namespace Screamer.Core.Services.Protocols.Mpeg {
 			return builder.ToString();
 		}
 
-		private bool Append(StringBuilder a) {
-			a.Append("Version: ");
-			a.Append(this.Version.ToString());
-			a.Append(", Layer: ");
-			a.Append(this.Layer.ToString());
-			a.Append(", Protected: ");
-			a.Append(this.Protected.ToString());
-			a.Append(", Bitrate: ");
-			a.Append(this.Bitrate.ToString());
-			a.Append(", SampleRate: ");
-			a.Append(this.SampleRate.ToString());
-			a.Append(", Padding: ");
-			a.Append(this.Padding.ToString());
-			a.Append(", Private: ");
-			a.Append(this.Private.ToString());
-			a.Append(", Mode: ");
-			a.Append(this.ChannelMode.ToString());
-			a.Append(", CRC: ");
-			a.Append(this.CRC.ToString());
-			a.Append(", HeaderLength: ");
-			a.Append(this.HeaderLength.ToString());
-			a.Append(", FrameLength: ");
-			a.Append(this.FrameLength.ToString());
-			a.Append(", Valid: ");
-			a.Append(this.IsValid.ToString());
+		private bool Append(StringBuilder builder) {
+			builder.Append("Version: ");
+			builder.Append(this.Version.ToString());
+			builder.Append(", Layer: ");
+			builder.Append(this.Layer.ToString());
+			builder.Append(", Protected: ");
+			builder.Append(this.Protected.ToString());
+			builder.Append(", Bitrate: ");
+			builder.Append(this.Bitrate.ToString());
+			builder.Append(", SampleRate: ");
+			builder.Append(this.SampleRate.ToString());
+			builder.Append(", Padding: ");
+			builder.Append(this.Padding.ToString());
+			builder.Append(", Private: ");
+			builder.Append(this.Private.ToString());
+			builder.Append(", Mode: ");
+			builder.Append(this.ChannelMode.ToString());
+			builder.Append(", CRC: ");
+			builder.Append(this.CRC.ToString());
+			builder.Append(", HeaderLength: ");
+			builder.Append(this.HeaderLength.ToString());
+			builder.Append(", FrameLength: ");
+			builder.Append(this.FrameLength.ToString());
+			builder.Append(", Valid: ");
+			builder.Append(this.IsValid.ToString());
 
 			return true;
 		}

@@ -9,7 +9,7 @@ namespace Screamer.Core.Models.VolumeControl
         /// value.
         /// </summary>
         public NullVolumeControlFeature(IServiceProvider serviceProvider, StreamContext context)
-            : base(serviceProvider, context, false, 0.4)
+            : base(serviceProvider, context, false, DefaultVolume)
         {
         }
 

@@ -1,5 +1,6 @@
 using Microsoft.Extensions.DependencyInjection;
 using Screamer.Core.Models;
+using Screamer.Core.Models.VolumeControl;
 using Screamer.Core.Models.ChannelLevels;
 using Screamer.Core.Models.PlaybackControl;
 using Screamer.Core.Models.VolumeControl;
@@ -30,9 +31,9 @@ public sealed class BassStreamContextFeatureProvider: IStreamContextFeatureProvi
     )
     {
         // Mute and volume carry over from the previous session; with no previous session playback
-        // starts unmuted at 0.4.
+        // starts unmuted at the default volume.
         var muted = _latestStreamContext?.VolumeControl.Muted ?? false;
-        var volume = _latestStreamContext?.VolumeControl.Volume ?? 0.4;
+        var volume = _latestStreamContext?.VolumeControl.Volume ?? BaseVolumeControlFeature.DefaultVolume;
 
         // The device id is read once per session, so a device change takes effect with the next
         // session.

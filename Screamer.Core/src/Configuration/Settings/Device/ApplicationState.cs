@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text.Json.Serialization;
 using Screamer.Core.Configuration.Settings.Device;
 using Screamer.Core.Models;
+using Screamer.Core.Models.VolumeControl;
 using Screamer.Core.Services;
 using Screamer.Core.Services.AlbumArt;
 using Screamer.Core.Services.Stations.Models;
@@ -34,7 +35,7 @@ namespace Screamer.Core.Configuration.Settings.Device
 
 		public IReadOnlyList<Uri> Sources { get; set; } = Array.Empty<Uri>();
 
-		public double Volume { get; set; } = 0.4;
+		public double Volume { get; set; } = BaseVolumeControlFeature.DefaultVolume;
 
 		public void OnDeserialized()
 		{

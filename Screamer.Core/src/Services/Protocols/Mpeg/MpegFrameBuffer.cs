@@ -25,7 +25,7 @@ public class MpegFrameBuffer(int sizeLimit = 0)
 			return (EmptyMpegFrameList, 0);
 		}
 
-		if (span.Length < 4) // minimum frame size is 4 (a header with no content)
+		if (span.Length < MpegHeader.MinHeaderLength) // minimum frame size is 4 (a header with no content)
 		{
 			return (EmptyMpegFrameList, 0);
 		}
@@ -33,7 +33,7 @@ public class MpegFrameBuffer(int sizeLimit = 0)
 		var list = new List<MpegFrame>();
 		var index = 0;
 		// Bytes before a valid header are stepped over one at a time and count as read.
-		for (; index < span.Length - 4; index++)
+		for (; index < span.Length - MpegHeader.MinHeaderLength; index++)
 		{
 			if (MpegHeader.TryParse(span[index..], out var header, out var result))
 			{

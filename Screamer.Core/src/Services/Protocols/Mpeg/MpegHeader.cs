@@ -53,11 +53,11 @@ namespace Screamer.Core.Services.Protocols.Mpeg {
 				// The CRC is big-endian. TryCheckHeader has already ensured bytes 4 and 5 exist
 				// when the frame is protected.
 				this.CRC = (ushort)((span[4] << 8) + span[5]);
-				this.HeaderLength = 4 + 2;
+				this.HeaderLength = MaxHeaderLength;
 			}
 			else {
 				this.CRC = 0;
-				this.HeaderLength = 4;
+				this.HeaderLength = MinHeaderLength;
 			}
 
 			this.FrameLength = GetFrameLength(this.Layer, this.Bitrate, this.SampleRate, this.Padding);
@@ -111,7 +111,7 @@ namespace Screamer.Core.Services.Protocols.Mpeg {
 		private static MpegParseResult TryCheckHeader(ReadOnlySpan<byte> span) {
 			// check well-known values
 			// length
-			if (span.Length < 4) {
+			if (span.Length < MinHeaderLength) {
 				return MpegParseResult.NotEnoughData;
 			}
 
@@ -124,7 +124,7 @@ namespace Screamer.Core.Services.Protocols.Mpeg {
 			bool isCrcProtected = (span[1] & 0x01) == 0;
 
 			// check additional length
-			if (span.Length < (4 + (isCrcProtected ? 2 : 0))) {
+			if (span.Length < (isCrcProtected ? MaxHeaderLength : MinHeaderLength)) {
 				return MpegParseResult.NotEnoughData;
 			}
 

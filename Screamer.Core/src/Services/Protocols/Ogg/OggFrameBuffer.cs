@@ -32,7 +32,7 @@ namespace Screamer.Core.Services.Protocols.Ogg {
 			}
 
 			// Check for min length.
-			if (span.Length < 27) {
+			if (span.Length < OggPage.MinPageLength) {
 				return (_empty, 0);
 			}
 
@@ -41,7 +41,7 @@ namespace Screamer.Core.Services.Protocols.Ogg {
 
 			// Scans byte by byte for a page start. After each page is read, it jumps past that
 			// page.
-			for (i = 0; i < span.Length - 27; i++) {
+			for (i = 0; i < span.Length - OggPage.MinPageLength; i++) {
 				if (OggPage.TryParse(span.Slice(i), out OggPage page, out OggParseResult result)) {
 					// TryParse returns true even if we don't have enough data to fill the whole
 					// page so no we have to check we can actually read all that data we need.

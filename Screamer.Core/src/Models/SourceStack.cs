@@ -24,7 +24,7 @@ namespace Screamer.Core.Models
         /// given.
         /// </summary>
         private readonly IReadOnlyList<Uri> _initialSources = Array.Empty<Uri>();
-        private Stack<Uri> _url;
+        private Stack<Uri> _pendingSources;
         private Stack<Stack<Uri>> _redirectHistory = new();
         private ImmutableList<Uri> _successfulSources = ImmutableList<Uri>.Empty;
         private ImmutableList<Uri> _failedSources = ImmutableList<Uri>.Empty;
@@ -41,7 +41,7 @@ namespace Screamer.Core.Models
             }
 
             // Reversed so Pop returns sources in their given order: [a, b, c] yields a first.
-            _url = new Stack<Uri>(sources.Reverse());
+            _pendingSources = new Stack<Uri>(sources.Reverse());
         }
 
         public IReadOnlyList<Uri> SuccessfulSources => _successfulSources;
@@ -53,14 +53,14 @@ namespace Screamer.Core.Models
             CancellationToken cancellationToken)
         {
             // Returns null once every address, including resolved redirects, has been tried.
-            if (_url.Count == 0 && _redirectHistory.Count > 0)
+            if (_pendingSources.Count == 0 && _redirectHistory.Count > 0)
             {
-                _url = _redirectHistory.Pop();
+                _pendingSources = _redirectHistory.Pop();
             }
 
-            while (_url.Count > 0)
+            while (_pendingSources.Count > 0)
             {
-                _currentEndpoint = _url.Pop();
+                _currentEndpoint = _pendingSources.Pop();
 
                 try
                 {
@@ -75,8 +75,8 @@ namespace Screamer.Core.Models
                     {
                         // Parks the unvisited top-level addresses until the resolved list is used
                         // up.
-                        _redirectHistory.Push(_url);
-                        _url = new Stack<Uri>(endpointResolved.ResolvedEndpoints.Reverse());
+                        _redirectHistory.Push(_pendingSources);
+                        _pendingSources = new Stack<Uri>(endpointResolved.ResolvedEndpoints.Reverse());
                     }
                     else
                     {
@@ -89,9 +89,9 @@ namespace Screamer.Core.Models
 
                     // A resolved list emptied by failures hands back to the parked top-level
                     // addresses.
-                    if (_url.Count == 0 && _redirectHistory.Count > 0)
+                    if (_pendingSources.Count == 0 && _redirectHistory.Count > 0)
                     {
-                        _url = _redirectHistory.Pop();
+                        _pendingSources = _redirectHistory.Pop();
                     }
                 }
             }
@@ -101,12 +101,12 @@ namespace Screamer.Core.Models
 
         public bool IsEmpty()
         {
-            return _url.Count == 0 && _redirectHistory.Count == 0;
+            return _pendingSources.Count == 0 && _redirectHistory.Count == 0;
         }
 
         public void Reset()
         {
-            _url = new Stack<Uri>(_initialSources.Reverse());
+            _pendingSources = new Stack<Uri>(_initialSources.Reverse());
             _redirectHistory = new Stack<Stack<Uri>>();
             _currentEndpoint = null;
             _successfulSources = ImmutableList<Uri>.Empty;
@@ -135,7 +135,7 @@ namespace Screamer.Core.Models
             }
 
             // An address counts as failed only when nothing remains in the current stack.
-            if (_url.Count > 0) return;
+            if (_pendingSources.Count > 0) return;
 
             _failedSources = _failedSources.Add(_currentEndpoint);
         }

@@ -35,7 +35,7 @@ namespace Screamer.Core.Models
             }
             // Splits on single spaces only. Empty pieces from repeated spaces are dropped.
             var terms = query.Split(' ').Where(t => !string.IsNullOrWhiteSpace(t)).ToList();
-            var idQuery = terms.Where(t => GetStationIndexRegex().IsMatch(t));
+            var indexTerms = terms.Where(t => GetStationIndexRegex().IsMatch(t));
             var nameTerms = terms.Where(t => !GetStationIndexRegex().IsMatch(t));
             var initialMatches = from station in stations
                                  where nameTerms.All(name => station.SearchHash.ContainsIgnoringCase(name))
@@ -44,7 +44,7 @@ namespace Screamer.Core.Models
             var distinctMatches = initialMatches.Distinct();
 
             // Several index tokens apply in turn, each picking from the previous token's result.
-            return idQuery.Aggregate(distinctMatches, (matches, term) =>
+            return indexTerms.Aggregate(distinctMatches, (matches, term) =>
             {
                 Guard.IsNotNull(matches, nameof(matches));
                 Guard.IsNotNull(term, nameof(term));

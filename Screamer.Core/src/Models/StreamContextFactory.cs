@@ -21,7 +21,7 @@ public class StreamContextFactory
     /// Contexts stays a stable snapshot.
     /// </summary>
     private IReadOnlyList<StreamContext> _contexts = [];
-    private StreamContext? _nativeContext;
+    private StreamContext? _latestContext;
     /// <summary>
     /// Read without the lock on the fast path of EnsureInitialized and rechecked inside the lock.
     /// </summary>
@@ -59,9 +59,9 @@ public class StreamContextFactory
         get
         {
             EnsureInitialized();
-            // EnsureInitialized always sets _nativeContext, and nothing resets it to null, so this
+            // EnsureInitialized always sets _latestContext, and nothing resets it to null, so this
             // throw is not reached once that call returns.
-            return _nativeContext ?? throw new InvalidOperationException("No context found.");
+            return _latestContext ?? throw new InvalidOperationException("No context found.");
         }
     }
 
@@ -92,7 +92,7 @@ public class StreamContextFactory
                 .Concat(new[] { context })
                 .ToImmutableArray();
 
-            _nativeContext = context;
+            _latestContext = context;
         }
 
         // Disposed after the lock is released, when _contexts no longer lists these contexts.
@@ -120,7 +120,7 @@ public class StreamContextFactory
             // Placeholders get no feature providers and keep only the collection's defaults.
             placeholderContext = CreateContext();
             _contexts = ImmutableArray.Create(placeholderContext);
-            _nativeContext = placeholderContext;
+            _latestContext = placeholderContext;
         }
 
         foreach (var context in previousContexts)
@@ -173,7 +173,7 @@ public class StreamContextFactory
 
             var placeholderContext = CreateContext();
             _contexts = ImmutableArray.Create(placeholderContext);
-            _nativeContext = placeholderContext;
+            _latestContext = placeholderContext;
             _initialized = true;
 
             foreach (var featureProvider in _featureProviders)
@@ -190,8 +190,8 @@ public class StreamContextFactory
     /// True only while this context is the latest one.
     /// </summary>
     private bool IsPreviousStationContext(StreamContext context)
-        => context == _nativeContext;
+        => context == _latestContext;
 
     private bool IsStationContext(StreamContext context)
-        => context == _nativeContext;
+        => context == _latestContext;
 }

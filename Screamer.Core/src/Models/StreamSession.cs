@@ -30,8 +30,8 @@ namespace Screamer.Core.Models
         private DateTime? _startTimeTrack;
         private DateTime? _startTimeStream;
 
-        private TimeSpan _totalStreamingTimeX = TimeSpan.Zero;
-        private TimeSpan _totalTrackTimeX = TimeSpan.Zero;
+        private TimeSpan _accumulatedStreamingTime = TimeSpan.Zero;
+        private TimeSpan _accumulatedTrackTime = TimeSpan.Zero;
 
         [NonSerialized] private CompositeDisposable? _subscriptions;
 
@@ -151,7 +151,7 @@ namespace Screamer.Core.Models
             {
                 // Accumulated time plus the open span. With 5 min stored and 2 min since
                 // activation, this returns 7 min.
-                var accumulatedTime = _totalStreamingTimeX;
+                var accumulatedTime = _accumulatedStreamingTime;
                 var currentSessionDuration = _startTimeStream.HasValue
                     ? DateTime.UtcNow - _startTimeStream.Value
                     : TimeSpan.Zero;
@@ -164,7 +164,7 @@ namespace Screamer.Core.Models
         {
             get
             {
-                var accumulatedTime = _totalTrackTimeX;
+                var accumulatedTime = _accumulatedTrackTime;
                 var currentTrackDuration = _startTimeTrack.HasValue
                     ? DateTime.UtcNow - _startTimeTrack.Value
                     : TimeSpan.Zero;
@@ -328,8 +328,8 @@ namespace Screamer.Core.Models
             {
                 // A new connection starts both timers from zero and discards time from any earlier
                 // connection.
-                _totalStreamingTimeX = TimeSpan.Zero;
-                _totalTrackTimeX = TimeSpan.Zero;
+                _accumulatedStreamingTime = TimeSpan.Zero;
+                _accumulatedTrackTime = TimeSpan.Zero;
 
                 _startTimeStream = null;
                 _startTimeTrack = null;
@@ -347,8 +347,8 @@ namespace Screamer.Core.Models
             {
                 // Order matters here: the running spans are added to the totals before the start
                 // times are cleared, because both properties read those start times.
-                _totalStreamingTimeX = TotalStreamingTime;
-                _totalTrackTimeX = TotalTrackTime;
+                _accumulatedStreamingTime = TotalStreamingTime;
+                _accumulatedTrackTime = TotalTrackTime;
 
                 _startTimeStream = null;
                 _startTimeTrack = null;
@@ -369,7 +369,7 @@ namespace Screamer.Core.Models
             // A new track restarts the track clock and drops the time counted for the previous
             // track.
             _startTimeTrack = DateTime.UtcNow;
-            _totalTrackTimeX = TimeSpan.Zero;
+            _accumulatedTrackTime = TimeSpan.Zero;
 
             TrackChanged(track.DisplayTitle);
 
@@ -491,7 +491,7 @@ namespace Screamer.Core.Models
             if (header.Layer == MpegLayer.Layer3)
                 return "MP3";
 
-            var v = header.Version switch
+            var versionName = header.Version switch
             {
                 MpegVersion.Version1 => "MPEG Layer 1",
                 MpegVersion.Version2 => "MPEG Layer 2",
@@ -499,7 +499,7 @@ namespace Screamer.Core.Models
                 _ => string.Empty
             };
 
-            var l = header.Layer switch
+            var layerName = header.Layer switch
             {
                 MpegLayer.Layer1 => "MP1",
                 MpegLayer.Layer2 => "MP2",
@@ -508,7 +508,7 @@ namespace Screamer.Core.Models
 
             // For example "MPEG Layer 2 / MP2". Unknown version or layer values leave that side of
             // the slash empty.
-            return $"{v} / {l}";
+            return $"{versionName} / {layerName}";
         }
 
         private async Task OnOggFrameReceived(OggFrame frame)

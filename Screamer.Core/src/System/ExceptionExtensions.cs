@@ -9,7 +9,7 @@ public static class ExceptionExtensions
 	{
 		yield return exception;
 
-		var inner = exception is AggregateException aggregate ? aggregate.InnerExceptions : (IEnumerable<Exception>)(exception.InnerException is { } one ? new[] { one } : Array.Empty<Exception>());
+		var inner = exception is AggregateException aggregate ? aggregate.InnerExceptions : (IEnumerable<Exception>)(exception.InnerException is { } innerException ? new[] { innerException } : Array.Empty<Exception>());
 		foreach (var child in inner.SelectMany(FlattenToList))
 		{
 			yield return child;

@@ -14,21 +14,21 @@ namespace Screamer.Core.Services.Data
         private readonly int? _sizeLimit;
 
         private bool _isDisposed;
-        private int _bufferCursor;
+        private int _growthCount;
         private T[] _buffer;
         private int _count;
         private int _offset;
-        private int _initialChunkSize = 1024;
+        private int _chunkSize = 1024;
 
         private readonly object _lock = new object();
 
         public Buffer(int? initalChunkSize = null, int? sizeLimit = null)
         {
             _sizeLimit = sizeLimit;
-            _initialChunkSize = initalChunkSize ?? 1024;
+            _chunkSize = initalChunkSize ?? 1024;
             // The pool may hand back a larger array than asked for, so Size can exceed the chunk
             // size.
-            _buffer = ArrayPool<T>.Shared.Rent(_initialChunkSize);
+            _buffer = ArrayPool<T>.Shared.Rent(_chunkSize);
         }
 
         protected object Lock => _lock;
@@ -230,16 +230,16 @@ namespace Screamer.Core.Services.Data
             {
                 // The chunk size doubles on every second growth, so rentals grow roughly
                 // geometrically.
-                if (++_bufferCursor > 1)
+                if (++_growthCount > 1)
                 {
-                    _initialChunkSize *= 2;
-                    _bufferCursor = 0;
+                    _chunkSize *= 2;
+                    _growthCount = 0;
                 }
 
                 // Rounds up with room to spare, e.g. size 1500 with chunk 1024 gives (2524/1024)=2
                 // chunks, 2048 items.
-                var chunkCount = (size + _initialChunkSize) / _initialChunkSize;
-                var newBuffer = ArrayPool<T>.Shared.Rent(chunkCount * _initialChunkSize);
+                var chunkCount = (size + _chunkSize) / _chunkSize;
+                var newBuffer = ArrayPool<T>.Shared.Rent(chunkCount * _chunkSize);
 
                 // Only live data is copied, compacting it to index 0 of the new array.
                 Array.Copy(_buffer, _offset, newBuffer, 0, _count);

@@ -51,13 +51,13 @@ public static class HandlerLocator
     /// Only the four open generic handler interfaces count. A non-generic interface is rejected
     /// before GetGenericTypeDefinition, which would throw on it.
     /// </summary>
-    private static bool IsHandlerInterface(Type a)
+    private static bool IsHandlerInterface(Type type)
     {
-        Guard.IsNotNull(a);
+        Guard.IsNotNull(type);
 
-        if (!a.IsGenericType) return false;
+        if (!type.IsGenericType) return false;
 
-        var genericTypeDefinition = a.GetGenericTypeDefinition();
+        var genericTypeDefinition = type.GetGenericTypeDefinition();
         return genericTypeDefinition == executeType
             || genericTypeDefinition == executeOnUiType
             || genericTypeDefinition == observeType

@@ -254,10 +254,10 @@ namespace Screamer.Core.Services.Endpoints
                 else
                 {
                     // Check if HTML tags in response, if so, bail out, since it might be that it's a site that is down but return HTML telling that.
-                    var s2 = s.ToUpperInvariant();
+                    var upperText = s.ToUpperInvariant();
                     // Matches the words anywhere, so a playlist whose entries contain "head" or
                     // "body" in a URL is also rejected.
-                    if (s2.Contains("HTML") || s2.Contains("HEAD") || s2.Contains("BODY"))
+                    if (upperText.Contains("HTML") || upperText.Contains("HEAD") || upperText.Contains("BODY"))
                     {
                         return false;
                     }
@@ -273,7 +273,7 @@ namespace Screamer.Core.Services.Endpoints
         public static bool TryExtractContentType(string content, out string contentType)
         {
             // Use RegEx to extract content type.
-            var match = RegexPlaylistParser.ExtractTrackRegexRx.Match(content);
+            var match = RegexPlaylistParser.ContentTypeRegex.Match(content);
 
             if (match.Success)
             {
@@ -282,7 +282,7 @@ namespace Screamer.Core.Services.Endpoints
                 return true;
             }
 
-            match = RegexWithURL.InnerRegexRx.Match(content);
+            match = RegexWithURL.UrlRegex.Match(content);
 
             if (match.Success)
             {

@@ -178,7 +178,7 @@ public abstract partial class FileReferenceBase : IFileReference
     {
         // The measured time covers lock waits, retry delays and every attempt, not only the final
         // one.
-        using var _ = _logger.Measure(msg => LogWroteToFile(_filename, msg.TotalMilliseconds));
+        using var _ = _logger.Measure(elapsed => LogWroteToFile(_filename, elapsed.TotalMilliseconds));
 
         await ExecuteWithPoliciesAsync(async () =>
         {
@@ -197,7 +197,7 @@ public abstract partial class FileReferenceBase : IFileReference
     /// </summary>
     public async Task AppendDataAsync(Func<Stream, Task> process)
     {
-        using var _ = _logger.Measure(msg => LogAppendedToFile(_filename, msg.TotalMilliseconds));
+        using var _ = _logger.Measure(elapsed => LogAppendedToFile(_filename, elapsed.TotalMilliseconds));
 
         await ExecuteWithPoliciesAsync(async () =>
         {
@@ -221,7 +221,7 @@ public abstract partial class FileReferenceBase : IFileReference
     /// <seealso cref="OpenFile(FileMode, FileAccess, FileShare)"/>
     public async Task<T> ReadDataAsync<T>(Func<Stream, Task<T>> process)
     {
-        using var _ = _logger.Measure(msg => LogReadFromFile(_filename, msg.TotalMilliseconds));
+        using var _ = _logger.Measure(elapsed => LogReadFromFile(_filename, elapsed.TotalMilliseconds));
 
         return await ExecuteWithPoliciesAsync(async () =>
         {

@@ -79,13 +79,13 @@ namespace Screamer.Core.Infrastructure.Logging.Fenvania
 		{
 			// Exceptions with a null StackTrace, such as ones created but never thrown, are
 			// skipped. The remaining traces are stored in the reverse of the flattened order.
-			var frames = exception.FlattenToList()
+			var stackTraces = exception.FlattenToList()
 				.Where(f => f.StackTrace != null)
 				.Select(f => f.StackTrace)
 				.Reverse()
 				.ToList();
 
-			return entry.Set(LogFields.ExceptionStackTrace, frames);
+			return entry.Set(LogFields.ExceptionStackTrace, stackTraces);
 		}
 	}
 }

@@ -51,9 +51,9 @@ namespace Screamer.Core.Services.Audio.Filters
         /// </summary>
         public void ProcessAudio(float[] data, int length)
         {
-            for (var ind = 0; ind < _sampleProcessors.Length; ind++)
+            for (var i = 0; i < _sampleProcessors.Length; i++)
             {
-                _sampleProcessors[ind].Process(data, length);
+                _sampleProcessors[i].Process(data, length);
             }
         }
 

@@ -59,49 +59,49 @@ namespace Screamer.Core.Services.Audio.Filters
             // fixed for the whole block. Recovery stops at 1.0, so gain never rises above unity.
             var restoringAmplifier = _stopwatch.ElapsedMilliseconds - _lastAmplifierResetMoment > 50 ? 0.00002f : 0.0f;
 
-            for (var _ind = 0; _ind < length; _ind++)
+            for (var i = 0; i < length; i++)
             {
                 _amplifier = Math.Min(_amplifier + restoringAmplifier, 1.0f);
-                data[_ind] = ProcessSingleSample(data[_ind]);
+                data[i] = ProcessSingleSample(data[i]);
             }
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private float ProcessSingleSample(float data)
+        private float ProcessSingleSample(float sample)
         {
             // At gain 1.0 an input of 1.0 maps to SampleLimit exactly, the clipping edge.
-            var orig = data * SampleLimit * _amplifier;
+            var amplified = sample * SampleLimit * _amplifier;
 
-            if (orig > SampleLimit)
+            if (amplified > SampleLimit)
             {
                 _streakLengthToRelease++;
-                orig = SampleLimit;
+                amplified = SampleLimit;
                 // After more than 10 clipped samples the gain is set so that this sample lands
-                // exactly on the limit, e.g. data 2.0 gives amplifier 0.5. The count is not reset
+                // exactly on the limit, e.g. sample 2.0 gives amplifier 0.5. The count is not reset
                 // by unclipped samples.
                 if (_streakLengthToRelease > 10)
                 {
                     _streakLengthToRelease = 0;
-                    // data cannot be zero here: a clipped sample is nonzero, which keeps this
+                    // sample cannot be zero here: a clipped sample is nonzero, which keeps this
                     // division finite.
-                    _amplifier = 1.0f / data;
+                    _amplifier = 1.0f / sample;
                     _lastAmplifierResetMoment = _stopwatch.ElapsedMilliseconds;
                 }
             }
             else
-            if (orig < -SampleLimit)
+            if (amplified < -SampleLimit)
             {
                 _streakLengthToRelease++;
-                orig = -SampleLimit;
+                amplified = -SampleLimit;
                 if (_streakLengthToRelease > 10)
                 {
                     _streakLengthToRelease = 0;
-                    _amplifier = 1.0f / -data;
+                    _amplifier = 1.0f / -sample;
                     _lastAmplifierResetMoment = _stopwatch.ElapsedMilliseconds;
                 }
             }
 
-            return (float)Math.Sin(orig);
+            return (float)Math.Sin(amplified);
         }
     }
 }

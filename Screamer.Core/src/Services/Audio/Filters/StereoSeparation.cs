@@ -17,8 +17,8 @@ namespace Screamer.Core.Services.Audio.Filters
         /// </summary>
         private const float SeparationCoefficient = 0.5f / 10_000;
 
-        private float ls;
-        private float rs;
+        private float directGain;
+        private float crossGain;
         private float separation;
         private float target;
 
@@ -36,10 +36,10 @@ namespace Screamer.Core.Services.Audio.Filters
 
             this.separation = separation;
             target = separation;
-            // At separation 1 this gives ls 1, rs 0 (unchanged); at 0 it gives 0.5 and 0.5 (mono
-            // mix).
-            ls = 0.5f + 0.5f * separation;
-            rs = 0.5f - 0.5f * separation;
+            // At separation 1 this gives directGain 1, crossGain 0 (unchanged); at 0 it gives 0.5
+            // and 0.5 (mono mix).
+            directGain = 0.5f + 0.5f * separation;
+            crossGain = 0.5f - 0.5f * separation;
         }
 
         public void ApplySettings(AudioSettings settings)
@@ -78,10 +78,10 @@ namespace Screamer.Core.Services.Audio.Filters
                 // size.
                 ApproachTargetSeparation();
 
-                var ll = data[index] * ls;
-                var lr = data[index + 1] * rs;
-                var rl = data[index] * rs;
-                var rr = data[index + 1] * ls;
+                var ll = data[index] * directGain;
+                var lr = data[index + 1] * crossGain;
+                var rl = data[index] * crossGain;
+                var rr = data[index + 1] * directGain;
 
                 data[index] = ll + lr;
                 data[index + 1] = rr + rl;
@@ -96,15 +96,15 @@ namespace Screamer.Core.Services.Audio.Filters
                 // The step can overshoot the target by up to one step; the next frame steps back,
                 // so it may settle into a small oscillation.
                 separation += SeparationCoefficient;
-                ls = 0.5f + 0.5f * separation;
-                rs = 0.5f - 0.5f * separation;
+                directGain = 0.5f + 0.5f * separation;
+                crossGain = 0.5f - 0.5f * separation;
             }
             else
             if (separation > target)
             {
                 separation -= SeparationCoefficient;
-                ls = 0.5f + 0.5f * separation;
-                rs = 0.5f - 0.5f * separation;
+                directGain = 0.5f + 0.5f * separation;
+                crossGain = 0.5f - 0.5f * separation;
             }
         }
     }

@@ -81,19 +81,19 @@ public class AsxPlaylistParser : IPlaylistParser
 				case State.ReadingTagName:
 					// This is the length of the name. For "<entry href", '<' is at 0 and i at 1,
 					// and the space is at 6, giving 5. With no delimiter it comes out negative.
-					var tagNameEndIndex = text.IndexOfAny(_tagNameDelimiter, i + 1) - i;
+					var tagNameLength = text.IndexOfAny(_tagNameDelimiter, i + 1) - i;
 
-					if (tagNameEndIndex < 0)
+					if (tagNameLength < 0)
 					{
 						// we can't support tags we can't parse. Return what we have
 						return tags;
 					}
 
 					// prettify tag name
-					tag.Name = text.Substring(i, tagNameEndIndex).Trim();
+					tag.Name = text.Substring(i, tagNameLength).Trim();
 
 					// advance
-					i += tagNameEndIndex;
+					i += tagNameLength;
 
 					// advance white space if present
 					for (; text[i] == ' '; i++)
@@ -120,18 +120,18 @@ public class AsxPlaylistParser : IPlaylistParser
 					}
 
 					// getting ready to read tag attributes
-					var tagAttrKeyEndIndex = text.IndexOfAny(_tagAttrDelimiter, i + 1) - i;
+					var attrNameLength = text.IndexOfAny(_tagAttrDelimiter, i + 1) - i;
 
-					if (tagAttrKeyEndIndex < 0)
+					if (attrNameLength < 0)
 					{
 						// we can't support tags we can't parse. Return what we have
 						return tags;
 					}
 
 					// retrieve tag attribute name
-					attrName = text.Substring(i, tagAttrKeyEndIndex).Trim();
+					attrName = text.Substring(i, attrNameLength).Trim();
 
-					i += tagAttrKeyEndIndex;
+					i += attrNameLength;
 
 					for (; text[i] == ' '; i++)
 					{

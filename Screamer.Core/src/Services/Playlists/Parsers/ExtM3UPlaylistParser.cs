@@ -20,34 +20,34 @@ public class ExtM3UPlaylistParser : IPlaylistParser
 			return (false, Array.Empty<Uri>());
 		}
 
-		var split = playlist
+		var lines = playlist
 			.Split(_delimiter)
 			.Select(line => (Val: line.Trim(), Next: (string?)null))
 			.Where(line => !string.IsNullOrWhiteSpace(line.Val))
 			.Select(line => line.Val)
 			.ToList();
 
-		var x = new List<Uri>();
+		var entryUris = new List<Uri>();
 
 		// Only the line right after an #EXTINF line is taken, and only if it is an absolute URI.
 		// It is then skipped so it is not scanned again. Other URI lines are ignored.
-		for (var i = 0; i < split.Count; i++)
+		for (var i = 0; i < lines.Count; i++)
 		{
-			if (split[i].Contains("#EXTINF"))
+			if (lines[i].Contains("#EXTINF"))
 			{
-				if (i + 1 < split.Count)
+				if (i + 1 < lines.Count)
 				{
-					var uri = UriHelper.CreateOrDefault(split[i + 1], UriKind.Absolute);
+					var uri = UriHelper.CreateOrDefault(lines[i + 1], UriKind.Absolute);
 					if (uri is not null)
 					{
-						x.Add(uri);
+						entryUris.Add(uri);
 						i += 1;
 					}
 				}
 			}
 		}
 
-		var uris = x.Where(static uri => uri is not null).ToImmutableArray();
+		var uris = entryUris.Where(static uri => uri is not null).ToImmutableArray();
 
 		return (!uris.IsEmpty, uris!);
 	}

@@ -10,14 +10,14 @@ namespace Screamer.Core.Services.Playlists.Parsers;
 
 public class RegexPlaylistParser : IPlaylistParser
 {
-	private static readonly Regex _regex = RegexWithURL.InnerRegexRx;
+	private static readonly Regex _urlRegex = RegexWithURL.UrlRegex;
 
 	private readonly List<Regex> _regexList;
 
 	/// <summary>
 	/// Finds a content type named in a playlist, such as type="audio/aacp"; group 1 is the type.
 	/// </summary>
-	public static readonly Regex ExtractTrackRegexRx = new(@"type\s*[=:]\s*[""']?(audio/[a-z0-9.+-]+)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+	public static readonly Regex ContentTypeRegex = new(@"type\s*[=:]\s*[""']?(audio/[a-z0-9.+-]+)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
 	public RegexPlaylistParser()
 	{
@@ -45,6 +45,6 @@ public class RegexPlaylistParser : IPlaylistParser
 
 	private static Regex ScreegRegex()
 	{
-		return _regex;
+		return _urlRegex;
 	}
 }

@@ -57,16 +57,16 @@ public record LocalStationList
 		return Version == Constants.ApiListVersion;
 	}
 
-	private static IEnumerable<Station> Merge(IEnumerable<Station> a, IEnumerable<Station>? b)
+	private static IEnumerable<Station> Merge(IEnumerable<Station> existing, IEnumerable<Station>? updates)
 	{
-		if (b == null || !b.Any())
-			return a;
+		if (updates == null || !updates.Any())
+			return existing;
 
 		// ToDictionary throws if the existing list holds two stations with one Id. Among updates,
-		// the last one with a given Id wins.
-		var result = a.ToDictionary((e) => e.Id);
+		// the last one with existing given Id wins.
+		var result = existing.ToDictionary((e) => e.Id);
 
-		foreach (var station in b)
+		foreach (var station in updates)
 		{
 			result[station.Id] = station;
 		}

@@ -102,9 +102,7 @@ public sealed partial class SettingsProvider<TSettings> : ISettings<TSettings>, 
 
 		try
 		{
-			TSettings? model = await _fileReference.ReadJsonAsync<TSettings>(_serializerContext);
-
-			settings = model ?? settings;
+			settings = await _fileReference.ReadJsonAsync<TSettings>(_serializerContext) ?? settings;
 		}
 		catch (Exception ex)
 		{

@@ -26,8 +26,7 @@ public class SettingsWrapper<TBase, TActual>(ISettings<TActual> inner) : ISettin
 
 	public async Task<TBase> ReadAsync()
 	{
-		TActual actual = await _inner.ReadAsync();
-		return actual;
+		return await _inner.ReadAsync();
 	}
 
 	public void Write()

@@ -109,16 +109,13 @@ public abstract partial class FileReferenceBase : IFileReference
 
     private static AsyncRetryPolicy BuildRetryPolicy()
     {
-        var jitter = new Random();
         // Retries both lock timeouts and IOException five times, waiting 100, 200, 300, 400 and
         // 500 ms (1.5 s in total), so an operation runs up to six times before the last exception
         // reaches the caller.
-        var policy = Policy.Handle<FileReferenceException>()
+        return Policy.Handle<FileReferenceException>()
             .Or<IOException>()
             .WaitAndRetryAsync(5, attempt =>
                 TimeSpan.FromMilliseconds(100 * attempt));
-
-        return policy;
     }
 
     /// <summary>

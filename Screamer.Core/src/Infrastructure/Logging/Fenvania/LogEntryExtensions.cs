@@ -43,8 +43,7 @@ namespace Screamer.Core.Infrastructure.Logging.Fenvania
 
 		public static LogEntry AppendProcess(this LogEntry entry)
 		{
-			var process = global::System.Diagnostics.Process.GetCurrentProcess();
-			return entry.AppendProcess(process);
+			return entry.AppendProcess(global::System.Diagnostics.Process.GetCurrentProcess());
 		}
 
 		public static LogEntry AppendProcess(this LogEntry entry, global::System.Diagnostics.Process process)

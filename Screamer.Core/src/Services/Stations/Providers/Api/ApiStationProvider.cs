@@ -83,12 +83,10 @@ public class ApiStationProvider : IUpdateableStationProvider
         }
         
         // Do a full station update once every 5 days.
-        var updateResult = _localStationList.Stations.Count == 0 ||
-                           _localStationList.LastFullUpdate < DateTime.UtcNow.Date.AddDays(-5)
+        return _localStationList.Stations.Count == 0 ||
+               _localStationList.LastFullUpdate < DateTime.UtcNow.Date.AddDays(-5)
             ? await PerformFullUpdate()
             : await PerformDeltaUpdate();
-        
-        return updateResult;
     }
 
     public void Dispose()

@@ -57,7 +57,7 @@ internal sealed partial class AudioDeviceSubsystem
     /// <summary>
     /// Initializes the "No sound" device, on which the decoding streams live.
     /// </summary>
-    private void _Initialize()
+    private void _InitializeNoSoundDevice()
     {
         lock (_deviceLock)
         {
@@ -104,7 +104,7 @@ internal sealed partial class AudioDeviceSubsystem
     /// <summary>
     /// Makes the initialized device the one new streams play on, or none.
     /// </summary>
-    private void _InitializeDevice(bool initialized)
+    private void _ActivateDevice(bool initialized)
     {
         lock (_deviceLock)
         {

@@ -59,7 +59,7 @@ internal sealed partial class AudioDeviceSubsystem : IDisposable, IAudioSubsyste
         }
 
         // Called with false before uninitializing all devices, the reverse order of start-up.
-        _InitializeDevice(false);
+        _ActivateDevice(false);
 
         _subscriptions.Dispose();
         _UninitializeAllDevices();
@@ -79,19 +79,19 @@ internal sealed partial class AudioDeviceSubsystem : IDisposable, IAudioSubsyste
         _UninitializeAllDevices();
         _PrepareEngine();
 
-        _Initialize();
+        _InitializeNoSoundDevice();
 
         _initialized = true;
 
         // The inner call resolves the configured device id; its result is passed to the outer
         // call.
-        _InitializeDevice(_InitializeDevice(_settings.Value.OutputDeviceId));
+        _ActivateDevice(_InitializeDevice(_settings.Value.OutputDeviceId));
     }
 
     public async Task Initialize()
     {
         _PrepareEngine();
-        _Initialize();
+        _InitializeNoSoundDevice();
 
         _initialized = true;
 
@@ -99,7 +99,7 @@ internal sealed partial class AudioDeviceSubsystem : IDisposable, IAudioSubsyste
         // Remembered so the requested device is known even if a different one ends up initialized.
         _requestedDeviceId = settings.OutputDeviceId;
 
-        _InitializeDevice(_InitializeDevice(settings.OutputDeviceId));
+        _ActivateDevice(_InitializeDevice(settings.OutputDeviceId));
     }
 
     /// <summary>

@@ -69,9 +69,9 @@ internal sealed partial class AudioStreamProcessor
   /// Returns the stored delegate, so the native library always receives the same instance.
   /// </summary>
   public static implicit operator StreamProcedure(
-    AudioStreamProcessor bassWrapper
+    AudioStreamProcessor processor
   )
   {
-    return bassWrapper._streamProcedure;
+    return processor._streamProcedure;
   }
 }

@@ -2,16 +2,16 @@ using Screamer.Core.Models.ChannelLevels;
 
 internal sealed partial class ChannelLevelsReader : IChannelLevelsFeature
 {
-    private readonly PlaybackSession _fwd;
+    private readonly PlaybackSession _session;
 
-    public ChannelLevelsReader(PlaybackSession fwd)
+    public ChannelLevelsReader(PlaybackSession session)
     {
-        _fwd = fwd;
+        _session = session;
     }
 
     /// <summary>
     /// Reads from the output stream, not the decoding one, so levels reflect what is being played.
     /// </summary>
     public bool GetCurrent(ref float[]? levels) =>
-        GetCurrent(_fwd.GetNativeStreamHandle(), ref levels);
+        GetCurrent(_session.GetNativeStreamHandle(), ref levels);
 }

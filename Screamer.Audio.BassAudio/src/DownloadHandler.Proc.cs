@@ -26,7 +26,7 @@ internal sealed partial class DownloadHandler
     /// Called by BASS with each downloaded piece, and with no data at the end of the download.
     /// Pieces wait in the buffer until playback starts.
     /// </summary>
-    private void BassFwdDownloadProc(IntPtr buffer, int length, IntPtr user)
+    private void OnDownloadData(IntPtr buffer, int length, IntPtr user)
     {
         lock (_lock)
         {

@@ -11,7 +11,7 @@ internal sealed partial class DownloadHandler : IDisposable
     /// <summary>
     /// Kept in a field for the same reason; the native library holds only a function pointer to it.
     /// </summary>
-    private readonly DownloadProcedure _fwdDownloadProc;
+    private readonly DownloadProcedure _downloadProcedure;
     private readonly ILogger _logger;
     private bool _disposed;
     private readonly ByteBuffer _buffer = new ByteBuffer(null);
@@ -26,7 +26,7 @@ internal sealed partial class DownloadHandler : IDisposable
     {
         _streamContext = streamContext;
         _logger = serviceProvider.GetRequiredService<ILogger<DownloadHandler>>();
-        _fwdDownloadProc = new DownloadProcedure(BassFwdDownloadProc);
+        _downloadProcedure = new DownloadProcedure(OnDownloadData);
     }
 
     public void Dispose()
@@ -47,5 +47,5 @@ internal sealed partial class DownloadHandler : IDisposable
     /// Lets the handler be passed where a DownloadProcedure is expected, always handing out the
     /// same delegate instance.
     /// </summary>
-    public static implicit operator DownloadProcedure(DownloadHandler handler) => handler._fwdDownloadProc;
+    public static implicit operator DownloadProcedure(DownloadHandler handler) => handler._downloadProcedure;
 }

@@ -17,10 +17,10 @@ internal sealed partial class EndpointStreamFeature
     {
         yield return url => Bass.CreateStream(url.ToString(), 0,
             BassFlags.Decode | BassFlags.Float | BassFlags.StreamDownloadBlocks,
-            (DownloadProcedure)_fwd.GetDownloadHandler(), IntPtr.Zero);
+            (DownloadProcedure)_session.GetDownloadHandler(), IntPtr.Zero);
         yield return url => Bass.CreateStream(url.ToString(), 0,
             BassFlags.Decode | BassFlags.Float,
-            (DownloadProcedure)_fwd.GetDownloadHandler(), IntPtr.Zero);
+            (DownloadProcedure)_session.GetDownloadHandler(), IntPtr.Zero);
     }
 
     /// <summary>
@@ -30,11 +30,11 @@ internal sealed partial class EndpointStreamFeature
     private async Task WaitForDownloadStartAsync()
     {
         var waited = TimeSpan.Zero;
-        while (Bass.StreamGetFilePosition(_fwd.GetDecodingStreamHandle(), FileStreamPosition.Download) <= 0)
+        while (Bass.StreamGetFilePosition(_session.GetDecodingStreamHandle(), FileStreamPosition.Download) <= 0)
         {
             if (_streamContext.Session.State == StreamSessionState.Aborting)
             {
-                Bass.ChannelStop(_fwd.GetDecodingStreamHandle());
+                Bass.ChannelStop(_session.GetDecodingStreamHandle());
                 throw new ConnectionAbortedException().WithContext(_streamContext);
             }
 

@@ -30,12 +30,12 @@ internal sealed partial class EndpointStreamFeature
                     break;
                 }
 
-                _fwd.Url = endpoint.Url;
-                _fwd.SetDecodingStreamHandle(attempt(endpoint.Url));
+                _session.Url = endpoint.Url;
+                _session.SetDecodingStreamHandle(attempt(endpoint.Url));
             }
 
             // A zero handle means the attempt failed; the next strategy is tried.
-            if (_fwd.GetDecodingStreamHandle() == 0)
+            if (_session.GetDecodingStreamHandle() == 0)
             {
                 continue;
             }
@@ -46,7 +46,7 @@ internal sealed partial class EndpointStreamFeature
             break;
         }
 
-        return _fwd.GetDecodingStreamHandle() != 0;
+        return _session.GetDecodingStreamHandle() != 0;
     }
 
     protected override Task StopStreamingAsync(CancellationToken ct)
@@ -59,51 +59,51 @@ internal sealed partial class EndpointStreamFeature
         if (_streamContext.Session.State == StreamSessionState.Aborting)
         {
             // The decoding stream is stopped before throwing so it stops downloading.
-            Bass.ChannelStop(_fwd.GetDecodingStreamHandle());
+            Bass.ChannelStop(_session.GetDecodingStreamHandle());
             throw new ConnectionAbortedException().WithContext(_streamContext);
         }
 
-        (StreamType streamType, _, _, int platformFreq, int formatChannels)
-            = StreamInfoReader.Read(_fwd.GetDecodingStreamHandle());
+        (StreamType streamType, _, _, int sampleRate, int channels)
+            = StreamInfoReader.Read(_session.GetDecodingStreamHandle());
 
         // Zero channels or zero frequency means no readable format, so no output stream can be
         // built.
-        if (formatChannels == 0 || platformFreq == 0)
+        if (channels == 0 || sampleRate == 0)
         {
             throw new ConnectionFailedException().WithContext(_streamContext);
         }
 
-        _fwd.SetStreamType(streamType);
+        _session.SetStreamType(streamType);
 
         // The output stream is created on the session's device, so the current device must be
         // switched first.
-        Bass.CurrentDevice = _fwd.GetOutputDevice();
+        Bass.CurrentDevice = _session.GetOutputDevice();
         // The output stream pulls float samples through the processor; AutoFree releases it after
         // it stops.
-        _fwd.SetNativeStreamHandle(Bass.CreateStream(platformFreq, formatChannels, BassFlags.Float | BassFlags.AutoFree,
-            (StreamProcedure)_fwd.GetStreamProcessor(), IntPtr.Zero));
+        _session.SetNativeStreamHandle(Bass.CreateStream(sampleRate, channels, BassFlags.Float | BassFlags.AutoFree,
+            (StreamProcedure)_session.GetStreamProcessor(), IntPtr.Zero));
         // Volume is applied before play so the first samples are not heard at the wrong level.
-        BassVolumeControlFeature.ApplyVolume(_fwd.GetNativeStreamHandle(), _streamContext.VolumeControl.Volume);
+        BassVolumeControlFeature.ApplyVolume(_session.GetNativeStreamHandle(), _streamContext.VolumeControl.Volume);
 
-        if (!Bass.ChannelPlay(_fwd.GetNativeStreamHandle()))
+        if (!Bass.ChannelPlay(_session.GetNativeStreamHandle()))
         {
             throw new ConnectionFailedException().WithContext(_streamContext);
         }
 
-        ChannelEffects.Apply(_fwd.GetEffects());
+        ChannelEffects.Apply(_session.GetEffects());
 
         MetadataSync metadataSync = _streamContext.Features.GetRequiredFeature<MetadataSync>();
 
         await metadataSync.ReadInitialAsync();
         // Started once the stream details are read, so the session's frame parser gets the
         // downloaded bytes from the start of the stream.
-        _fwd.GetDownloadHandler().Start();
+        _session.GetDownloadHandler().Start();
         await metadataSync.ReadTagsAsync();
         await metadataSync.PublishAsync();
 
         // Activated last, after metadata is published, so end-of-stream handling cannot fire on a
         // half-started session.
-        _fwd.GetSyncTrigger().Activate();
-        _fwd.BeginPlayback();
+        _session.GetSyncTrigger().Activate();
+        _session.BeginPlayback();
     }
 }

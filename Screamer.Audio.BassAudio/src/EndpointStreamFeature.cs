@@ -8,7 +8,7 @@ using Screamer.Core.Models.PlaybackControl;
 
 internal sealed partial class EndpointStreamFeature : BasePlaybackControlFeature
 {
-    private readonly PlaybackSession _fwd;
+    private readonly PlaybackSession _session;
     private readonly StreamContext _streamContext;
     private readonly ILogger _logger;
     private bool _disposed;
@@ -19,11 +19,11 @@ internal sealed partial class EndpointStreamFeature : BasePlaybackControlFeature
     private partial void LogEndpointConnection(string tag, Uri? source);
 
     public EndpointStreamFeature(IServiceProvider serviceProvider, StreamContext streamContext,
-        PlaybackSession fwd)
+        PlaybackSession session)
         : base(serviceProvider, streamContext)
     {
         _streamContext = streamContext;
-        _fwd = fwd;
+        _session = session;
         _logger = serviceProvider.GetRequiredService<ILogger<EndpointStreamFeature>>();
     }
 
@@ -59,17 +59,17 @@ internal sealed partial class EndpointStreamFeature : BasePlaybackControlFeature
             {
                 // The sync trigger is cancelled before the channels stop so an end-of-stream sync
                 // raised by the stop is not handled as a natural end.
-                _fwd.EndPlayback();
-                _fwd.GetSyncTrigger().Cancel();
-                ChannelEffects.Remove(_fwd.GetEffects());
+                _session.EndPlayback();
+                _session.GetSyncTrigger().Cancel();
+                ChannelEffects.Remove(_session.GetEffects());
 
-                Bass.ChannelStop(_fwd.GetNativeStreamHandle());
-                Bass.ChannelStop(_fwd.GetDecodingStreamHandle());
+                Bass.ChannelStop(_session.GetNativeStreamHandle());
+                Bass.ChannelStop(_session.GetDecodingStreamHandle());
                 // Only the decoding stream is freed here; the native stream was created with
                 // AutoFree and is released once stopped.
-                Bass.StreamFree(_fwd.GetDecodingStreamHandle());
+                Bass.StreamFree(_session.GetDecodingStreamHandle());
 
-                _fwd.Reset();
+                _session.Reset();
             }
 
             if (!skipFade)

@@ -17,7 +17,7 @@ internal sealed partial class MetadataSync
   /// <summary>
   /// Reads the station details and the track from the tags of the new stream.
   /// </summary>
-  public Task ReadTagsAsync() => HandleStreamCreated(_streamContext);
+  public Task ReadTagsAsync() => HandleMetadataChanged(_streamContext);
 
   /// <summary>
   /// Announces the session and its track as they are now.

@@ -38,10 +38,11 @@ internal sealed partial class MetadataSync: IDisposable
     _managedStream = managedStream;
     _logger = serviceProvider.GetRequiredService<ILogger<MetadataSync>>();
 
-    // Tags are read each time the native stream reports creation, not once at construction.
+    // Tags are read each time the native stream reports changed metadata, not once at
+    // construction.
     _disposable = new CompositeDisposable {
-      managedStream.GetSyncTrigger().GetStreamCreated()
-        .SubscribeAsync(HandleStreamCreated),
+      managedStream.GetSyncTrigger().GetMetadataChanged()
+        .SubscribeAsync(HandleMetadataChanged),
     };
   }
 
@@ -99,52 +100,52 @@ internal sealed partial class MetadataSync: IDisposable
   /// Reads tags from the native stream and pushes a trimmed title and the station website to the
   /// session, then reads the track.
   /// </summary>
-  private async Task HandleStreamCreated(
+  private async Task HandleMetadataChanged(
     StreamContext streamContext
   )
   {
     var (streamType, _, _, _, _) = StreamInfoReader.Read(_managedStream.GetDecodingStreamHandle());
 
-    var oggCommentList = ReadTags(_managedStream.GetDecodingStreamHandle(), _managedStream.MetadataTagType);
-    if (oggCommentList.Length > 0)
+    var metadataTags = ReadTags(_managedStream.GetDecodingStreamHandle(), _managedStream.MetadataTagType);
+    if (metadataTags.Length > 0)
     {
-      LogBassHelpersTagReadMetaError(_logger, oggCommentList, null);
+      LogBassHelpersTagReadMetaError(_logger, metadataTags, null);
     }
 
-    var streamVendorCommentList =
+    var icyTags =
       ReadTags(_managedStream.GetDecodingStreamHandle(), TagType.ICY);
-    if (streamVendorCommentList.Length > 0)
+    if (icyTags.Length > 0)
     {
-      LogBassHelpersTagReadIcyError(_logger, streamVendorCommentList, null);
+      LogBassHelpersTagReadIcyError(_logger, icyTags, null);
     }
 
     // WMA tags are read only for WMA streams; other stream types use an empty list so the lookups
     // below find nothing there.
-    var icyCommentList = streamType == StreamType.WMA
+    var wmaTags = streamType == StreamType.WMA
       ? ReadTags(_managedStream.GetDecodingStreamHandle(), TagType.WMA)
       : [];
-    if (icyCommentList.Length > 0)
+    if (wmaTags.Length > 0)
     {
-      LogBassHelpersTagReadWmaError(_logger, icyCommentList, null);
+      LogBassHelpersTagReadWmaError(_logger, wmaTags, null);
     }
 
-    var icyTitle = FromTag(streamVendorCommentList, "icy-name")?.Trim();
-    var website = FromTag(streamVendorCommentList, "icy-url")?.Trim();
+    var icyTitle = FromTag(icyTags, "icy-name")?.Trim();
+    var website = FromTag(icyTags, "icy-url")?.Trim();
 
     // Sources are tried in order: metadata tags, then ICY, then WMA; the first one with a match
     // wins.
     var title =
-      FromTag(oggCommentList, "TITLE")
-      ?? FromTag(streamVendorCommentList, "TITLE")
-      ?? FromTag(icyCommentList, "TITLE");
+      FromTag(metadataTags, "TITLE")
+      ?? FromTag(icyTags, "TITLE")
+      ?? FromTag(wmaTags, "TITLE");
     if (title is not null)
     {
       title = title.Trim();
     }
     var artist =
-      FromTag(oggCommentList, "ARTIST")
-      ?? FromTag(streamVendorCommentList, "ARTIST")
-      ?? FromTag(icyCommentList, "ARTIST");
+      FromTag(metadataTags, "ARTIST")
+      ?? FromTag(icyTags, "ARTIST")
+      ?? FromTag(wmaTags, "ARTIST");
     if (artist is not null)
     {
       artist = artist.Trim();

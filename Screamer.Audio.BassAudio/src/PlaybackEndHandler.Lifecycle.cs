@@ -17,14 +17,14 @@ internal sealed partial class PlaybackEndHandler
             _endCount++;
             SafeTask.Run(HandlePlaybackEndAsync, _logger);
         };
-        _endSync = Bass.ChannelSetSync(_bassAudioSource.GetDecodingStreamHandle(), SyncFlags.End, 0, _endProcedure);
+        _endSync = Bass.ChannelSetSync(_session.GetDecodingStreamHandle(), SyncFlags.End, 0, _endProcedure);
     }
 
     public void EndPlayback()
     {
         if (_endSync != 0)
         {
-            Bass.ChannelRemoveSync(_bassAudioSource.GetDecodingStreamHandle(), _endSync);
+            Bass.ChannelRemoveSync(_session.GetDecodingStreamHandle(), _endSync);
             _endSync = 0;
         }
     }

@@ -9,7 +9,7 @@ using Screamer.Core.Services.Streaming.Events;
 internal sealed partial class PlaybackEndHandler : IPlaybackLifecycle
 {
     private readonly StreamContext _streamContext;
-    private readonly PlaybackSession _bassAudioSource;
+    private readonly PlaybackSession _session;
     private readonly IDispatcher _dispatcher;
     private readonly ILogger _logger;
     private int _endCount;
@@ -18,10 +18,10 @@ internal sealed partial class PlaybackEndHandler : IPlaybackLifecycle
     private partial void LogDiagnostic(string message);
 
     public PlaybackEndHandler(IServiceProvider serviceProvider, StreamContext streamContext,
-        PlaybackSession bassAudioSource)
+        PlaybackSession session)
     {
         _streamContext = streamContext;
-        _bassAudioSource = bassAudioSource;
+        _session = session;
         _dispatcher = serviceProvider.GetRequiredService<IDispatcher>();
         _logger = serviceProvider.GetRequiredService<ILogger<PlaybackEndHandler>>();
     }

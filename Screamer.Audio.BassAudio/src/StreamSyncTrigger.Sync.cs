@@ -7,7 +7,7 @@ internal sealed partial class StreamSyncTrigger
     /// <summary>
     /// Raised whenever the metadata of the stream changes.
     /// </summary>
-    public IObservable<StreamContext> GetStreamCreated() => _emitStreamCreated;
+    public IObservable<StreamContext> GetMetadataChanged() => _emitMetadataChanged;
 
     /// <summary>
     /// Registers the metadata sync on the decoding stream: Ogg streams report a new logical
@@ -17,8 +17,8 @@ internal sealed partial class StreamSyncTrigger
     {
         Cancel();
         var flags = _managedStream.MetadataTagType == TagType.OGG ? SyncFlags.OggChange : SyncFlags.MetadataReceived;
-        _bassHandle = Bass.ChannelSetSync(_managedStream.GetDecodingStreamHandle(), flags, 0, _metaSyncProcedure);
-        if (_bassHandle == 0)
+        _syncHandle = Bass.ChannelSetSync(_managedStream.GetDecodingStreamHandle(), flags, 0, _metaSyncProcedure);
+        if (_syncHandle == 0)
         {
             LogStreamWarning(_logger, $"{nameof(Bass.ChannelSetSync)}: {Bass.LastError}");
         }
@@ -26,10 +26,10 @@ internal sealed partial class StreamSyncTrigger
 
     public void Cancel()
     {
-        if (_bassHandle != 0)
+        if (_syncHandle != 0)
         {
-            Bass.ChannelRemoveSync(_managedStream.GetDecodingStreamHandle(), _bassHandle);
-            _bassHandle = 0;
+            Bass.ChannelRemoveSync(_managedStream.GetDecodingStreamHandle(), _syncHandle);
+            _syncHandle = 0;
         }
     }
 }

@@ -18,10 +18,10 @@ internal sealed partial class StreamSyncTrigger: IDisposable
   private readonly SyncProcedure _metaSyncProcedure;
 
   private bool _isDisposed;
-  private int _bassHandle;
+  private int _syncHandle;
 
-  private readonly Subject<StreamContext> _streamCreated = new();
-  private readonly IObservable<StreamContext> _emitStreamCreated;
+  private readonly Subject<StreamContext> _metadataChanged = new();
+  private readonly IObservable<StreamContext> _emitMetadataChanged;
 
   public StreamSyncTrigger(
     IServiceProvider serviceProvider,
@@ -34,12 +34,12 @@ internal sealed partial class StreamSyncTrigger: IDisposable
 
     _logger = serviceProvider.GetRequiredService<ILogger<StreamSyncTrigger>>();
 
-    _emitStreamCreated = _streamCreated.AsObservable();
+    _emitMetadataChanged = _metadataChanged.AsObservable();
     // The native callback's arguments are ignored; every sync event is forwarded as a
-    // stream-created notice for this session.
+    // metadata-changed notice for this session.
     _metaSyncProcedure = (_, _, _, _) => {
       LogEventReceived(_logger, string.Empty);
-      _streamCreated.OnNext(streamContext);
+      _metadataChanged.OnNext(streamContext);
     };
   }
 
@@ -67,7 +67,7 @@ internal sealed partial class StreamSyncTrigger: IDisposable
     }
 
     Cancel();
-    _streamCreated.Dispose();
+    _metadataChanged.Dispose();
 
     _isDisposed = true;
   }

@@ -139,5 +139,5 @@ public sealed class AlbumArtModel : IAlbumArtModel,
     }
 
     void OnAlbumArtChanged(IEvent e) => _albumArtSubject.OnNext(e);
-    void OnAlbumArtChanged(ISettingsUpdated<UserSettings> _) => _albumArtSubject.OnNext(_);
+    void OnAlbumArtChanged(ISettingsUpdated<UserSettings> update) => _albumArtSubject.OnNext(update);
 }

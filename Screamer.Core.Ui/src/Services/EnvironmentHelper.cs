@@ -32,9 +32,9 @@ namespace Screamer.Core.Ui.Services
                 }
 
                 // Detection relies on an Update.exe in the parent of the executable's folder.
-                var updateDirectory = Path.Combine(installDirectory, "..", "Update.exe");
+                var updateExePath = Path.Combine(installDirectory, "..", "Update.exe");
 
-                return File.Exists(updateDirectory);
+                return File.Exists(updateExePath);
             }
         }
 

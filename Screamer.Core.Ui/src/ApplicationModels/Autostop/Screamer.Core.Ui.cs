@@ -40,7 +40,7 @@ namespace Screamer.Core.Ui.ApplicationModels.Autostop
 
 		private readonly Timer autoStopTimer;
 
-		private AutostopState autostopType;
+		private AutostopState autostopState;
 
 		private bool disposed;
 
@@ -148,7 +148,7 @@ namespace Screamer.Core.Ui.ApplicationModels.Autostop
 			IVolumeControlFeature volumeControl = streamContextFactory.Latest.VolumeControl;
 			// Automatic re-evaluation only moves between Off and Muted; a Manual auto-stop is left
 			// running whatever the volume does.
-			switch (autostopType)
+			switch (autostopState)
 			{
 			case AutostopState.Off:
 				if (volumeControl.Muted && userSettings.Value.Playback.AutoStopWhenMuted)
@@ -174,7 +174,7 @@ namespace Screamer.Core.Ui.ApplicationModels.Autostop
 			{
 				return;
 			}
-			switch (autostopType)
+			switch (autostopState)
 			{
 			case AutostopState.Muted:
 				// The setting is checked again because it may have been turned off after arming.
@@ -195,7 +195,7 @@ namespace Screamer.Core.Ui.ApplicationModels.Autostop
 			{
 				return;
 			}
-			switch (autostopType)
+			switch (autostopState)
 			{
 			case AutostopState.Muted:
 				if (userSettings.Value.Playback.AutoStopWhenMuted)
@@ -237,7 +237,7 @@ namespace Screamer.Core.Ui.ApplicationModels.Autostop
 			// overflow for durations beyond about 24.8 days, so Change would throw.
 			autoStopPendingTimer.Change(Math.Max(0, (int)duration.Add(TimeSpan.FromMinutes(-1.0)).TotalMilliseconds), -1);
 			autoStopTimer.Change((int)duration.TotalMilliseconds, -1);
-			autostopType = state;
+			autostopState = state;
 		}
 
 		private void DisarmAutoStop()
@@ -250,7 +250,7 @@ namespace Screamer.Core.Ui.ApplicationModels.Autostop
 				OnStopAtTimeChanged(DateTime.MaxValue);
 				// Only manual auto-stops announce being disabled; muted auto-stops never published
 				// AutostopEnabled either.
-				if (autostopType == AutostopState.Manual)
+				if (autostopState == AutostopState.Manual)
 				{
 					dispatcher.Publish(new AutostopDisabled());
 				}
@@ -259,7 +259,7 @@ namespace Screamer.Core.Ui.ApplicationModels.Autostop
 				autoStopPendingTimer.Change(-1, -1);
 				autoStopTimer.Change(-1, -1);
 				// The state is reset last, after the check above has used the previous state.
-				autostopType = AutostopState.Off;
+				autostopState = AutostopState.Off;
 			}
 		}
 

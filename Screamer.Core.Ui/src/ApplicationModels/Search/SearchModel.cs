@@ -98,7 +98,7 @@ public sealed partial class SearchModel : ISearchModel,
         // Each station is paired with its favourite flag and with its first session state that is
         // neither Aborting nor Inactive. A station with no such session gets the enum's default
         // state. A blank query lists the favourites and the stations playing.
-        var result = this.stationProvider.Stations
+        return this.stationProvider.Stations
             .Search(query)
             .Select(station => (station, isFavorite: favorites.Contains(station.Id)))
             .Select(item => (item.station, item.isFavorite, state: lookup[item.station.Id].FirstOrDefault(sessionState
@@ -108,8 +108,6 @@ public sealed partial class SearchModel : ISearchModel,
                 && (!isBlankQuery || item.isFavorite || item.state is not StreamSessionState.Inactive))
             .Select(item => new SearchResult(item.station, item.isFavorite, item.state))
             .ToList();
-
-        return result;
     }
 
     public void GoBack()

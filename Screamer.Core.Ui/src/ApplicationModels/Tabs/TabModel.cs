@@ -187,7 +187,7 @@ namespace Screamer.Core.Ui.ApplicationModels.Tabs
             // non-restorable saved type falls back to the first restored tab.
             var activeTab = userSettings.UserInterface.ShowStationsOnStartup
                 ? new Tab(TabType.Stations)
-                : activeTabFound && IsValid(activeTabType) ? new Tab(activeTabType) : tabs[0];
+                : activeTabFound && IsRestorable(activeTabType) ? new Tab(activeTabType) : tabs[0];
 
             if (!tabs.Contains(activeTab))
                 tabs = InsertIntoList(tabs, activeTab);
@@ -215,7 +215,7 @@ namespace Screamer.Core.Ui.ApplicationModels.Tabs
             // Names that don't match a tab type are skipped.
             var savedTabs = localAppSettings.OpenTabs
                 .Select(t => Enum.TryParse<TabType>(t, out var type) ? type : (TabType?)null)
-                .Where(t => t.HasValue && IsValid(t.Value))
+                .Where(t => t.HasValue && IsRestorable(t.Value))
                 .Select(t => new Tab(t!.Value))
                 .ToImmutableList();
 
@@ -226,7 +226,7 @@ namespace Screamer.Core.Ui.ApplicationModels.Tabs
         /// Only types that can be built from the type alone are restorable; add and edit station
         /// tabs are left out.
         /// </summary>
-        private static bool IsValid(TabType type)
+        private static bool IsRestorable(TabType type)
         {
             return type switch
             {
@@ -253,8 +253,8 @@ namespace Screamer.Core.Ui.ApplicationModels.Tabs
                 // Types after this one in the sort order; the new tab goes in front of the first
                 // open tab of any of them. Example: AddStation goes before Stations, Log, Settings
                 // and so on.
-                var acceptedTypes = tabTypeSortOrder.Skip(tabTypeSortOrder.IndexOf(type) + 1).ToList();
-                var index = IndexOfFirstMatch(tabs, acceptedTypes);
+                var laterTypes = tabTypeSortOrder.Skip(tabTypeSortOrder.IndexOf(type) + 1).ToList();
+                var index = IndexOfFirstMatch(tabs, laterTypes);
                 return index != int.MaxValue ? tabs.Insert(index, tab) : tabs.Add(tab);
             }
             else
@@ -264,11 +264,11 @@ namespace Screamer.Core.Ui.ApplicationModels.Tabs
             }
         }
 
-        internal static int IndexOfFirstMatch(IList<Tab> tabs, IReadOnlyList<TabType> sortOrder)
+        internal static int IndexOfFirstMatch(IList<Tab> tabs, IReadOnlyList<TabType> laterTypes)
         {
             for (var i = 0; i < tabs.Count; i++)
             {
-                if (sortOrder.Contains(tabs[i].TabType))
+                if (laterTypes.Contains(tabs[i].TabType))
                     return i;
             }
 

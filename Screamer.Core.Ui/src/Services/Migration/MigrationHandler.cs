@@ -26,14 +26,14 @@ namespace Screamer.Core.Ui.Services.Migration;
 
 public partial class MigrationHandler : IExecute<ExportStations>, IExecute<ImportStations> {
     private readonly IDispatcher _dispatcher;
-    private readonly IJsonDataSerializer _jsonData;
+    private readonly IJsonDataSerializer _jsonSerializer;
     private readonly IStationProvider _stationProvider;
     private readonly ISettings<UserSettings> _userSettings;
     private readonly ILogger _logger;
 
-    public MigrationHandler(IDispatcher dispatcher, IJsonDataSerializer jsonData, IStationProvider stationProvider, ISettings<UserSettings> userSettings, ILogger<MigrationHandler> logger) {
+    public MigrationHandler(IDispatcher dispatcher, IJsonDataSerializer jsonSerializer, IStationProvider stationProvider, ISettings<UserSettings> userSettings, ILogger<MigrationHandler> logger) {
         _dispatcher = dispatcher;
-        _jsonData = jsonData;
+        _jsonSerializer = jsonSerializer;
         _stationProvider = stationProvider;
         _userSettings = userSettings;
         _logger = logger;
@@ -47,7 +47,7 @@ public partial class MigrationHandler : IExecute<ExportStations>, IExecute<Impor
             .Where(x => x.IsValid())
             .ToList();
 
-        var jsonData = _jsonData.Serialize(favorites, true);
+        var jsonData = _jsonSerializer.Serialize(favorites, true);
         File.WriteAllBytes(message.FilePath, jsonData);
         return Task.CompletedTask;
     }
@@ -71,7 +71,7 @@ public partial class MigrationHandler : IExecute<ExportStations>, IExecute<Impor
     private async Task<IReadOnlyList<ICommand>?> ParseJsonCommands(string filePath, HashSet<string> existingStations) {
         try {
             using var fileStream = File.OpenRead(filePath);
-            var favorites = await _jsonData.DeserializeAsync<IReadOnlyList<ExportedStation>>(fileStream);
+            var favorites = await _jsonSerializer.DeserializeAsync<IReadOnlyList<ExportedStation>>(fileStream);
             return favorites?.Select(x => CreateImportCommand(x, existingStations)).Where(x => x != null)
                 .ToImmutableArray()!;
         } catch (Exception) {

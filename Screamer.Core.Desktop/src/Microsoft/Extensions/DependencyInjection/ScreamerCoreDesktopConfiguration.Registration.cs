@@ -9,7 +9,7 @@ namespace Microsoft.Extensions.DependencyInjection
         /// <summary>
         /// Files live in the host's content root.
         /// </summary>
-        private static PhysicalFileProvider ConfigureRegistration(IServiceProvider provider)
+        private static PhysicalFileProvider CreatePhysicalFileProvider(IServiceProvider provider)
         {
             return new PhysicalFileProvider(
                 provider.GetRequiredService<IHostEnvironment>(),

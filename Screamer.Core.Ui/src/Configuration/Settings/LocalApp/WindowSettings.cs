@@ -15,15 +15,15 @@ public class WindowSettings : IJsonOnDeserialized, IJsonOnSerializing
 
     public double? Height { get; set; }
 
-    public void OnDeserialized() => ClearSafeValues();
+    public void OnDeserialized() => ClearNegativeSizes();
 
-    public void OnSerializing() => ClearSafeValues();
+    public void OnSerializing() => ClearNegativeSizes();
 
     /// <summary>
     /// Negative sizes become null both when reading and before writing, so a stored -1 is never
     /// used or saved. Zero is kept.
     /// </summary>
-    private void ClearSafeValues()
+    private void ClearNegativeSizes()
     {
         if (Width is < 0)
         {

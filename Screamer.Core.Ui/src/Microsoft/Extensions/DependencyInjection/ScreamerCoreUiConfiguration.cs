@@ -41,14 +41,14 @@ public static class ScreamerCoreUiConfiguration {
     /// Registers the types listed by ScreamerCoreUiApplicationModels and
     /// ScreamerCoreUiNotificationProviders.
     /// </summary>
-    static IServiceCollection AddScreamerCoreUiStaticServices(this IServiceCollection @this) {
-        @this.AddServicesStatically<ScreamerCoreUiApplicationModels>();
-        @this.AddServicesStatically<ScreamerCoreUiNotificationProviders>();
-        return @this;
+    static IServiceCollection AddScreamerCoreUiStaticServices(this IServiceCollection services) {
+        services.AddServicesStatically<ScreamerCoreUiApplicationModels>();
+        services.AddServicesStatically<ScreamerCoreUiNotificationProviders>();
+        return services;
     }
 
-    static IServiceCollection AddStaticServices(this IServiceCollection @this) {
-        @this.AddServicesStatically<ScreamerCoreUiServices>();
-        return @this;
+    static IServiceCollection AddStaticServices(this IServiceCollection services) {
+        services.AddServicesStatically<ScreamerCoreUiServices>();
+        return services;
     }
 }

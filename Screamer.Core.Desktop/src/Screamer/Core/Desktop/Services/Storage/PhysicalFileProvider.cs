@@ -54,11 +54,11 @@ namespace Screamer.Core.Desktop.Services.Storage
         public static string GetApplicationRelativePath( string relativePath = null )
         {
             // Returns null when the main module or its directory cannot be determined.
-            var fileInfo = Process.GetCurrentProcess().MainModule;
-            if ( fileInfo == null )
+            var mainModule = Process.GetCurrentProcess().MainModule;
+            if ( mainModule == null )
                 return null;
 
-            var location = Path.GetDirectoryName(fileInfo.FileName);
+            var location = Path.GetDirectoryName(mainModule.FileName);
             if ( location == null )
                 return null;
 

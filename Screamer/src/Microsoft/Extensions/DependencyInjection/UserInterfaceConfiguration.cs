@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using Screamer.Ui.Desktop.Configuration;
 
 namespace Microsoft.Extensions.DependencyInjection
@@ -12,8 +11,7 @@ namespace Microsoft.Extensions.DependencyInjection
         /// </summary>
         public static IServiceCollection AddViews(this IServiceCollection services)
         {
-            Type[] viewMetadata = new ViewResolver().ResolveStatically().ToArray();
-            foreach (Type type in viewMetadata)
+            foreach (Type type in new ViewResolver().ResolveStatically())
             {
                 services.AddTransient(type);
             }
@@ -23,8 +21,7 @@ namespace Microsoft.Extensions.DependencyInjection
 
         public static IServiceCollection AddViewModels(this IServiceCollection services)
         {
-            Type[] viewModelMetadata = new ViewModelResolver().ResolveStatically().ToArray();
-            foreach (Type type in viewModelMetadata)
+            foreach (Type type in new ViewModelResolver().ResolveStatically())
             {
                 services.AddTransient(type);
             }

@@ -88,9 +88,7 @@ public sealed partial class InjectView : UserControl, IDisposable
 
         // Outside the designer, Ioc.Default must be configured before ViewType is set, or this
         // throws.
-        var serviceScopeFactory = Ioc.Default.GetRequiredService<IServiceScopeFactory>();
-
-        serviceScope = serviceScopeFactory.CreateScope();
+        serviceScope = Ioc.Default.GetRequiredService<IServiceScopeFactory>().CreateScope();
         InjectedView.Content = serviceScope.ServiceProvider.GetRequiredService(ViewType);
     }
 

@@ -12,21 +12,21 @@ public record ApplicationInfo
     {
         Version = new Version(version);
 
-        DateTime startTime;
+        DateTime buildDay;
 
         // The build date is days since 2000-01-01 plus two-second units. For 1.7000.100 it is
         // 2000-01-01 plus 7000 days plus 200 seconds.
         if (Version.Minor > 0)
         {
-            startTime = new DateTime(2000, 1, 1);
-            startTime = startTime.AddDays(Version.Minor);
-            BuildDate = startTime.AddSeconds(Version.Build * 2);
+            buildDay = new DateTime(2000, 1, 1);
+            buildDay = buildDay.AddDays(Version.Minor);
+            BuildDate = buildDay.AddSeconds(Version.Build * 2);
         }
         else
         {
-            startTime = new DateTime(2000, 1, 1);
-            startTime = startTime.AddDays(Version.Build);
-            BuildDate = startTime.AddSeconds(Version.Revision * 2);
+            buildDay = new DateTime(2000, 1, 1);
+            buildDay = buildDay.AddDays(Version.Build);
+            BuildDate = buildDay.AddSeconds(Version.Revision * 2);
         }
     }
 

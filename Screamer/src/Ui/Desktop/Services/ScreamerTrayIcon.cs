@@ -153,18 +153,18 @@ public class ScreamerTrayIcon : IDisposable,
             this.streamModel.WhenUpdated.OfType<StateChanged>()
                 .Where(e => e.Context.IsLatest)
                 .ObserveOnSynchronizationContext()
-                .Subscribe(h =>
+                .Subscribe(stateChanged =>
                     {
                         // Playing, connecting or idle, the tray icon shows the state.
-                        this.trayIcon.Icon = h.Context.IsPlaying()
+                        this.trayIcon.Icon = stateChanged.Context.IsPlaying()
                             ? this.playIcon.Handle
-                            : h.Context.IsConnecting() ? this.connectingIcon.Handle : this.idleIcon.Handle;
+                            : stateChanged.Context.IsConnecting() ? this.connectingIcon.Handle : this.idleIcon.Handle;
                     }),
 
             this.streamModel.WhenUpdated.OfType<TrackUpdated>()
                 .Where(m => m.Context.IsLatest)
                 .ObserveOnSynchronizationContext()
-                .Subscribe(n =>
+                .Subscribe(trackUpdated =>
                 {
                     if (this.trayIcon == null)
                     {
@@ -173,7 +173,7 @@ public class ScreamerTrayIcon : IDisposable,
 
                     // The track's display title is preferred, and the session title is used when
                     // the track has none.
-                    var trackTitle = n.Context.Session.Track.HasTitle() ? n.Context.Session.Track.DisplayTitle : n.Context.Session.Title;
+                    var trackTitle = trackUpdated.Context.Session.Track.HasTitle() ? trackUpdated.Context.Session.Track.DisplayTitle : trackUpdated.Context.Session.Title;
                     // The tooltip is limited to 63 characters, and the default text is used when
                     // the limited result is null.
                     this.trayIcon.ToolTip = trackTitle.LimitString(63) ?? "Screamer Radio";
@@ -182,7 +182,7 @@ public class ScreamerTrayIcon : IDisposable,
                     // resubscribing.
                     if (this.userSettings.Value.UserInterface.SystemNotificationOnTrackChange)
                     {
-                        Handle(new ShowSystemNotification(this.streamModel.GetStationName(n.Context), trackTitle));
+                        Handle(new ShowSystemNotification(this.streamModel.GetStationName(trackUpdated.Context), trackTitle));
                     }
                 })
         };
@@ -249,26 +249,24 @@ public class ScreamerTrayIcon : IDisposable,
 
     private IEnumerable<PopupItem> GetMenuItems()
     {
-        var toggleItem = new PopupMenuItem("Show/hide", (e, sender) => this.toggleWindowCommand.Execute(null));
+        yield return new PopupMenuItem("Show/hide", (_, _) => this.toggleWindowCommand.Execute(null));
 
-        yield return toggleItem;
-
-        yield return new PopupMenuItem("Center window", (e, sender) => this.centerWindowCommand.Execute(null));
+        yield return new PopupMenuItem("Center window", (_, _) => this.centerWindowCommand.Execute(null));
 
         yield return new PopupMenuSeparator();
 
-        yield return new PopupMenuItem("Toggle mute", (e, sender) => this.toggleMuteCommand.Execute(null));
+        yield return new PopupMenuItem("Toggle mute", (_, _) => this.toggleMuteCommand.Execute(null));
 
         yield return new PopupMenuSeparator();
 
         // There is one entry here: Resume when the stream can resume, otherwise Stop.
         yield return this.streamModel.CanResume() ?
-            new PopupMenuItem("Resume", (e, sender) => this.resumeCommand.Execute(null)) :
-            new PopupMenuItem("Stop", (e, sender) => this.stopCommand.Execute(null));
+            new PopupMenuItem("Resume", (_, _) => this.resumeCommand.Execute(null)) :
+            new PopupMenuItem("Stop", (_, _) => this.stopCommand.Execute(null));
 
         yield return new PopupMenuSeparator();
 
-        yield return new PopupMenuItem("Exit", (e, sender) => this.shutdownCommand.Execute(null));
+        yield return new PopupMenuItem("Exit", (_, _) => this.shutdownCommand.Execute(null));
     }
 
     /// <summary>

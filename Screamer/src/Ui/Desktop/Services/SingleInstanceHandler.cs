@@ -50,7 +50,7 @@ public sealed class SingleInstanceHandler
             settings
                 .WhenUpdated
                 .ObserveOnSynchronizationContext()
-                .Subscribe(message => UpdateMutex(message.Value))
+                .Subscribe(update => UpdateMutex(update.Value))
         };
 
         return Task.CompletedTask;
@@ -67,7 +67,7 @@ public sealed class SingleInstanceHandler
     /// </summary>
     public static bool SingleInstanceActive()
     {
-        if (AquireMutex())
+        if (AcquireMutex())
         {
             ReleaseMutex();
             return false;
@@ -80,7 +80,7 @@ public sealed class SingleInstanceHandler
     {
         if (settings.SingleInstance && !holdingMutex)
         {
-            AquireMutex();
+            AcquireMutex();
         }
         else if (!settings.SingleInstance && holdingMutex)
         {
@@ -88,7 +88,7 @@ public sealed class SingleInstanceHandler
         }
     }
     
-    private static bool AquireMutex()
+    private static bool AcquireMutex()
     {
         // A zero timeout never blocks; it only reports whether ownership was gained.
         try

@@ -200,7 +200,9 @@ public partial class MainWindow : ScreamerWindow
                     // Holding Ctrl gives a finer step. One notch changes volume by 0.05 instead of
                     // 0.1, and the sign follows the wheel direction. Any positive Delta counts as
                     // one step, whatever its size.
-                    var increment = Keyboard.Modifiers == ModifierKeys.Control ? 0.05 : 0.1;
+                    var increment = Keyboard.Modifiers == ModifierKeys.Control
+                        ? ChangeVolume.DefaultDelta / 2
+                        : ChangeVolume.DefaultDelta;
 
                     dispatcher.Execute(new ChangeVolume(e.EventArgs.Delta > 0 ? increment : -increment));
                 }),

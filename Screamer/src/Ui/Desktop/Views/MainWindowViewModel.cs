@@ -20,6 +20,7 @@ using Screamer.Ui.Desktop.Windows;
 using CommunityToolkit.Diagnostics;
 using System.Windows.Threading;
 using Screamer.Core.Models;
+using Screamer.Core.Models.VolumeControl.Commands;
 using Screamer.Core.Services.Dispatcher;
 using Screamer.Core.Services.Dispatcher.MessageTypes;
 
@@ -171,11 +172,11 @@ public partial class MainWindowViewModel : WindowBase, IDisposable
                 // Main keyboard and numpad keys give the same relative step of 0.1 up or down.
                 case Key.Add:
                 case Key.OemPeriod:
-                    audioModel.ChangeVolume(0.1);
+                    audioModel.ChangeVolume(ChangeVolume.DefaultDelta);
                     break;
                 case Key.Subtract:
                 case Key.OemComma:
-                    audioModel.ChangeVolume(-0.1);
+                    audioModel.ChangeVolume(-ChangeVolume.DefaultDelta);
                     break;
                 case Key.F:
                     favoriteModel.ToggleFavorite(null);

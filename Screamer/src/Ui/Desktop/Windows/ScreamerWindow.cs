@@ -30,8 +30,8 @@ namespace Screamer.Ui.Desktop.Windows
 
         private void EnableTransparency(Window window)
         {
-            var hWnd = new WindowInteropHelper(window);
-            var source = HwndSource.FromHwnd(hWnd.Handle);
+            var interopHelper = new WindowInteropHelper(window);
+            var source = HwndSource.FromHwnd(interopHelper.Handle);
 
             // The Win32 composition surface must be cleared as well as the WPF background;
             // otherwise it paints black over the glass.

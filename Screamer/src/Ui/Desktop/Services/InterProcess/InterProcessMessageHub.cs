@@ -182,7 +182,7 @@ public sealed partial class InterProcessMessageHub : BackgroundService, ISystemM
 
         return messageWithoutBroadcast switch
         {
-            HandleResourceUri commandResourceUri => getDispatcher().Execute(commandResourceUri),
+            HandleResourceUri handleResourceUri => getDispatcher().Execute(handleResourceUri),
             RestoreRunningInstance restoreRunningInstance => getDispatcher().Execute(restoreRunningInstance),
             _ => Task.CompletedTask
         };
@@ -194,9 +194,9 @@ public sealed partial class InterProcessMessageHub : BackgroundService, ISystemM
         {
             // Exactly one reply counts as another copy running. With two other copies, Ping
             // returns 2 and the URL is not forwarded.
-            bool isOtherInstaceRunning = singleInstanceActive || await Ping() == 1;
+            bool isOtherInstanceRunning = singleInstanceActive || await Ping() == 1;
 
-            if (isOtherInstaceRunning)
+            if (isOtherInstanceRunning)
             {
                 await BroadcastMessage(new HandleResourceUri { Uri = resourceUri, Broadcast = Broadcast.System });
 

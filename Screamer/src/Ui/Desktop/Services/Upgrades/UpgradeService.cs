@@ -84,7 +84,7 @@ public partial class UpgradeService(
 
         var updateArgument = $"--update \"{upgradeEndpoint.OriginalString}\"";
 
-        LogExecuting(pathToUpdateExe, updateArgument!);
+        LogExecuting(pathToUpdateExe, updateArgument);
         
         Process? process = Process.Start(pathToUpdateExe, updateArgument);
         // Waits at most 300000 ms, which is 5 minutes, for the update to finish.
@@ -108,7 +108,7 @@ public partial class UpgradeService(
         // The app's file name alone is passed, not the full path.
         var restartArgument = $"--processStartAndWait {appName}";
         
-        LogExecuting(pathToUpdateExe, restartArgument!);
+        LogExecuting(pathToUpdateExe, restartArgument);
         
         Process.Start(pathToUpdateExe, restartArgument);
 
@@ -134,10 +134,10 @@ public partial class UpgradeService(
         // the background check.
         await SafeTask.Run(async () =>
         {
-            Version? upgradeAvailable;
+            Version? latestVersion;
             try
             {
-                upgradeAvailable = await CheckForUpdates();
+                latestVersion = await CheckForUpdates();
             }
             catch (HttpRequestException)
             {
@@ -154,9 +154,9 @@ public partial class UpgradeService(
 
             // Version.CompareTo(null) returns 1, so an empty check (null) never counts as
             // an upgrade. Example: 1.2.0 vs 1.3.0 gives -1, so an upgrade is offered.
-            var hasUpgrade = ScreamerVersion.Version.CompareTo(upgradeAvailable) == -1;
+            var hasUpgrade = ScreamerVersion.Version.CompareTo(latestVersion) == -1;
 
-            if (upgradeAvailable is not null) LogFoundVersion(upgradeAvailable, ScreamerVersion.Version, hasUpgrade);
+            if (latestVersion is not null) LogFoundVersion(latestVersion, ScreamerVersion.Version, hasUpgrade);
             if (hasUpgrade)
             {
                 // A Squirrel install can update itself in place; any other install sends the user

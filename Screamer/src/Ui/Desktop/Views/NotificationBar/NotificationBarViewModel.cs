@@ -76,14 +76,14 @@ namespace Screamer.Ui.Desktop.Views.NotificationBar
         /// </summary>
         public void ReconcileNotifications(IViewModelFactory viewModelFactory)
         {
-            List<NotificationObject> notificationScreens = [];
+            List<NotificationObject> panels = [];
 
             foreach (var notification in this.notificationModel.Notifications)
             {
-                notificationScreens.Add(this.Items.FirstOrDefault(x => x.Notification == notification) ?? this.CreateViewModel(viewModelFactory, notification));
+                panels.Add(this.Items.FirstOrDefault(x => x.Notification == notification) ?? this.CreateViewModel(viewModelFactory, notification));
             }
 
-            foreach (var item in this.Items.Where(item => !notificationScreens.Contains(item)).ToList())
+            foreach (var item in this.Items.Where(item => !panels.Contains(item)).ToList())
             {
                 this.Items.Remove(item);
                 viewModelFactory.Destroy(item);
@@ -91,7 +91,7 @@ namespace Screamer.Ui.Desktop.Views.NotificationBar
 
             // Re-adding the whole list applies the model's order to reused panels as well.
             this.Items.Clear();
-            this.Items.AddRange(notificationScreens);
+            this.Items.AddRange(panels);
         }
 
         /// <summary>

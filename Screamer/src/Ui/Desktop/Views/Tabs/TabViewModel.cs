@@ -75,8 +75,7 @@ public sealed class TabViewModel : ObservableObject, IDisposable
         {
             // Nothing exists yet, so each open tab gets a new view model. Tabs of an unknown type
             // are skipped.
-            var items = GetOrCreateTabs(viewModelFactory, Array.Empty<ITabViewModel>(), openTabs);
-            this.Items.AddRange(items);
+            this.Items.AddRange(GetOrCreateTabs(viewModelFactory, Array.Empty<ITabViewModel>(), openTabs));
         }
 
         this.TrySelect(tabModel.ActiveTab);
@@ -106,13 +105,13 @@ public sealed class TabViewModel : ObservableObject, IDisposable
     /// A middle click only asks the model to close the tab. Items changes later, when the model's
     /// update reaches ReconcileTabs.
     /// </summary>
-    public void TabMouseUp(ITabViewModel screen, MouseButtonEventArgs eventArgs)
+    public void TabMouseUp(ITabViewModel tabViewModel, MouseButtonEventArgs eventArgs)
     {
         Guard.IsNotNull(eventArgs);
 
         if (eventArgs.ChangedButton == MouseButton.Middle)
         {
-            var matchingTab = TabViewModel.FindMatchingTab(this.tabModel.OpenTabs, screen);
+            var matchingTab = TabViewModel.FindMatchingTab(this.tabModel.OpenTabs, tabViewModel);
             if (matchingTab != null)
             {
                 this.tabModel.CloseTab(matchingTab);
@@ -128,9 +127,9 @@ public sealed class TabViewModel : ObservableObject, IDisposable
         }
 
         // notify all tabs if they have become visible or hidden; no pun intended.
-        foreach (var screen in this.Items.OfType<ITabViewModelWithEvents>())
+        foreach (var tabViewModel in this.Items.OfType<ITabViewModelWithEvents>())
         {
-            screen.VisibilityChanged(screen == item);
+            tabViewModel.VisibilityChanged(tabViewModel == item);
         }
 
         // The model is called only when the selection differs from its active tab.
@@ -278,7 +277,7 @@ public sealed class TabViewModel : ObservableObject, IDisposable
         }
 
         // An unknown TabType yields null, and callers skip it.
-        var tabViewModel = tab.TabType switch
+        return tab.TabType switch
         {
             TabType.About => viewModelFactory.Create<AboutViewModel>(),
             TabType.Licenses => viewModelFactory.Create<LicensesViewModel>(),
@@ -286,10 +285,8 @@ public sealed class TabViewModel : ObservableObject, IDisposable
             TabType.Settings => viewModelFactory.Create<SettingsViewModel>(),
             TabType.Stations => viewModelFactory.Create<SearchViewModel>(),
             TabType.Welcome => viewModelFactory.Create<WelcomeViewModel>(),
-            _ => (ITabViewModel) null
+            _ => null
         };
-
-        return tabViewModel;
     }
 
     private static Tab FindMatchingTab(IEnumerable<Tab> tabs,

@@ -6,6 +6,7 @@ namespace Screamer.Ui.Desktop.Views.ControlBar.VolumeControl
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Input;
+    using Screamer.Core.Models.VolumeControl.Commands;
     using Screamer.Core.Ui.ApplicationModels.Audio;
     using Screamer.Ui.Desktop.Configuration;
     
@@ -76,12 +77,12 @@ namespace Screamer.Ui.Desktop.Views.ControlBar.VolumeControl
         {
             if (e.Key == Key.Up)
             {
-                this.audioModel.ChangeVolume(0.1);
+                this.audioModel.ChangeVolume(ChangeVolume.DefaultDelta);
                 e.Handled = true;
             }
             if (e.Key == Key.Down)
             {
-                this.audioModel.ChangeVolume(-0.1);
+                this.audioModel.ChangeVolume(-ChangeVolume.DefaultDelta);
                 e.Handled = true;
             }
         }

@@ -47,15 +47,13 @@ public sealed class VolumeControlViewModel : ObservableObject, IDisposable
     /// </summary>
     private static PointCollection GetPointCollection(double volume)
     {
-        PointCollection points = new()
+        return new PointCollection
         {
             new Point(0, 20),
             new Point(volume * 100, 20),
             new Point(volume * 100, 15 - (volume * 15)),
             new Point(0, 15)
         };
-
-        return points;
     }
 
     public void Dispose()

@@ -31,8 +31,8 @@ public partial class LevelMeterView : UserControl, IDisposable
     private readonly ILevelMeterModel levelMeterModel;
 
     private readonly SolidBrush backgroundBrush = new SolidBrush(Color.FromArgb(255, 32, 32, 32));
-    private readonly Color gradient1            = Color.FromArgb(255, 246, 244, 216);
-    private readonly Color gradient2            = Color.FromArgb(255, 238, 170, 25);
+    private readonly Color barTopColor          = Color.FromArgb(255, 246, 244, 216);
+    private readonly Color barBottomColor       = Color.FromArgb(255, 238, 170, 25);
 
     private bool disposed;
 
@@ -221,13 +221,13 @@ public partial class LevelMeterView : UserControl, IDisposable
             return;
         }
 
-        // Gradient spans only the bar height, so each bar runs from gradient1 at its top to
-        // gradient2 at the bottom.
+        // Gradient spans only the bar height, so each bar runs from barTopColor at its top to
+        // barBottomColor at the bottom.
         using var linearGradientBrush = new LinearGradientBrush(
             new Point(0, ImageHeight - height),
             new Point(0, ImageHeight),
-            this.gradient1,
-            this.gradient2);
+            this.barTopColor,
+            this.barBottomColor);
 
         // Bars are 15 pixels wide at x 0 and 16, leaving a one-pixel gap in the 31-pixel image.
         this.graphics?.FillRectangle(

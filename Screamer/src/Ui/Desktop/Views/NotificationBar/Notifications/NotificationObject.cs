@@ -44,6 +44,6 @@ namespace Screamer.Ui.Desktop.Views.NotificationBar.Notifications
         /// <summary>
         /// Parses a "#RRGGBB" string. An unparseable string throws.
         /// </summary>
-        private static Color GetColor(string gradientStart) => (Color)ColorConverter.ConvertFromString(gradientStart);
+        private static Color GetColor(string hex) => (Color)ColorConverter.ConvertFromString(hex);
     }
 }

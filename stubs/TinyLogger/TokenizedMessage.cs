@@ -40,7 +40,7 @@ public sealed class TokenizedMessage
 		if (!string.IsNullOrEmpty(_timestampFormat) && _data.TryGetValue(LogEntryKeys.Timestamp, out var timestamp) && timestamp is IFormattable stamp)
 			tokens.Add(new MessageToken(timestamp, stamp.ToString(_timestampFormat, CultureInfo.InvariantCulture)));
 
-		var level = _data.TryGetValue(LogEntryKeys.LogLevel, out var l) && l is LogLevel lv ? lv : LogLevel.None;
+		var level = _data.TryGetValue(LogEntryKeys.LogLevel, out var levelValue) && levelValue is LogLevel logLevel ? logLevel : LogLevel.None;
 		tokens.Add(new MessageToken(level, LevelText(level), LevelColor(level)));
 		tokens.Add(Literal(": "));
 

@@ -69,10 +69,10 @@ sealed class NetStream : Channel
 
 		// As the native library: a Shoutcast "ICY 200" answer gives ICY tags and no HTTP tags. An
 		// HTTP answer gives HTTP tags, and here also its icy-* headers as ICY tags.
-		var all = ToList(new[] { connection.StatusLine }.Concat(connection.Headers));
+		var all = ToTagBlock(new[] { connection.StatusLine }.Concat(connection.Headers));
 		var icy = connection.Headers.Where(h => h.StartsWith("icy-", StringComparison.OrdinalIgnoreCase)).ToList();
 		_httpTags = connection.IsIcy ? null : all;
-		_icyTags = connection.IsIcy ? all : icy.Count > 0 ? ToList(icy) : null;
+		_icyTags = connection.IsIcy ? all : icy.Count > 0 ? ToTagBlock(icy) : null;
 
 		if (int.TryParse(connection["icy-metaint"], out var interval) && interval > 0)
 		{
@@ -487,7 +487,7 @@ sealed class NetStream : Channel
 		_preBufferSamples = (int)((long)_capacity * Math.Min(Math.Max(_preBuffer, 0), 100) / 100);
 	}
 
-	static byte[] ToList(IEnumerable<string> lines)
+	static byte[] ToTagBlock(IEnumerable<string> lines)
 	{
 		var bytes = new List<byte>();
 		foreach (var line in lines)

@@ -52,8 +52,8 @@ public class FrameParsingTests
 		"OggS"u8.CopyTo(page);
 		page[5] = 0x02;
 		page[26] = 1;
-		page[27] = (byte)body.Length;
-		body.CopyTo(page, 28);
+		page[OggPage.MinPageLength] = (byte)body.Length;
+		body.CopyTo(page, OggPage.MinPageLength + 1);
 
 		using var buffer = new OggFrameBuffer();
 		var frame = buffer.WhenFrameReceived.FirstAsync().Timeout(TimeSpan.FromSeconds(5)).ToTask();

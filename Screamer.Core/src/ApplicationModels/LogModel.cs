@@ -16,7 +16,7 @@ namespace Screamer.Core.ApplicationModels
         private readonly IDisposable subscription;
 
         private readonly Subject<IStreamContextEvent> connecting = new();
-        private readonly Subject<LogMessage> message = new();
+        private readonly Subject<LogMessage> messages = new();
 
         private bool isDisposed;
         /// <summary>
@@ -44,7 +44,7 @@ namespace Screamer.Core.ApplicationModels
             this.subscription.Dispose();
 
             this.connecting.Dispose();
-            this.message.Dispose();
+            this.messages.Dispose();
 
             this.isDisposed = true;
         }
@@ -92,7 +92,7 @@ namespace Screamer.Core.ApplicationModels
             // A null type means the transition is not logged.
             if (logMessageType is { } logType)
             {
-                this.message.OnNext(new LogMessage(latestContext, logType, logMessage));
+                this.messages.OnNext(new LogMessage(latestContext, logType, logMessage));
             }
 
             // Once connected, log current track and title
@@ -142,7 +142,7 @@ namespace Screamer.Core.ApplicationModels
             }
 
             this.lastTitle = title;
-            this.message.OnNext(new LogMessage(latestContext, LogMessageType.Title, title));
+            this.messages.OnNext(new LogMessage(latestContext, LogMessageType.Title, title));
         }
 
         private void LogCurrentTrack(StreamContext latestContext)
@@ -161,7 +161,7 @@ namespace Screamer.Core.ApplicationModels
             }
 
             this.lastTrackTitle = track.DisplayTitle;
-            this.message.OnNext(new LogMessage(latestContext, LogMessageType.Track, track.DisplayTitle));
+            this.messages.OnNext(new LogMessage(latestContext, LogMessageType.Track, track.DisplayTitle));
         }
 
         /// <summary>
@@ -169,7 +169,7 @@ namespace Screamer.Core.ApplicationModels
         /// </summary>
         private void LogCurrentTitle((StreamContext latestContext, Uri uri) t)
         {
-            this.message.OnNext(new LogMessage(t.latestContext, LogMessageType.URL, t.uri.OriginalString));
+            this.messages.OnNext(new LogMessage(t.latestContext, LogMessageType.URL, t.uri.OriginalString));
         }
     }
 }

@@ -28,7 +28,7 @@ namespace Screamer.Core.ApplicationModels
         IObserve<StateChanged>,
         IObserve<SessionUpdated>
     {
-        private readonly IDisposable _anchor;
+        private readonly IDisposable _dispatcherSubscription;
         private readonly IDispatcher _dispatcher;
         private readonly IStreamContextFactory _streamContextFactory;
         private readonly UserStationProvider _userStationProvider;
@@ -47,8 +47,9 @@ namespace Screamer.Core.ApplicationModels
 
             _updated = new Subject<IEvent>();
             // The subject is created before subscribing, so an event delivered right after
-            // registration has somewhere to go. Disposing _anchor unregisters this handler.
-            _anchor = dispatcher.Subscribe(this);
+            // registration has somewhere to go. Disposing _dispatcherSubscription unregisters
+            // this handler.
+            _dispatcherSubscription = dispatcher.Subscribe(this);
             // Observers run on the thread pool, so slow subscribers never hold up the dispatcher's
             // Handle calls.
             WhenUpdated = _updated.ObserveOn(System.Reactive.Concurrency.ThreadPoolScheduler.Instance);
@@ -64,7 +65,7 @@ namespace Screamer.Core.ApplicationModels
 
             // Unregister before disposing the subject, because OnNext on a disposed Subject
             // throws.
-            _anchor.Dispose();
+            _dispatcherSubscription.Dispose();
             _updated.Dispose();
             _isDisposed = true;
         }

@@ -10,7 +10,6 @@ using Screamer.Core.Services.Streaming.Commands;
 using Screamer.Core.Services.Stations.Models;
 using Screamer.Windows.Core.ApplicationModels;
 using Screamer.Windows.Core.Messages.Commands;
-using Command = Screamer.Windows.Core.Messages.Commands.ShowSystemNotification;
 
 namespace Screamer.Windows.Core.Services;
 
@@ -88,7 +87,7 @@ public partial class ResourceUriHandler :
                 // An unknown slug shows an error notification instead of throwing.
                 if (station is null)
                 {
-                    _dispatcher.Execute(new Command("Station not found", $"Element with slug {uri?.ToString()}", NotificationType.Error));
+                    _dispatcher.Execute(new ShowSystemNotification("Station not found", $"Element with slug {uri?.ToString()}", NotificationType.Error));
                     break;
                 }
                 // Removes every "#", so "#connect" becomes "connect"; no fragment gives an empty
@@ -99,11 +98,11 @@ public partial class ResourceUriHandler :
                 {
                     case "connect":
                         _dispatcher.Execute(new ConnectToStation(station));
-                        _dispatcher.Execute(new Command("Connecting to station", "Connecting to " + station.Title, NotificationType.Information));
+                        _dispatcher.Execute(new ShowSystemNotification("Connecting to station", "Connecting to " + station.Title, NotificationType.Information));
                         break;
                     case "favorite":
                         _dispatcher.Execute(new Screamer.Core.Messages.Commands.AddFavorite(station.Id));
-                        _dispatcher.Execute(new Command("Add favorite", $"Added {station.Title} to favorites", NotificationType.Information));
+                        _dispatcher.Execute(new ShowSystemNotification("Add favorite", $"Added {station.Title} to favorites", NotificationType.Information));
                         break;
                 }
                 break;

@@ -36,14 +36,14 @@ namespace Screamer.Windows
             {
                 using (new TraceLogger())
                 {
-                    var bytes = new[]
+                    var resources = new[]
                     {
                         "bass.dll", "bass_aac.dll", "basswma.dll"
                     }.Select(resource => (name: resource, bytes: App.GetResourceBytes(resource)));
 
                     // Files are verified concurrently; one failure faults the whole preparation
                     // task.
-                    await Task.WhenAll(bytes.Select(async x =>
+                    await Task.WhenAll(resources.Select(async x =>
                     {
                         await VerifyFileAsync(fileProvider.GetFileReference(x.name), x.bytes);
                     }));

@@ -78,7 +78,7 @@ namespace Screamer.Windows
         /// </summary>
         public static bool SingleInstanceActive()
         {
-            if (AquireMutex())
+            if (AcquireMutex())
             {
                 ReleaseMutex();
                 return false;
@@ -92,7 +92,7 @@ namespace Screamer.Windows
             if (settings.SingleInstance && !holdingMutex)
             {
                 // Acquire: enable single instancing
-                AquireMutex();
+                AcquireMutex();
             }
             else if (!settings.SingleInstance && holdingMutex)
             {
@@ -105,7 +105,7 @@ namespace Screamer.Windows
         /// A zero timeout never blocks. The result is stored directly, so a failed attempt leaves
         /// holdingMutex false.
         /// </summary>
-        private static bool AquireMutex()
+        private static bool AcquireMutex()
         {
             try
             {

@@ -107,23 +107,23 @@ namespace Screamer.Windows.Core.Services.InterProcess
             }
         }
 
-        private async Task OnMessageReceived(byte[] obj) {
-            string json = Encoding.UTF8.GetString(obj);
+        private async Task OnMessageReceived(byte[] data) {
+            string json = Encoding.UTF8.GetString(data);
             MessageReceived(json);
             try {
-                var msgArr = _jsonData.Deserialize<string[]>(obj);
-                if (msgArr != null && msgArr.Length >= 2 && !string.IsNullOrWhiteSpace(msgArr[0])) {
-                    switch (msgArr[0]) {
+                var parts = _jsonData.Deserialize<string[]>(data);
+                if (parts != null && parts.Length >= 2 && !string.IsNullOrWhiteSpace(parts[0])) {
+                    switch (parts[0]) {
                         case MessageAction.Ping:
-                            await PublishPayload(new string[] { MessageAction.Pong, msgArr[1], _hubId.ToString() });
+                            await PublishPayload(new string[] { MessageAction.Pong, parts[1], _hubId.ToString() });
                             break;
                         case MessageAction.Pong:
-                            if (msgArr[1] == _hubId.ToString()) {
+                            if (parts[1] == _hubId.ToString()) {
                                 Interlocked.Increment(ref _pingCount);
                             }
                             break;
                         case MessageAction.Broadcast:
-                            await PublishPayload(_messageSerializer.Deserialize<SystemMessage>(msgArr[1]));
+                            await DispatchLocally(_messageSerializer.Deserialize<SystemMessage>(parts[1]));
                             break;
                     }
                 }
@@ -133,7 +133,7 @@ namespace Screamer.Windows.Core.Services.InterProcess
             }
         }
 
-        private Task PublishPayload(SystemMessage? message)
+        private Task DispatchLocally(SystemMessage? message)
         {
             if(message is null) {
                 return Task.CompletedTask;

@@ -13,7 +13,7 @@ namespace Screamer.Windows.Configuration
         /// Building and running the pending callbacks happen together inside the lazy value, so the
         /// first access to Instance does both exactly once.
         /// </summary>
-        private static readonly Lazy<IContainer> lazyBuilder =
+        private static readonly Lazy<IContainer> lazyContainer =
             new Lazy<IContainer>(() => InvokeCallbacks(BuildContainer()));
 
         private static readonly object _lock = new object();
@@ -24,7 +24,7 @@ namespace Screamer.Windows.Configuration
 
         private static ImmutableList<Action<IContainer>> onBuiltCallbacks = ImmutableList<Action<IContainer>>.Empty;
 
-        public static IContainer Instance => lazyBuilder.Value;
+        public static IContainer Instance => lazyContainer.Value;
 
         public static void Dispose()
         {

@@ -23,12 +23,12 @@ namespace Screamer.Windows.Services
           IExecute<UpgradeApplication>
     {
         private readonly IDispatcher dispatcher;
-        private readonly Func<HttpClient> httpClient;
+        private readonly Func<HttpClient> getHttpClient;
 
-        public SquirrelUpdateService(IDispatcher dispatcher, Func<HttpClient> httpClient)
+        public SquirrelUpdateService(IDispatcher dispatcher, Func<HttpClient> getHttpClient)
         {
             this.dispatcher = dispatcher ?? throw new ArgumentNullException(nameof(dispatcher));
-            this.httpClient = httpClient ?? throw new ArgumentNullException(nameof(httpClient));
+            this.getHttpClient = getHttpClient ?? throw new ArgumentNullException(nameof(getHttpClient));
         }
 
         public Task Handle(ApplicationStarted message)
@@ -80,7 +80,7 @@ namespace Screamer.Windows.Services
 
         private async Task CheckForUpdates(bool userInitiated)
         {
-            var releasesContent = await httpClient()
+            var releasesContent = await getHttpClient()
                 .GetStringAsync(new Uri(ScreamerVersion.SquirrelUpdateEndpoint.OriginalString + "RELEASES"));
 
             var updateInfo = ApplicationInfo.FromSquirrelReleases(releasesContent);

@@ -203,8 +203,7 @@ public class TrayIcon : IDisposable,
     private IEnumerable<Control> GetMenuItems()
     {
         // The bold item marks the default action, the same one a left click performs.
-        var showHide = new MenuItem {Header = "Show/hide", Command = toggleWindowCommand, FontWeight = FontWeights.Bold};
-        yield return showHide;
+        yield return new MenuItem {Header = "Show/hide", Command = toggleWindowCommand, FontWeight = FontWeights.Bold};
         yield return new MenuItem {Header = "Center window", Command = centerWindowCommand};
         yield return new Separator();
         yield return new MenuItem {Header = "Toggle mute", Command = toggleMuteCommand};

@@ -196,7 +196,9 @@ public partial class MainView : ScreamerWindow
                     // Holding Ctrl changes volume in steps of 0.05 instead of 0.1; only the
                     // direction of the wheel delta counts, not its size, so a wheel notch of 120
                     // and one of 240 both give the same step.
-                    var delta = Keyboard.Modifiers == ModifierKeys.Control ? 0.05 : 0.1;
+                    var delta = Keyboard.Modifiers == ModifierKeys.Control
+                        ? ChangeVolume.DefaultDelta / 2
+                        : ChangeVolume.DefaultDelta;
                     dispatcher.Execute(new ChangeVolume(e.EventArgs.Delta > 0 ? delta : -delta));
                 }),
 

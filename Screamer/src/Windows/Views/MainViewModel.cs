@@ -13,6 +13,7 @@ using Microsoft.Toolkit.Diagnostics;
 using Microsoft.Toolkit.Mvvm.Input;
 using Screamer.Core.ApplicationModels;
 using Screamer.Core.Models;
+using Screamer.Core.Models.VolumeControl.Commands;
 using Screamer.Core.Services.Streaming.Events;
 using Screamer.Windows.Core.ApplicationModels;
 using Screamer.Windows.Views.ControlBar;
@@ -115,13 +116,13 @@ namespace Screamer.Windows.Views
 
                                                                                      // Only a StateChanged message can start or stop the
                                                                                      // timer; other updates leave it as it is.
-                                                                                     if (message is not StateChanged context) return;
+                                                                                     if (message is not StateChanged stateChanged) return;
 
                                                                                      // While the context is active the title keeps
                                                                                      // refreshing on its own, and once it is inactive the
                                                                                      // timer is stopped so an idle player does no
                                                                                      // periodic work.
-                                                                                     if (context.Context.IsActive()) // ReSharper disable HeapView.ObjectAllocation
+                                                                                     if (stateChanged.Context.IsActive()) // ReSharper disable HeapView.ObjectAllocation
                                                                                          titleTimer.Start();
                                                                                      else
                                                                                      {
@@ -174,12 +175,12 @@ namespace Screamer.Windows.Views
                         // step of 0.1.
                         case Key.Add:
                         case Key.OemPeriod:
-                            audioModel.ChangeVolume(.1);
+                            audioModel.ChangeVolume(ChangeVolume.DefaultDelta);
 
                             break;
                         case Key.OemComma:
                         case Key.Subtract:
-                            audioModel.ChangeVolume(-.1);
+                            audioModel.ChangeVolume(-ChangeVolume.DefaultDelta);
 
                             break;
                         case Key.F:

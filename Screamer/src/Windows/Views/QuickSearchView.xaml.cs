@@ -17,8 +17,7 @@ namespace Screamer.Windows.Views;
 public sealed partial class QuickSearchView : UserControl, IDisposable
 {
     /// <summary>
-    /// Assigned nowhere in the shown code, so it stays null and Dispose has nothing to release
-    /// unless it is set elsewhere.
+    /// Never assigned, so it stays null and Dispose has nothing to release.
     /// </summary>
     private readonly IDisposable disposables;
 

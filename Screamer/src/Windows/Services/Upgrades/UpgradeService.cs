@@ -153,8 +153,7 @@ public partial class UpgradeService : IHostedService,
             // A fresh manager is created and disposed for every check.
             using var updateManager = new UpdateManager(UpgradeEndpoint.OriginalString, "Screamer", null, null);
             var update = await updateManager.UpdateApp();
-            var currentVersion = update?.Version.Version;
-            return currentVersion;
+            return update?.Version.Version;
         }
         catch (WebException exception)
         {

@@ -71,8 +71,8 @@ namespace Screamer.Windows.Views.NotificationBar
             foreach (var notification in notificationModel.Notifications)
             {
                 var existingViewModel = Items.FirstOrDefault(x => x.Notification == notification);
-                var newViewModel = existingViewModel ?? CreateViewModel(viewModelFactory, notification);
-                notificationScreens.Add(newViewModel);
+                var viewModel = existingViewModel ?? CreateViewModel(viewModelFactory, notification);
+                notificationScreens.Add(viewModel);
             }
 
             // ToList takes a snapshot because Items changes inside the loop.

@@ -174,9 +174,9 @@ namespace Screamer.Windows.Views.Tabs
             var viewModels = new List<ITabViewModel>();
 
             // Get a list of Screen ViewModels
-            foreach (Tab viewModel in tabModel.OpenTabs)
+            foreach (Tab tab in tabModel.OpenTabs)
             {
-                ITabViewModel screen = GetOrCreateTab(viewModelFactory, Items, viewModel);
+                ITabViewModel screen = GetOrCreateTab(viewModelFactory, Items, tab);
 
                 if (screen != null)
                 {

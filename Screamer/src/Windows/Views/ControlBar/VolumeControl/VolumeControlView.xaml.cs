@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using Screamer.Core.ApplicationModels;
+using Screamer.Core.Models.VolumeControl.Commands;
 using Screamer.Windows.Configuration;
 
 namespace Screamer.Windows.Views.ControlBar.VolumeControl
@@ -87,12 +88,12 @@ namespace Screamer.Windows.Views.ControlBar.VolumeControl
 			// Up and Down step the volume by a tenth and are marked handled.
 			if (e.Key == Key.Up)
 			{
-				audioModel.ChangeVolume(0.1);
+				audioModel.ChangeVolume(ChangeVolume.DefaultDelta);
 				e.Handled = true;
 			}
 			if (e.Key == Key.Down)
 			{
-				audioModel.ChangeVolume(-0.1);
+				audioModel.ChangeVolume(-ChangeVolume.DefaultDelta);
 				e.Handled = true;
 			}
 		}

@@ -45,6 +45,6 @@ public abstract class NotificationObject : ObservableValidator
         };
     }
 
-    private static Color GetColor(string gradientStart)
-        => (Color)ColorConverter.ConvertFromString(gradientStart);
+    private static Color GetColor(string hex)
+        => (Color)ColorConverter.ConvertFromString(hex);
 }

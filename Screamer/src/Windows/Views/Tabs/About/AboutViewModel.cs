@@ -180,17 +180,17 @@ namespace Screamer.Windows.Views.Tabs.About
             }
             string[] suffixes = ["", "K", "M", "G", "T", "P", "E", "Z", "Y"];
             var i = 0;
-            double dblSByte = size;
-            while (dblSByte > 1024)
+            double scaled = size;
+            while (scaled > 1024)
             {
-                dblSByte = dblSByte / 1024.0;
+                scaled = scaled / 1024.0;
                 i++;
             }
             if (i >= suffixes.Length)
             {
                 return "unknown";
             }
-            return $"{dblSByte:0.0} {suffixes[i]}bytes";
+            return $"{scaled:0.0} {suffixes[i]}bytes";
         }
     }
 }

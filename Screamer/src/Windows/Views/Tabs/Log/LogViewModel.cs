@@ -119,7 +119,7 @@ public class LogViewModel : ObservableObject, IDisposable, ITabViewModel
                 {
                     // Unknown message types fall back to the enum name so new values still show up
                     // in the log.
-                    var message = logMessage.MessageType switch
+                    var header = logMessage.MessageType switch
                     {
                         LogMessageType.Connecting => "Connecting",
                         LogMessageType.Aborting => "Aborting",
@@ -148,7 +148,7 @@ public class LogViewModel : ObservableObject, IDisposable, ITabViewModel
                         _ => null,
                     };
 
-                    var item = new LogItem(message, logMessage.Message, brush, default);
+                    var item = new LogItem(header, logMessage.Message, brush, default);
 
                     // Add to top or bottom based on settings
                     if (userSettings.Value.UserInterface!.ReverseLogList)

@@ -25,8 +25,8 @@ namespace Screamer.Core.Services.Stations.Providers.UserStations.Commands
             }
 
             // An empty result covers both missing and unparseable sources.
-            var properties = ParseProperties(sources);
-            if (properties.Count == 0)
+            var sourceUrls = ParseProperties(sources);
+            if (sourceUrls.Count == 0)
             {
                 yield return $"The property '{PropertyName.Source}' is missing or has an invalid value.";
                 yield break;
@@ -34,7 +34,7 @@ namespace Screamer.Core.Services.Stations.Providers.UserStations.Commands
 
             // Reached only when a title, an absolute website address and at least one source are
             // present.
-            if (properties.Any(static url => !url.IsAbsoluteUri))
+            if (sourceUrls.Any(static url => !url.IsAbsoluteUri))
             {
                 yield return $"The source URL must be absolute.";
             }

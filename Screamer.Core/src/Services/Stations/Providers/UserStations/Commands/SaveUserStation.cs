@@ -74,11 +74,11 @@ namespace Screamer.Core.Services.Stations.Providers.UserStations.Commands
             if (string.IsNullOrWhiteSpace(input))
                 return null;
 
-            if (Uri.TryCreate(input, UriKind.Absolute, out var format))
-                return format;
+            if (Uri.TryCreate(input, UriKind.Absolute, out var url))
+                return url;
 
-            if (addHttpIfMissing && Uri.TryCreate("http://" + input, UriKind.Absolute, out format))
-                return format;
+            if (addHttpIfMissing && Uri.TryCreate("http://" + input, UriKind.Absolute, out url))
+                return url;
 
             return null;
         }

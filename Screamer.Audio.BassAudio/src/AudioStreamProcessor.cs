@@ -30,8 +30,8 @@ internal sealed partial class AudioStreamProcessor
       }
 
       var result = Bass.ChannelGetData(managedStream.GetDecodingStreamHandle(), _samples, length);
-      // On failure the error is logged and the buffer still goes to processing, possibly holding
-      // earlier samples.
+      // On failure the error is logged and no samples are read, so none of the earlier ones are
+      // played again.
       if (result == -1)
       {
         LogStreamWarning(
@@ -40,15 +40,16 @@ internal sealed partial class AudioStreamProcessor
         );
       }
 
-      var samples = _samples.AsSpan(0, sampleCount);
-      audioSampleProcessor.ProcessAudio(_samples, sampleCount);
-      Marshal.Copy(_samples, 0, buffer, sampleCount);
+      var samples = _samples.AsSpan(0, Math.Max(result, 0) / sizeof(float));
+      audioSampleProcessor.ProcessAudio(_samples, samples.Length);
+      Marshal.Copy(_samples, 0, buffer, samples.Length);
 
       // A copy is published because the shared buffer is overwritten on the next callback.
       managedStream.Samples.OnNext(samples.ToArray());
 
-      // Reports the full requested length back to the native library even when reading failed.
-      return length;
+      // Reports the bytes actually read back to the native library; the end of the decoding
+      // stream is handled by its end sync.
+      return samples.Length * sizeof(float);
     };
   }
 

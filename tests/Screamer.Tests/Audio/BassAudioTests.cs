@@ -74,9 +74,18 @@ public class BassAudioTests(StandInServerFixture server) : IClassFixture<StandIn
 	{
 		var (host, context) = await ConnectAsync("playlists/once.pls", "streams/bravo");
 		await using var _ = host;
+		var played = new List<float[]>();
+		using var samples = context.Features.GetRequiredFeature<PlaybackSession>().Samples.Subscribe(block => { lock (played) played.Add(block); });
 
 		// One loop of the stand-in's audio lasts about five seconds.
 		await TestHost.WaitUntil(() => context.Session.SourceUrl == server.Url("streams/bravo") && context.Session.State == StreamSessionState.Active);
+		// When the first stream ends, none of its sound is played a second time: no block starts
+		// with the samples that the block before it started with.
+		lock (played)
+		{
+			Assert.DoesNotContain(played.Zip(played.Skip(1), (before, after) => before.Zip(after).ToArray()),
+				common => common.Any(s => s.First != 0) && common.All(s => s.First == s.Second));
+		}
 	}
 
 	[Fact]

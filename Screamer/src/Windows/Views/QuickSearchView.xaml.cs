@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using Screamer.Core.Services.Dispatcher;
 using Screamer.Windows.Core.ApplicationModels;
 using Screamer.Windows.Core.Messages.Commands;
 
@@ -16,16 +17,32 @@ namespace Screamer.Windows.Views;
 /// </summary>
 public sealed partial class QuickSearchView : UserControl, IDisposable
 {
-    /// <summary>
-    /// Never assigned, so it stays null and Dispose has nothing to release.
-    /// </summary>
-    private readonly IDisposable disposables;
+    private readonly IDisposable? disposables;
 
     private bool disposed;
 
+    /// <summary>
+    /// For the designer; it subscribes to nothing, so Dispose has nothing to release.
+    /// </summary>
     public QuickSearchView()
     {
         InitializeComponent();
+    }
+
+    public QuickSearchView(IDispatcher dispatcher)
+    {
+        InitializeComponent();
+
+        // Return and the arrow keys go to the view model; the focus button and a FocusSearch
+        // command move the focus to the search box.
+        disposables = new CompositeDisposable
+        {
+            SearchText.WhenKeyDown().SubscribeAsync(OnSearchKeyDown),
+            Observable.FromEventPattern<RoutedEventArgs>(FocusSearch, nameof(Button.Click)).Subscribe(OnFocusSearchClick),
+            dispatcher.WhenCommand<Screamer.Windows.Core.Messages.Commands.FocusSearch>()
+                .ObserveOnSynchronizationContext()
+                .Subscribe(OnFocusSearchCommand),
+        };
     }
 
     public void Dispose()

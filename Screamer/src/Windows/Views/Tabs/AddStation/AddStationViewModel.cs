@@ -110,12 +110,13 @@ namespace Screamer.Windows.Views.Tabs.AddStation
             userStationModel = new DesignerUserStationModel();
             Background = Brushes.Black;
             Tab = new Tab(TabType.AddStation);
-            Title = "Amsterdam Trance Radio (1.FM)";
-            WebsiteUrl = "https://www.1.fm/Station/atr/";
+            // The commands come first: setting Title refreshes SaveCommand.
             CancelCommand = new AsyncRelayCommand(() => tabModel.CloseTab(Tab));
             // Save is enabled only while HasErrors is false. FormUpdated re-queries this after
             // each edit.
             SaveCommand = new AsyncRelayCommand(Save, () => !HasErrors);
+            Title = "Amsterdam Trance Radio (1.FM)";
+            WebsiteUrl = "https://www.1.fm/Station/atr/";
         }
 
         public AddStationViewModel(ITabModel tabModel, IUserStationModel userStationModel, AddStationTab tab)

@@ -119,6 +119,12 @@ public class EditStationViewModel : ObservableValidator, ITabViewModel
 
         this.Tab = new Tab(TabType.EditStation);
 
+        // Commands, first: setting Title refreshes SaveCommand.
+
+        this.CancelCommand = new AsyncRelayCommand(() => this.tabModel.CloseTab(this.Tab));
+        this.DeleteCommand = new AsyncRelayCommand(() => this.userStationModel.DeleteStation(this.Station, true));
+        this.SaveCommand = new AsyncRelayCommand(this.Save, () => !this.HasErrors);
+
         // Mock data
 
         this.Title = "Amsterdam Trance Radio (1.FM)";
@@ -126,12 +132,6 @@ public class EditStationViewModel : ObservableValidator, ITabViewModel
         this.Tags = "User, Testing";
         this.Sources = "https://www.example.com/stream.m3u";
         this.Station = new MockStation(this.Title);
-
-        // Commands
-
-        this.CancelCommand = new AsyncRelayCommand(() => this.tabModel.CloseTab(this.Tab));
-        this.DeleteCommand = new AsyncRelayCommand(() => this.userStationModel.DeleteStation(this.Station, true));
-        this.SaveCommand = new AsyncRelayCommand(this.Save, () => !this.HasErrors);
     }
 
     public EditStationViewModel(ITabModel tabModel, IUserStationModel userStationModel, EditStationTab tab)

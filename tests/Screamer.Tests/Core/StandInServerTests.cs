@@ -1,5 +1,6 @@
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
+using Screamer.Core.Configuration;
 using Screamer.Core.Models;
 using Screamer.Core.Services.Dispatcher;
 using Screamer.Core.Services.Endpoints;
@@ -55,11 +56,16 @@ public class StandInServerTests(StandInServerFixture server) : IClassFixture<Sta
 		}
 	}
 
-	[Fact]
-	public async Task The_presets_list_arrives_and_is_read_from_its_cache_in_the_next_run()
+	[Theory]
+	[InlineData("presets/version")]
+	// The default version address serves the presets list itself.
+	[InlineData("presets/presets-v2.json")]
+	public async Task The_presets_list_arrives_and_is_read_from_its_cache_in_the_next_run(string versionPath)
 	{
 		var contentRoot = TestHost.NewContentRoot();
-		await using (var host = await TestHost.StartAsync(contentRoot, settings: server.Settings))
+		var settings = server.Settings;
+		settings[ScreamerVersionConfiguration.PresetsVersionUriKey] = server.Url(versionPath).ToString();
+		await using (var host = await TestHost.StartAsync(contentRoot, settings: settings))
 		{
 			await TestHost.WaitUntil(() => host.Get<PresetsProvider>().Stations.Count == 3);
 		}

@@ -6,6 +6,7 @@ using System.Net.Http;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
+using System.Text.Json;
 using System.Threading.Tasks;
 using Screamer.Core.Configuration.Constants;
 using Screamer.Core.Configuration.Settings;
@@ -175,14 +176,17 @@ namespace Screamer.Core.Services.Stations.Providers.Presets
         private async Task<int> GetRemoteVersionAsync()
         {
             var json = await getHttpClient().GetStringAsync(versionUri).ConfigureAwait(false);
-            // A response that is not a plain integer counts as version 0. That is never higher
-            // than the 0 used for a missing or unversioned file.
             if (int.TryParse(json, out int version))
             {
                 return version;
             }
 
-            return 0;
+            // The presets list itself, which the default address serves, carries its version.
+            // Any other response counts as version 0. That is never higher than the 0 used for a
+            // missing or unversioned file.
+            return json.TrimStart().StartsWith("{", StringComparison.Ordinal)
+                ? JsonSerializer.Deserialize(json, PresetsContext.CustomV2.PresetsV2)?.Version ?? 0
+                : 0;
         }
 
         private async Task<Models.Presets> DownloadStationsAsync(int version)

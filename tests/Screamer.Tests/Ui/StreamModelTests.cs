@@ -156,6 +156,22 @@ public class StreamModelTests(StandInServerFixture server) : IClassFixture<Stand
 	}
 
 	[Fact]
+	public async Task Muting_arms_the_muted_autostop_and_turning_its_setting_off_disarms_it()
+	{
+		await using var host = await StartAsync();
+		await host.Get<IStreamModel>().ConnectToUrl(server.Url("streams/delta"));
+		var autostop = host.Get<IAutostopModel>();
+		var userSettings = host.Get<ISettings<UserSettings>>();
+		userSettings.Modify(s => s.Playback.AutoStopWhenMuted = true);
+
+		host.Get<IAudioModel>().ToggleMute();
+		await TestHost.WaitUntil(() => autostop.StopAtTime > DateTime.Now && autostop.StopAtTime < DateTime.MaxValue);
+		userSettings.Modify(s => s.Playback.AutoStopWhenMuted = false);
+
+		await TestHost.WaitUntil(() => autostop.StopAtTime == DateTime.MaxValue);
+	}
+
+	[Fact]
 	public async Task A_failed_connection_shows_a_notice_whose_restart_connects_again()
 	{
 		await using var host = await StartAsync();

@@ -74,7 +74,7 @@ namespace Screamer.Core.Ui.ApplicationModels.Autostop
 			autoStopPendingTimer = new Timer(OnAutostopPendingTimerElapsed, null, -1, -1);
 			autoStopTimer = new Timer(OnAutostopTimerElapsed, null, -1, -1);
 			// Settings changes re-evaluate the muted rule, so turning AutoStopWhenMuted on while
-			// muted arms the timer.
+			// muted arms the timer, and turning it off disarms a muted one.
 			subscriptions = new CompositeDisposable(new IDisposable[1]
 			{
 				userSettings.WhenUpdated.Subscribe(OnUserSettingsUpdated)
@@ -158,7 +158,7 @@ namespace Screamer.Core.Ui.ApplicationModels.Autostop
 				}
 				break;
 			case AutostopState.Muted:
-				if (!volumeControl.Muted)
+				if (!volumeControl.Muted || !userSettings.Value.Playback.AutoStopWhenMuted)
 				{
 					DisarmAutoStop();
 				}
@@ -207,8 +207,8 @@ namespace Screamer.Core.Ui.ApplicationModels.Autostop
 				dispatcher.Publish(new StoppedPlayback(null, "autostop (manual)"));
 				break;
 			}
-			// StopAll and the disarm run for every state, even when the muted setting was switched
-			// off and no StoppedPlayback was published.
+			// StopAll and the disarm run for every state; turning the muted setting off disarms a
+			// muted auto-stop in UpdateAutostop, before it gets here.
 			dispatcher.Execute(new StopAll());
 			DisarmAutoStop();
 		}

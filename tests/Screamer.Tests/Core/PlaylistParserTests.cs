@@ -10,6 +10,7 @@ public class PlaylistParserTests
 		{ new PlsPlaylistParser(), "[playlist]\nNumberOfEntries=1\nFile1=http://radio.test/live.mp3\nTitle1=Live\nLength1=-1\nVersion=2\n", "http://radio.test/live.mp3" },
 		{ new ExtM3UPlaylistParser(), "#EXTM3U\n#EXTINF:-1,Live\nhttp://radio.test/live.mp3\n", "http://radio.test/live.mp3" },
 		{ new AsxPlaylistParser(), "<asx version=\"3.0\"><entry><title>Live</title><ref href=\"http://radio.test/live.mp3\"/></entry></asx>", "http://radio.test/live.mp3" },
+		{ new AsxPlaylistParser(), "<ASX VERSION=\"3.0\"><ENTRY><REF HREF=\"http://radio.test/live.mp3\"/></ENTRY></ASX>", "http://radio.test/live.mp3" },
 		{ new RegexPlaylistParser(), "Listen at http://radio.test/live.aac?key=1 today", "http://radio.test/live.aac?key=1" },
 	};
 

@@ -19,7 +19,7 @@ public class AsxPlaylistParser : IPlaylistParser
 	private sealed class Tag
 	{
 		public string Name { get; set; } = string.Empty;
-		public Dictionary<string, string> Attributes { get; } = [];
+		public Dictionary<string, string> Attributes { get; } = new(StringComparer.InvariantCultureIgnoreCase);
 	}
 
 	private static readonly char[] _tagNameDelimiter = [' ', '/', '>']; // this may be accurate, or there may be more delimiters. Observation shows these to be the most likely delimiters.
@@ -37,7 +37,7 @@ public class AsxPlaylistParser : IPlaylistParser
 		}
 
 		// Only the ref tags of the entries, with an href that parses as an absolute URI, are kept.
-		// Attribute names are matched case-sensitively.
+		// Tag and attribute names are matched in any case.
 		var entries = GetTags(playlist)
 			.Where(tag => tag.Name.Equals("ref", StringComparison.InvariantCultureIgnoreCase))
 			.Select(tag => new { Tag = tag, Href = tag.Attributes.TryGetValue("href", out var href) ? href : null })
